@@ -1,0 +1,31 @@
+using UnityEngine;
+
+[AddComponentMenu("TorroVex/UI/UICakeAlmostAvail")]
+[RequireComponent(typeof(UINotification))]
+public class UICakeAlmostAvail : MonoBehaviour
+{
+	public UITextField counter;
+	public SpriteRenderer fruitIcon;
+
+	void OnEnable()
+	{
+		// With no single recipe, the counter and icon keep their previous values.
+		UICake recipe = StrawberryRecipesManager.Instance.GetSingleRecipe();
+		if (null == recipe)
+		{
+			return;
+		}
+		StrawberryDataLoader.RecipeIngredient[] ingredients = recipe.GetIngredients();
+		foreach (StrawberryDataLoader.RecipeIngredient ingredient in ingredients)
+		{
+			int res = StrawberryPersistentData.Instance.GetFruitQuantity(ingredient.type);
+			// Only the first ingredient still short is shown; if none is short nothing changes.
+			if (res < ingredient.count)
+			{
+				counter.text = (ingredient.count - res).ToString(System.Globalization.CultureInfo.InvariantCulture);
+				fruitIcon.sprite = Manager<UIDatas>.Get().GetFruitSprite(ingredient.type);
+				break;
+			}
+		}
+	}
+}

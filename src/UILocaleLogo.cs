@@ -1,0 +1,39 @@
+using UnityEngine;
+
+[RequireComponent(typeof(SpriteRenderer))]
+public class UILocaleLogo : MonoBehaviour
+{
+	public Sprite[] sprites;
+
+	private void Start()
+	{
+		// Tries the full locale first, then the two-letter language, then English. For example
+		// "pt-BR" tries "_pt-br", then "_pt", then "_en".
+		string[] localeCode = new string[]
+		{
+			"_" + StrawberryDataLoader.Instance.GetLocaleCode().ToLower(),
+			"_" + StrawberryDataLoader.Instance.GetLocaleCode().Substring(0, 2).ToLower(),
+			"_en",
+		};
+			
+		SpriteRenderer renderer = gameObject.GetComponent<SpriteRenderer>();
+		Sprite sprite = null;
+
+		int i = 0;
+		while ((null == sprite) && (i < localeCode.Length))
+		{
+			string code = localeCode[i++];
+			foreach (Sprite spr in sprites)
+			{
+				if (spr.name.EndsWith(code))
+				{
+					sprite = spr;
+					break;
+				}
+			}
+		}
+
+		// If no sprite matches any suffix, this is null.
+		renderer.sprite = sprite;
+	}
+}
