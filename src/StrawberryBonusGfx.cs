@@ -89,7 +89,7 @@ public class StrawberryBonusGfx : IntrusiveListNode<StrawberryBonusGfx>
                 transform.rotation = Quaternion.AngleAxis(data.goingUpAngularVelocity * t, Vector3.up) * startRotation;
                 if (!fxSpawned && time >= data.goingUpDuration * 0.8f)
                 {
-                    StrawberryPoolObject inst = StrawberryTrack.Instance.Instantiate(TorroVex.StrawberryObjects.FxBonusTaken);
+                    StrawberryPoolObject inst = (StrawberryPoolObject)StrawberryTrack.Instance.Instantiate(TorroVex.StrawberryObjects.FxBonusTaken);
                     // Multiplies the prefab's colour by fxColor. This changes the pooled particle
                     // system, so repeated spawns may compound the tint.
                     inst.gameObject.GetComponent<ParticleSystem>().startColor *= fxColor;

@@ -260,7 +260,7 @@ public class StrawberryCamera : MonoBehaviour
 	{
 		// Remembers only whether the intro flag is set; StartRunning uses it to pick the opening
 		// view.
-		showStartScene = (StrawberryGame.StartGameFlags.IntroScene == (flags & StrawberryGame.StartGameFlags.IntroScene));
+		showStartScene = (StrawberryGame.StartGameFlags.WithStartScene == (flags & StrawberryGame.StartGameFlags.WithStartScene));
 	}
 
 	void StartRunning()

@@ -862,7 +862,7 @@ public class StrawberryCharacter : MonoBehaviour {
     /// </summary>
     /// <param name="flags">The start game flags</param>
     private void StartGame(StrawberryGame.StartGameFlags flags) {
-        showStartScene = (StrawberryGame.StartGameFlags.ShowStartScene & flags) == StrawberryGame.StartGameFlags.ShowStartScene;
+        showStartScene = (StrawberryGame.StartGameFlags.WithStartScene & flags) == StrawberryGame.StartGameFlags.WithStartScene;
     }
     /// <summary>
     /// Starts the character's running behavior

@@ -168,7 +168,7 @@ public class StrawberryShopItem : IntrusiveListNode <StrawberryShopItem>
         Vector3 scaling = this.prevLocalScale * this.shopData.shopScaleFactor;
         // Dresses skip the gameplay UI scaling.
         if (ItemType.Dress != this.type)
-            scaling.Scale(UIManager.Instance.GetScaling(UILayoutAndScaling.ScalingType.Gameplay));
+            scaling.Scale(UIManager.Instance.GetScaling(UILayoutAndScaling.ScalingType.INGAME));
         this.transform.localScale = scaling;
 
         Animator anim = this.gameObject.GetComponent <Animator> ();

@@ -90,7 +90,7 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 					Quaternion rot = Quaternion.identity;
 					// Stripes start at the anchor of the block before the first block that shows
 					// air bonuses.
-					block.prevBlockInBranch.GetAnchor(0, ref pos, ref rot);
+					block.prevBlockInBranch.GetAnchor(0, out pos, out rot);
 					BonusesManager.Instance.PlaceButterflyStripesAtStart(pos, rot);
 				}
 				wasShowingAirBonuses = true;
@@ -140,7 +140,7 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 	private void StartGame(StrawberryGame.StartGameFlags flags)
 	{
 		bool playTweening = (StrawberryGame.StartGameFlags.PlayTweening == (flags & StrawberryGame.StartGameFlags.PlayTweening));
-		bool testGame = (StrawberryGame.StartGameFlags.TestGame == (flags & StrawberryGame.StartGameFlags.TestGame));
+		bool testGame = (StrawberryGame.StartGameFlags.FromSaveme == (flags & StrawberryGame.StartGameFlags.FromSaveme));
 		
 		beginningTrackLen = 0.0f;
 		fruitsDoublingTrackLen = 0.0f;
@@ -372,7 +372,7 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 			
 			int g = UnityEngine.Random.Range(0, 1000) % StrawberryCharacter.lainTrasversals.Length;
 			Vector3 pos = Vector3.zero, forw = Vector3.zero;
-			track.GetRootBranch().EvaluateAt(trackPos, StrawberryCharacter.lainTrasversals[g], ref pos, ref forw); 
+			track.GetRootBranch().EvaluateAt(trackPos, StrawberryCharacter.lainTrasversals[g], out pos, out forw); 
 
 			RaycastHit raycastHit;
 			// Casts from 10 above over 20 units down to land the swarm on ground, and tilts its
@@ -454,7 +454,7 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 			Vector3 pos = Vector3.zero, forw = Vector3.zero;
 			// The cap never goes behind junctionCapMinTrackPos, the position reported when it was
 			// placed.
-			track.GetRootBranch().EvaluateAt(Mathf.Max(junctionCapMinTrackPos, player.GetTrackPosition() + junctionCapDistance * alpha), 0.0f, ref pos, ref forw);
+			track.GetRootBranch().EvaluateAt(Mathf.Max(junctionCapMinTrackPos, player.GetTrackPosition() + junctionCapDistance * alpha), 0.0f, out pos, out forw);
 			junctionCap.transform.position = pos;
 			junctionCap.transform.LookAt(pos + forw, Vector3.up);
 		}
@@ -667,7 +667,7 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 						{
 							Vector3 pos = Vector3.zero;
 							Quaternion rot = Quaternion.identity;
-							newBlock.prevBlockInBranch.GetAnchor(0, ref pos, ref rot);
+							newBlock.prevBlockInBranch.GetAnchor(0, out pos, out rot);
 							BonusesManager.Instance.PlaceButterflyStripesAtStart(pos, rot);
 						}
 							
@@ -690,7 +690,7 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 					root.wantedFlags = 1;
 					Vector3 pos = Vector3.zero;
 					Quaternion rot = Quaternion.identity;
-					root.GetLastBlock().prevBlockInBranch.GetAnchor(0, ref pos, ref rot);
+					root.GetLastBlock().prevBlockInBranch.GetAnchor(0, out pos, out rot);
 					BonusesManager.Instance.PlaceButterflyStripesAtEnd(pos, rot);
 				}
 				wasShowingAirBonuses = isAirBonus;

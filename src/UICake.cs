@@ -55,7 +55,7 @@ public class UICake : MonoBehaviour, IComparable<UICake>, IComparable
     {
         // The GameObject name is the recipe key; recipeIndex stays -1 if the lookup leaves it
         // unset, and it drives the sort order in CompareTo.
-        StrawberryDataLoader.Instance.GetRecipe(name, out recipe, out recipeIndex);
+        StrawberryDataLoader.Instance.GetRecipe(name, ref recipe, ref recipeIndex);
         alreadyShown = EncryptedPlayerPrefs.GetBool(name + "_shown");
         // A part type that appears twice keeps only the last child found, and every part is
         // expected to carry a UICakeColors or the default lookup throws.
@@ -285,7 +285,7 @@ public class UICake : MonoBehaviour, IComparable<UICake>, IComparable
         {
             foreach (UIDecorationPool pool in decInstances)
             {
-                pool.gameObject.GetComponent<UIButton>().State = UIButton.StateType.Disabled;
+                pool.gameObject.GetComponent<UIButton>().State = UIButton.StateType.DISABLED;
             }
         }
     }
@@ -296,7 +296,7 @@ public class UICake : MonoBehaviour, IComparable<UICake>, IComparable
         {
             foreach (UIDecorationPool pool in decInstances)
             {
-                pool.gameObject.GetComponent<UIButton>().State = UIButton.StateType.Normal;
+                pool.gameObject.GetComponent<UIButton>().State = UIButton.StateType.NORMAL;
             }
         }
     }

@@ -43,7 +43,7 @@ public class UICategoryButton : MonoBehaviour
     public void SetState(bool enabled, string nameText, string descrText)
     {
 		disabledButton.gameObject.SetActive(!enabled);
-		button.State = enabled ? UIButton.StateType.Normal : UIButton.StateType.Disabled;
+		button.State = enabled ? UIButton.StateType.NORMAL : UIButton.StateType.DISABLED;
 
 		if ( categoryName != null ) 
 		{

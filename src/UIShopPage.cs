@@ -1043,7 +1043,7 @@ public class UIShopPage : MonoBehaviour
             }
             
             this.btBuyItem.gameObject.SetActive(activeBuyItem);
-            this.btBuyItem.State = (activeDisabledItem) ? UIButton.StateType.DISABLED : UIButton.StateType.ACTIVE;
+            this.btBuyItem.State = (activeDisabledItem) ? UIButton.StateType.DISABLED : UIButton.StateType.NORMAL;
         }
         else
         {

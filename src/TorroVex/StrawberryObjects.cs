@@ -32,6 +32,22 @@ namespace TorroVex
 		
 		WateringCanTrail 		= 1 << 9,
 		
-		WateringCanPopObject	= 1 << 10
+		WateringCanPopObject	= 1 << 10,
+		
+		Butterflies				= 1 << 11,
+		
+		BigButterfly			= 1 << 12,
+		
+		BonusCoin				= 1 << 13,
+		
+		BonusDoubleFruits		= 1 << 14,
+		
+		BonusButterfly			= 1 << 15,
+		
+		BonusWateringCan		= 1 << 16,
+		
+		FxDoubleBonus			= 1 << 17,
+		
+		FxBonusTaken			= 1 << 18
 	}
 }

@@ -1,0 +1,149 @@
+// Stand-in for the platform service: in-app billing (store purchases, restore, product prices, test-build flag).
+using System;
+using System.Collections.Generic;
+
+public static class AndroidInAppPurchase
+{
+	public delegate void ProductEvent(string productName);
+	public delegate void FinishTransactionEvent(bool success);
+
+	// Plain delegates rather than events, so that a test can raise or clear them.
+	public static ProductEvent BeginProcessing;
+	public static ProductEvent ProvideContent;
+	public static ProductEvent RestoreContent;
+	public static FinishTransactionEvent FinishTransaction;
+
+	// For tests only: when true a purchase is paid; nothing else sets it.
+	public static bool TestPays = false;
+
+	// Product ids given to Init, with their consumable flag.
+	public static Dictionary<string, bool> products = new Dictionary<string, bool>();
+	// Product names asked for, in order.
+	public static List<string> purchases = new List<string>();
+	// Names of the non-consumable products the account owns.
+	public static List<string> ownedProductsNames = new List<string>();
+
+	public static void Init(Dictionary<string, bool> productIdsConsumable)
+	{
+		products = new Dictionary<string, bool>(productIdsConsumable);
+	}
+
+	public static void PurchaseProduct(string productName)
+	{
+		purchases.Add(productName);
+
+		if (BeginProcessing != null)
+		{
+			BeginProcessing(productName);
+		}
+
+		if (!TestPays)
+		{
+			if (FinishTransaction != null)
+			{
+				FinishTransaction(false);
+			}
+			return;
+		}
+
+		string id = InAppUtils.GetProductIdFromName != null ? InAppUtils.GetProductIdFromName(productName) : productName;
+		bool consumable = false;
+		products.TryGetValue(id, out consumable);
+		if (!consumable)
+		{
+			if (ownedProductsNames == null)
+			{
+				ownedProductsNames = new List<string>();
+			}
+			if (!ownedProductsNames.Contains(productName))
+			{
+				ownedProductsNames.Add(productName);
+			}
+		}
+
+		if (ProvideContent != null)
+		{
+			ProvideContent(productName);
+		}
+		if (FinishTransaction != null)
+		{
+			FinishTransaction(true);
+		}
+	}
+}
+
+public static class InAppPurchase
+{
+	public static int restoreCount = 0;
+
+	// Answers each owned product through RestoreContent.
+	public static void RestorePurchases()
+	{
+		restoreCount++;
+
+		if (AndroidInAppPurchase.ownedProductsNames == null)
+		{
+			return;
+		}
+
+		List<string> owned = new List<string>(AndroidInAppPurchase.ownedProductsNames);
+		foreach (string productName in owned)
+		{
+			if (AndroidInAppPurchase.RestoreContent != null)
+			{
+				AndroidInAppPurchase.RestoreContent(productName);
+			}
+		}
+	}
+}
+
+public static class InAppUtils
+{
+	public class Product
+	{
+		public string productId;
+		public string price;
+	}
+
+	public static Func<string, string> GetProductIdFromName;
+	public static Func<string, string> GetProductNameFromId;
+
+	public static Action<string> PurchaseProduct = AndroidInAppPurchase.PurchaseProduct;
+
+	// For tests only: the store's prices by product id. The store answers no price otherwise.
+	public static Dictionary<string, string> TestPrices = new Dictionary<string, string>();
+
+	// Null when the store does not know the product.
+	public static Product GetProductFromName(string productName)
+	{
+		string id = GetProductIdFromName != null ? GetProductIdFromName(productName) : productName;
+		string price;
+		if (!TestPrices.TryGetValue(id, out price))
+		{
+			return null;
+		}
+
+		Product product = new Product();
+		product.productId = id;
+		product.price = price;
+		return product;
+	}
+}
+
+public static class MCUtilsBindings
+{
+	// For tests only: when true the game runs as the limited test build.
+	public static bool TestMassiveBuild = false;
+
+	public static int corporateInfoCount = 0;
+
+	public static bool IsMassiveTestBuild()
+	{
+		return TestMassiveBuild;
+	}
+
+	public static void ShowCorporateInfo()
+	{
+		corporateInfoCount++;
+	}
+}

@@ -1,0 +1,35 @@
+// Stand-in for the platform service: the device utilities (focus, version, bundle id, locale).
+using System.Globalization;
+
+public static class AndroidUtils
+{
+	// What the activity reports; a test may take the focus away.
+	public static bool hasFocus = true;
+	public static string versionName = "1.0";
+
+	public static bool HasFocus()
+	{
+		return hasFocus;
+	}
+
+	public static string GetVersionName()
+	{
+		return versionName;
+	}
+}
+
+public static class iOSUtils
+{
+	// The application's package.
+	public static string bundleIdentifier = "com.example.game";
+
+	public static string GetBundleIdentifier()
+	{
+		return bundleIdentifier;
+	}
+
+	public static string GetLocaleLanguage()
+	{
+		return CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
+	}
+}

@@ -1,0 +1,154 @@
+// Stand-in for the Unity engine: the Android Java bridge, answering as a phone would for the calls the game makes (back key, device language, saving a photo to the gallery); any other call gives a default value.
+using System;
+using System.Globalization;
+using System.IO;
+
+namespace UnityEngine
+{
+	public class AndroidJavaObject : IDisposable
+	{
+		string m_ClassName;
+
+		public AndroidJavaObject(string className, params object[] args)
+		{
+			m_ClassName = className;
+		}
+
+		internal string ClassName
+		{
+			get { return m_ClassName; }
+		}
+
+		public void Dispose()
+		{
+		}
+
+		public IntPtr GetRawObject()
+		{
+			return IntPtr.Zero;
+		}
+
+		public IntPtr GetRawClass()
+		{
+			return IntPtr.Zero;
+		}
+
+		public void Call(string methodName, params object[] args)
+		{
+			Answer(m_ClassName, methodName, args, typeof(void));
+		}
+
+		public ReturnType Call<ReturnType>(string methodName, params object[] args)
+		{
+			return (ReturnType)Answer(m_ClassName, methodName, args, typeof(ReturnType));
+		}
+
+		public void CallStatic(string methodName, params object[] args)
+		{
+			Answer(m_ClassName, methodName, args, typeof(void));
+		}
+
+		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args)
+		{
+			return (ReturnType)Answer(m_ClassName, methodName, args, typeof(ReturnType));
+		}
+
+		public FieldType Get<FieldType>(string fieldName)
+		{
+			return (FieldType)Default(typeof(FieldType));
+		}
+
+		public void Set<FieldType>(string fieldName, FieldType val)
+		{
+		}
+
+		public FieldType GetStatic<FieldType>(string fieldName)
+		{
+			return (FieldType)Default(typeof(FieldType));
+		}
+
+		public void SetStatic<FieldType>(string fieldName, FieldType val)
+		{
+		}
+
+		// The game's own activity and photo helper; everything else answers with a default value.
+		static object Answer(string className, string methodName, object[] args, Type returnType)
+		{
+			if (className.EndsWith(".BerryRushActivity"))
+			{
+				if (methodName == "unityBackPressed")
+				{
+					// The game handles the back key itself.
+					return true;
+				}
+				if (methodName == "getLocaleLanguage")
+				{
+					return DeviceLanguage();
+				}
+			}
+			if (className.EndsWith(".CapturePhotoUtils") && methodName == "insertImage" && args != null && args.Length >= 1)
+			{
+				return InsertImage(args[0] as byte[], args.Length > 1 ? args[1] as string : null, args.Length > 2 ? args[2] as string : null);
+			}
+			return Default(returnType);
+		}
+
+		static object Default(Type type)
+		{
+			if (type == typeof(void))
+			{
+				return null;
+			}
+			if (type == typeof(AndroidJavaObject))
+			{
+				return new AndroidJavaObject("java.lang.Object");
+			}
+			if (type == typeof(AndroidJavaClass))
+			{
+				return new AndroidJavaClass("java.lang.Object");
+			}
+			return type.IsValueType ? Activator.CreateInstance(type) : null;
+		}
+
+		// java.util.Locale.getDefault().getLanguage(): the two-letter code of the machine's language.
+		static string DeviceLanguage()
+		{
+			CultureInfo c = CultureInfo.CurrentUICulture;
+			string code = c.TwoLetterISOLanguageName;
+			if (string.IsNullOrEmpty(code) || code == "iv")
+			{
+				return "en";
+			}
+			return code;
+		}
+
+		// Stores the PNG in the gallery folder <persistentDataPath>/Pictures/<title>/ and returns its path.
+		static string InsertImage(byte[] png, string title, string description)
+		{
+			if (png == null)
+			{
+				return null;
+			}
+			string album = string.IsNullOrEmpty(title) ? "Pictures" : title;
+			string dir = Path.Combine(Path.Combine(Application.persistentDataPath, "Pictures"), album);
+			Directory.CreateDirectory(dir);
+			string baseName = string.IsNullOrEmpty(description) ? album : description;
+			int n = 1;
+			string path = Path.Combine(dir, baseName + " " + n + ".png");
+			while (File.Exists(path))
+			{
+				n++;
+				path = Path.Combine(dir, baseName + " " + n + ".png");
+			}
+			File.WriteAllBytes(path, png);
+			return path;
+		}
+	}
+
+	public class AndroidJavaClass : AndroidJavaObject
+	{
+		public AndroidJavaClass(string className) : base(className)
+		{
+		}
+	}
+}

@@ -1,0 +1,76 @@
+// Stand-in for the Unity engine: LayerMask and the project's layer names (unknown names get the next free user layer).
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public struct LayerMask
+	{
+		static string[] s_Names = new string[32];
+		static int s_NextUserLayer = 8;
+
+		int m_Mask;
+
+		static LayerMask()
+		{
+			s_Names[0] = "Default";
+			s_Names[1] = "TransparentFX";
+			s_Names[2] = "Ignore Raycast";
+			s_Names[4] = "Water";
+			s_Names[5] = "UI";
+		}
+
+		public int value
+		{
+			get { return m_Mask; }
+			set { m_Mask = value; }
+		}
+
+		public static implicit operator int(LayerMask mask)
+		{
+			return mask.m_Mask;
+		}
+
+		public static implicit operator LayerMask(int intVal)
+		{
+			LayerMask mask;
+			mask.m_Mask = intVal;
+			return mask;
+		}
+
+		public static int NameToLayer(string layerName)
+		{
+			for (int i = 0; i < s_Names.Length; i++)
+			{
+				if (s_Names[i] == layerName)
+				{
+					return i;
+				}
+			}
+			if (string.IsNullOrEmpty(layerName) || s_NextUserLayer >= 32)
+			{
+				return -1;
+			}
+			s_Names[s_NextUserLayer] = layerName;
+			return s_NextUserLayer++;
+		}
+
+		public static string LayerToName(int layer)
+		{
+			return layer >= 0 && layer < 32 && s_Names[layer] != null ? s_Names[layer] : "";
+		}
+
+		public static int GetMask(params string[] layerNames)
+		{
+			int mask = 0;
+			for (int i = 0; i < layerNames.Length; i++)
+			{
+				int layer = NameToLayer(layerNames[i]);
+				if (layer >= 0)
+				{
+					mask |= 1 << layer;
+				}
+			}
+			return mask;
+		}
+	}
+}

@@ -1,0 +1,320 @@
+// Stand-in for the Unity engine: Vector3, as Unity defines it (left-handed, y up, z forward).
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+	public struct Vector3
+	{
+		public const float kEpsilon = 1E-05f;
+
+		public float x;
+		public float y;
+		public float z;
+
+		public Vector3(float x, float y, float z)
+		{
+			this.x = x;
+			this.y = y;
+			this.z = z;
+		}
+
+		public Vector3(float x, float y)
+		{
+			this.x = x;
+			this.y = y;
+			this.z = 0f;
+		}
+
+		public float this[int index]
+		{
+			get
+			{
+				switch (index)
+				{
+				case 0: return x;
+				case 1: return y;
+				case 2: return z;
+				default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+				}
+			}
+			set
+			{
+				switch (index)
+				{
+				case 0: x = value; break;
+				case 1: y = value; break;
+				case 2: z = value; break;
+				default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+				}
+			}
+		}
+
+		public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
+		public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
+		public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
+		public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
+		public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
+		public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
+		public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
+		public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
+
+		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
+		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
+		public Vector3 normalized { get { return Normalize(this); } }
+
+		public void Set(float newX, float newY, float newZ)
+		{
+			x = newX;
+			y = newY;
+			z = newZ;
+		}
+
+		public void Normalize()
+		{
+			this = Normalize(this);
+		}
+
+		public void Scale(Vector3 scale)
+		{
+			x *= scale.x;
+			y *= scale.y;
+			z *= scale.z;
+		}
+
+		public static Vector3 Normalize(Vector3 value)
+		{
+			float mag = value.magnitude;
+			if (mag > kEpsilon)
+				return value / mag;
+			return zero;
+		}
+
+		public static Vector3 Scale(Vector3 a, Vector3 b)
+		{
+			return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
+		}
+
+		public static float Dot(Vector3 lhs, Vector3 rhs)
+		{
+			return lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z;
+		}
+
+		public static Vector3 Cross(Vector3 lhs, Vector3 rhs)
+		{
+			return new Vector3(lhs.y * rhs.z - lhs.z * rhs.y, lhs.z * rhs.x - lhs.x * rhs.z, lhs.x * rhs.y - lhs.y * rhs.x);
+		}
+
+		public static float Magnitude(Vector3 a)
+		{
+			return a.magnitude;
+		}
+
+		public static float SqrMagnitude(Vector3 a)
+		{
+			return a.sqrMagnitude;
+		}
+
+		public static float Distance(Vector3 a, Vector3 b)
+		{
+			return (a - b).magnitude;
+		}
+
+		public static float Angle(Vector3 from, Vector3 to)
+		{
+			float d = Mathf.Clamp(Dot(from.normalized, to.normalized), -1f, 1f);
+			return (float)Math.Acos(d) * Mathf.Rad2Deg;
+		}
+
+		public static Vector3 Lerp(Vector3 from, Vector3 to, float t)
+		{
+			t = Mathf.Clamp01(t);
+			return new Vector3(from.x + (to.x - from.x) * t, from.y + (to.y - from.y) * t, from.z + (to.z - from.z) * t);
+		}
+
+		public static Vector3 Slerp(Vector3 from, Vector3 to, float t)
+		{
+			t = Mathf.Clamp01(t);
+			float lenFrom = from.magnitude;
+			float lenTo = to.magnitude;
+			if (lenFrom < kEpsilon || lenTo < kEpsilon)
+				return Lerp(from, to, t);
+			float angle = Angle(from, to);
+			float len = lenFrom + (lenTo - lenFrom) * t;
+			return RotateDirection(from / lenFrom, to / lenTo, angle * t * Mathf.Deg2Rad) * len;
+		}
+
+		public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
+		{
+			Vector3 d = target - current;
+			float mag = d.magnitude;
+			if (mag <= maxDistanceDelta || mag == 0f)
+				return target;
+			return current + d / mag * maxDistanceDelta;
+		}
+
+		public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
+		{
+			float lenCur = current.magnitude;
+			float lenTgt = target.magnitude;
+			if (lenCur < kEpsilon || lenTgt < kEpsilon)
+				return MoveTowards(current, target, maxMagnitudeDelta);
+			Vector3 dirCur = current / lenCur;
+			Vector3 dirTgt = target / lenTgt;
+			float angle = (float)Math.Acos(Mathf.Clamp(Dot(dirCur, dirTgt), -1f, 1f));
+			float step = Math.Min(maxRadiansDelta, angle);
+			float len = Mathf.MoveTowards(lenCur, lenTgt, maxMagnitudeDelta);
+			return RotateDirection(dirCur, dirTgt, step) * len;
+		}
+
+		// Turns the unit vector 'from' towards the unit vector 'to' by 'radians'.
+		static Vector3 RotateDirection(Vector3 from, Vector3 to, float radians)
+		{
+			Vector3 axis = Cross(from, to);
+			if (axis.sqrMagnitude < 1E-10f)
+			{
+				if (Dot(from, to) > 0f)
+					return from;
+				axis = Cross(from, Math.Abs(from.x) < 0.9f ? right : up);
+			}
+			return Quaternion.AngleAxis(radians * Mathf.Rad2Deg, axis.normalized) * from;
+		}
+
+		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
+		{
+			return SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
+		}
+
+		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed)
+		{
+			return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
+		}
+
+		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
+		{
+			smoothTime = Math.Max(0.0001f, smoothTime);
+			float omega = 2f / smoothTime;
+			float k = omega * deltaTime;
+			float exp = 1f / (1f + k + 0.48f * k * k + 0.235f * k * k * k);
+			Vector3 change = ClampMagnitude(current - target, maxSpeed * smoothTime);
+			Vector3 originalTo = target;
+			target = current - change;
+			Vector3 temp = (currentVelocity + omega * change) * deltaTime;
+			currentVelocity = (currentVelocity - omega * temp) * exp;
+			Vector3 output = target + (change + temp) * exp;
+			if (Dot(originalTo - current, output - originalTo) > 0f)
+			{
+				output = originalTo;
+				currentVelocity = zero;
+			}
+			return output;
+		}
+
+		public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
+		{
+			if (vector.sqrMagnitude > maxLength * maxLength)
+				return vector.normalized * maxLength;
+			return vector;
+		}
+
+		public static Vector3 Project(Vector3 vector, Vector3 onNormal)
+		{
+			float sqr = Dot(onNormal, onNormal);
+			if (sqr < Mathf.Epsilon)
+				return zero;
+			return onNormal * Dot(vector, onNormal) / sqr;
+		}
+
+		public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
+		{
+			return vector - Project(vector, planeNormal);
+		}
+
+		public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
+		{
+			return -2f * Dot(inNormal, inDirection) * inNormal + inDirection;
+		}
+
+		public static Vector3 Min(Vector3 a, Vector3 b)
+		{
+			return new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
+		}
+
+		public static Vector3 Max(Vector3 a, Vector3 b)
+		{
+			return new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
+		}
+
+		public static Vector3 operator +(Vector3 a, Vector3 b)
+		{
+			return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
+		}
+
+		public static Vector3 operator -(Vector3 a, Vector3 b)
+		{
+			return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
+		}
+
+		public static Vector3 operator -(Vector3 a)
+		{
+			return new Vector3(-a.x, -a.y, -a.z);
+		}
+
+		public static Vector3 operator *(Vector3 a, float d)
+		{
+			return new Vector3(a.x * d, a.y * d, a.z * d);
+		}
+
+		public static Vector3 operator *(float d, Vector3 a)
+		{
+			return new Vector3(a.x * d, a.y * d, a.z * d);
+		}
+
+		public static Vector3 operator /(Vector3 a, float d)
+		{
+			return new Vector3(a.x / d, a.y / d, a.z / d);
+		}
+
+		public static bool operator ==(Vector3 lhs, Vector3 rhs)
+		{
+			return SqrMagnitude(lhs - rhs) < 9.99999944E-11f;
+		}
+
+		public static bool operator !=(Vector3 lhs, Vector3 rhs)
+		{
+			return !(lhs == rhs);
+		}
+
+		public override bool Equals(object other)
+		{
+			if (!(other is Vector3))
+				return false;
+			Vector3 v = (Vector3)other;
+			return x.Equals(v.x) && y.Equals(v.y) && z.Equals(v.z);
+		}
+
+		public override int GetHashCode()
+		{
+			return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
+		}
+
+		public override string ToString()
+		{
+			return ToString("F1");
+		}
+
+		// Formats as Unity's runtime did: invariant culture, and no "-0.0" for a value that rounds to zero.
+		internal static string Format(float value, string format)
+		{
+			string s = value.ToString(format, CultureInfo.InvariantCulture);
+			if (s.StartsWith("-") && s.Trim('-', '0', '.') == "")
+				s = s.Substring(1);
+			return s;
+		}
+
+		public string ToString(string format)
+		{
+			return "(" + Vector3.Format(x, format) + ", " + Vector3.Format(y, format) + ", " + Vector3.Format(z, format) + ")";
+		}
+	}
+}
