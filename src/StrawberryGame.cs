@@ -151,11 +151,13 @@ public class StrawberryGame : Manager<StrawberryGame>
 
 	protected void SendOnStartGame()
 	{
+		MonoBehaviour[] managers = { StrawberryShopItemsManager.Instance, StrawberryBoostsManager.Instance, StrawberryRecipesManager.Instance, BonusesManager.Instance };
 		List<GameObject> targets = new List<GameObject>();
-		if (StrawberryShopItemsManager.Instance != null)
-			targets.Add(StrawberryShopItemsManager.Instance.gameObject);
-		if (StrawberryBoostsManager.Instance != null && !targets.Contains(StrawberryBoostsManager.Instance.gameObject))
-			targets.Add(StrawberryBoostsManager.Instance.gameObject);
+		foreach (MonoBehaviour manager in managers)
+		{
+			if (manager != null && !targets.Contains(manager.gameObject))
+				targets.Add(manager.gameObject);
+		}
 
 		foreach (GameObject target in targets)
 			target.SendMessage("OnStartGame", SendMessageOptions.DontRequireReceiver);
