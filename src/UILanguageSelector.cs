@@ -46,6 +46,11 @@ public class UILanguageSelector : MonoBehaviour
 	private string embeddedLanguage;
 	private string defaultLanguage;
 
+	private void Start()
+	{
+		Initialize();
+	}
+
 	private string GetEmbeddedLanguage()
 	{
 		return "en";

@@ -564,9 +564,39 @@ namespace UnityEngine
 					p.boundsA = boxes[i];
 					p.boundsB = boxes[j];
 					current[Key(p.a, p.b)] = p;
+					if (!trigger)
+					{
+						RestOn(rbs[i], boxes[i], list[j], rbs[j]);
+						RestOn(rbs[j], boxes[j], list[i], rbs[i]);
+					}
 				}
 			}
 			s_Pairs3D = Diff(s_Pairs3D, current, false);
+		}
+
+		// The only contact response: a moving body that sinks into a collider without a Rigidbody from
+		// above is put back on its top and stops falling, so that it rests on the ground.
+		static void RestOn(Rigidbody rb, Bounds box, Collider other, Rigidbody otherRb)
+		{
+			if (!Moves(rb) || otherRb != null)
+			{
+				return;
+			}
+			int axis;
+			float depth;
+			float sign;
+			Physics.LeastOverlap(box, other.bounds, out axis, out depth, out sign);
+			if (axis != 1 || sign < 0f || depth <= 0f)
+			{
+				return;
+			}
+			rb.transform.position = rb.transform.position + Vector3.up * depth;
+			Vector3 v = rb.velocity;
+			if (v.y < 0f)
+			{
+				v.y = 0f;
+				rb.velocity = v;
+			}
 		}
 
 		internal static void Step2D()
