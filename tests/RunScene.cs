@@ -1,5 +1,6 @@
 // The run's scene for the tests: the game, the track with its blocks and pools, the player's object, the puppy, the camera and the UI a run touches.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using TorroVex;
 using TorroVex.Shop;
@@ -49,7 +50,6 @@ public static class RunScene
 	public static GameObject Build(bool ingameTutorial)
 	{
 		EncryptedPlayerPrefs.SetInt("ingameTutorialActive", ingameTutorial ? 0 : 1);
-		EncryptedPlayerPrefs.SetInt("cooklabTutorialActive", 1);
 		GameObject managers = TestScene.Managers();
 
 		GroundLayer = LayerMask.NameToLayer("Ground");
@@ -85,7 +85,7 @@ public static class RunScene
 	/// </summary>
 	public static void Layout(params string[] confNames)
 	{
-		System.Collections.Generic.List<NeverendingBlockConf> kept = new System.Collections.Generic.List<NeverendingBlockConf>();
+		List<NeverendingBlockConf> kept = new List<NeverendingBlockConf>();
 		foreach (NeverendingBlockConf conf in Block.data.configurations)
 		{
 			if (Array.IndexOf(confNames, conf.name) > -1)
@@ -356,8 +356,10 @@ public static class RunScene
 		capsule.radius = 0.3f;
 		capsule.center = new Vector3(0, 0.8f, 0);
 		Character.groundMask = 1 << GroundLayer;
-		Character.forces = new Vector2(60.0f, 10.0f);
-		Character.maxAccelerations = new Vector2(400.0f, 40.0f);
+		Character.forces = new Vector2(200.0f, 10.0f);
+		Character.maxAccelerations = new Vector2(600.0f, 40.0f);
+		Character.lateralBounce = 20.0f;
+		Character.lateralRebound = 20.0f;
 		Character.extraGravity = -20.0f;
 		Player.obstaclesMask = 1 << ObstacleLayer;
 		Player.shadow = Child(go.transform, "Shadow").transform;

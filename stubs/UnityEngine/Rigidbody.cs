@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: rigid bodies that integrate forces, velocity and gravity each fixed step (no contact response).
+// Stand-in for the Unity engine: rigid bodies that integrate forces, velocity and gravity each fixed step (their only contact response, resting on a collider below, is in Physics.cs).
 using System;
 
 namespace UnityEngine
