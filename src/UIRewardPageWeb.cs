@@ -197,7 +197,7 @@ public class UIRewardPageWeb : MonoBehaviour
 		tfTotalPlayerCoins.text = StrawberryPersistentData.Instance.GetTotalCoins().ToString();
 		
 		Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().StopReward();
-		submitButton.State = UIButton.StateType.DISABLED;
+		submitButton.State = UIButton.StateType.NORMAL;
 	}
 	
 	private void StopAllCountingAnim()
@@ -462,7 +462,7 @@ public class UIRewardPageWeb : MonoBehaviour
 		localTotalPlayerCoins = StrawberryPersistentData.Instance.GetTotalCoins();
 		
 		submitButton.gameObject.SetActive(true);
-		submitButton.State = UIButton.StateType.NORMAL;
+		submitButton.State = UIButton.StateType.DISABLED;
 		
 		tfTotalScoreLabel.text = StrawberryDataLoader.Instance.GetLocaleString("web_totalscore");
 		
@@ -828,7 +828,7 @@ public class UIRewardPageWeb : MonoBehaviour
 					rewardCompleted = true;
 					tfCurrentFruits.text = (localCurrentFruits - localFruitsDelta).ToString();
 					tfCurrentFruits.gameObject.SetActive(false);
-					submitButton.State = UIButton.StateType.DISABLED;
+					submitButton.State = UIButton.StateType.NORMAL;
 					
 					tfCurrentFruits.color = finishCountColor;
 					tfCurrentFruits.ApplyParameters();
