@@ -495,7 +495,7 @@ public class StrawberryTutorialManager : Manager<StrawberryTutorialManager> {
 
     private void Update()
     {
-        if(!cooklabTutorialActive && !ingameTutorialActive){
+        if(!cooklabTutorialActive && !ingameTutorialActive && endTutorialTimer < 0){
             return;
         }
         var now = UIManager.Instance.UITimeSource.TotalTime;

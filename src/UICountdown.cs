@@ -32,9 +32,13 @@ public class UICountdown : MonoBehaviour
 
 	private void Update()
 	{
+		// A pause asked for meanwhile holds the count, which starts over once the popup is gone.
+		if (UIManager.Instance.IsPopupInStack("PausePopup"))
+			startTime = UIManager.Instance.UITimeSource.TotalTime;
 		float remaining = duration - (UIManager.Instance.UITimeSource.TotalTime - startTime);
 		if (remaining > 0.0f)
 		{
+			TimeManager.Instance.MasterSource.Pause();
 			tfCountdown.text = Mathf.CeilToInt(remaining).ToString(CultureInfo.InvariantCulture);
 			return;
 		}
