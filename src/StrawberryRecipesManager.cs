@@ -7,7 +7,7 @@ using TorroVex.Shop;
 /// <summary>
 /// Cakes are instances of the prefabs in cakes, named after the recipe id (UICake looks its
 /// recipe up by GameObject name in Awake). The post-run offer is prepared on OnStartGame, which
-/// StrawberryGame sends to the shop manager's object, so this manager sits on that object.
+/// StrawberryGame sends as a run begins.
 /// </summary>
 [AddComponentMenu("TorroVex/Managers/StrawberryRecipesManager")]
 public class StrawberryRecipesManager : Manager<StrawberryRecipesManager>

@@ -42,7 +42,7 @@ public class UICookBook : MonoBehaviour
 
 	/// <summary>
 	/// The fruits are taken from the wallet as the lab opens. Short of fruits, the fruit shop is
-	/// offered on the first missing one; the tutorial's cake opens anyway.
+	/// offered on the first missing one.
 	/// </summary>
 	void Signal_OnRecipeRelease(UIButton button)
 	{
@@ -51,9 +51,7 @@ public class UICookBook : MonoBehaviour
 			return;
 
 		UICake cake = recipe.cake;
-		StrawberryTutorialManager tutorial = Manager<StrawberryTutorialManager>.Get();
-		bool inTutorial = tutorial.cooklabTutorialActive;
-		if (!inTutorial && !StrawberryRecipesManager.IsRecipeDoable(cake.GetIngredients()))
+		if (!StrawberryRecipesManager.IsRecipeDoable(cake.GetIngredients()))
 		{
 			UIShopPage[] shopPages = UIManager.Instance.GetComponentsInChildren<UIShopPage>(true);
 			if (shopPages.Length > 0)
@@ -62,7 +60,8 @@ public class UICookBook : MonoBehaviour
 			return;
 		}
 
-		if (inTutorial)
+		StrawberryTutorialManager tutorial = Manager<StrawberryTutorialManager>.Get();
+		if (tutorial.cooklabTutorialActive)
 			tutorial.ActionDone();
 		Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().PlayClick();
 		StrawberryRecipesManager recipesManager = Manager<StrawberryRecipesManager>.Get();

@@ -12,7 +12,6 @@ public class UIDecoration : MonoBehaviour, IPoolObject<UIDecoration>
 
 	protected Pool<UIDecoration> pool;
 	protected bool isUsed;
-	protected uint instanceID;
 	protected UIDecorationPool decorationPool;
 
 	public Pool<UIDecoration> Pool
@@ -25,12 +24,6 @@ public class UIDecoration : MonoBehaviour, IPoolObject<UIDecoration>
 	{
 		get { return isUsed; }
 		set { isUsed = value; }
-	}
-
-	public uint InstanceID
-	{
-		get { return instanceID; }
-		set { instanceID = value; }
 	}
 
 	public UIDecorationPool GetDecorationPool()

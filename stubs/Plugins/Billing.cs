@@ -46,15 +46,10 @@ public static class AndroidInAppPurchase
 			return;
 		}
 
-		string id = InAppUtils.GetProductIdFromName != null ? InAppUtils.GetProductIdFromName(productName) : productName;
 		bool consumable = false;
-		products.TryGetValue(id, out consumable);
+		products.TryGetValue(InAppUtils.GetProductId(productName), out consumable);
 		if (!consumable)
 		{
-			if (ownedProductsNames == null)
-			{
-				ownedProductsNames = new List<string>();
-			}
 			if (!ownedProductsNames.Contains(productName))
 			{
 				ownedProductsNames.Add(productName);
@@ -81,11 +76,6 @@ public static class InAppPurchase
 	{
 		restoreCount++;
 
-		if (AndroidInAppPurchase.ownedProductsNames == null)
-		{
-			return;
-		}
-
 		List<string> owned = new List<string>(AndroidInAppPurchase.ownedProductsNames);
 		foreach (string productName in owned)
 		{
@@ -101,7 +91,6 @@ public static class InAppUtils
 {
 	public class Product
 	{
-		public string productId;
 		public string price;
 	}
 
@@ -113,18 +102,21 @@ public static class InAppUtils
 	// For tests only: the store's prices by product id. The store answers no price otherwise.
 	public static Dictionary<string, string> TestPrices = new Dictionary<string, string>();
 
+	internal static string GetProductId(string productName)
+	{
+		return GetProductIdFromName != null ? GetProductIdFromName(productName) : productName;
+	}
+
 	// Null when the store does not know the product.
 	public static Product GetProductFromName(string productName)
 	{
-		string id = GetProductIdFromName != null ? GetProductIdFromName(productName) : productName;
 		string price;
-		if (!TestPrices.TryGetValue(id, out price))
+		if (!TestPrices.TryGetValue(GetProductId(productName), out price))
 		{
 			return null;
 		}
 
 		Product product = new Product();
-		product.productId = id;
 		product.price = price;
 		return product;
 	}
@@ -132,18 +124,13 @@ public static class InAppUtils
 
 public static class MCUtilsBindings
 {
-	// For tests only: when true the game runs as the limited test build.
-	public static bool TestMassiveBuild = false;
-
-	public static int corporateInfoCount = 0;
-
+	// The game never runs as the limited test build here.
 	public static bool IsMassiveTestBuild()
 	{
-		return TestMassiveBuild;
+		return false;
 	}
 
 	public static void ShowCorporateInfo()
 	{
-		corporateInfoCount++;
 	}
 }

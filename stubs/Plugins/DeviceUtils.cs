@@ -5,7 +5,6 @@ public static class AndroidUtils
 {
 	// What the activity reports; a test may take the focus away.
 	public static bool hasFocus = true;
-	public static string versionName = "1.0";
 
 	public static bool HasFocus()
 	{
@@ -14,18 +13,16 @@ public static class AndroidUtils
 
 	public static string GetVersionName()
 	{
-		return versionName;
+		return "1.0";
 	}
 }
 
 public static class iOSUtils
 {
 	// The application's package.
-	public static string bundleIdentifier = "com.example.game";
-
 	public static string GetBundleIdentifier()
 	{
-		return bundleIdentifier;
+		return "com.example.game";
 	}
 
 	public static string GetLocaleLanguage()

@@ -6,7 +6,6 @@ public static class AlertViewBindings
 {
 	public class Alert
 	{
-		public string title;
 		public string message;
 		public string cancelButton;
 		public string[] otherButtons;
@@ -18,7 +17,6 @@ public static class AlertViewBindings
 	public static void AlertBox(string title, string message, string cancelButton, string[] otherButtons, bool textInput)
 	{
 		Alert alert = new Alert();
-		alert.title = title;
 		alert.message = message;
 		alert.cancelButton = cancelButton;
 		alert.otherButtons = otherButtons;

@@ -28,7 +28,6 @@ public static class PlayGameServices
 {
 	public static bool initialized = false;
 	public static int authenticateCount = 0;
-	public static int showAchievementsCount = 0;
 	// Steps received per achievement id.
 	public static Dictionary<string, int> achievementSteps = new Dictionary<string, int>();
 
@@ -44,7 +43,6 @@ public static class PlayGameServices
 
 	public static void showAchievements()
 	{
-		showAchievementsCount++;
 	}
 
 	public static void incrementAchievement(string achievementId, int numSteps)

@@ -3,8 +3,6 @@ public class PushNotificationsManager
 {
 	private static PushNotificationsManager instance = new PushNotificationsManager();
 
-	public int initCount = 0;
-
 	public static PushNotificationsManager Instance
 	{
 		get { return instance; }
@@ -12,6 +10,5 @@ public class PushNotificationsManager
 
 	public void Init()
 	{
-		initCount++;
 	}
 }

@@ -3,8 +3,6 @@ public class RateItManager
 {
 	private static RateItManager instance = new RateItManager();
 
-	public int runsFinished = 0;
-
 	public static RateItManager Instance
 	{
 		get { return instance; }
@@ -12,6 +10,5 @@ public class RateItManager
 
 	public void OnRunFinished()
 	{
-		runsFinished++;
 	}
 }

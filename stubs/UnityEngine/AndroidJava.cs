@@ -5,70 +5,22 @@ using System.IO;
 
 namespace UnityEngine
 {
-	public class AndroidJavaObject : IDisposable
+	public class AndroidJavaClass : IDisposable
 	{
 		string m_ClassName;
 
-		public AndroidJavaObject(string className, params object[] args)
+		public AndroidJavaClass(string className)
 		{
 			m_ClassName = className;
-		}
-
-		internal string ClassName
-		{
-			get { return m_ClassName; }
 		}
 
 		public void Dispose()
 		{
 		}
 
-		public IntPtr GetRawObject()
-		{
-			return IntPtr.Zero;
-		}
-
-		public IntPtr GetRawClass()
-		{
-			return IntPtr.Zero;
-		}
-
-		public void Call(string methodName, params object[] args)
-		{
-			Answer(m_ClassName, methodName, args, typeof(void));
-		}
-
-		public ReturnType Call<ReturnType>(string methodName, params object[] args)
-		{
-			return (ReturnType)Answer(m_ClassName, methodName, args, typeof(ReturnType));
-		}
-
-		public void CallStatic(string methodName, params object[] args)
-		{
-			Answer(m_ClassName, methodName, args, typeof(void));
-		}
-
 		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args)
 		{
 			return (ReturnType)Answer(m_ClassName, methodName, args, typeof(ReturnType));
-		}
-
-		public FieldType Get<FieldType>(string fieldName)
-		{
-			return (FieldType)Default(typeof(FieldType));
-		}
-
-		public void Set<FieldType>(string fieldName, FieldType val)
-		{
-		}
-
-		public FieldType GetStatic<FieldType>(string fieldName)
-		{
-			return (FieldType)Default(typeof(FieldType));
-		}
-
-		public void SetStatic<FieldType>(string fieldName, FieldType val)
-		{
 		}
 
 		// The game's own activity and photo helper; everything else answers with a default value.
@@ -86,27 +38,15 @@ namespace UnityEngine
 					return DeviceLanguage();
 				}
 			}
-			if (className.EndsWith(".CapturePhotoUtils") && methodName == "insertImage" && args != null && args.Length >= 1)
+			if (className.EndsWith(".CapturePhotoUtils") && methodName == "insertImage")
 			{
-				return InsertImage(args[0] as byte[], args.Length > 1 ? args[1] as string : null, args.Length > 2 ? args[2] as string : null);
+				return InsertImage(args[0] as byte[], args[1] as string, args[2] as string);
 			}
 			return Default(returnType);
 		}
 
 		static object Default(Type type)
 		{
-			if (type == typeof(void))
-			{
-				return null;
-			}
-			if (type == typeof(AndroidJavaObject))
-			{
-				return new AndroidJavaObject("java.lang.Object");
-			}
-			if (type == typeof(AndroidJavaClass))
-			{
-				return new AndroidJavaClass("java.lang.Object");
-			}
 			return type.IsValueType ? Activator.CreateInstance(type) : null;
 		}
 
@@ -142,13 +82,6 @@ namespace UnityEngine
 			}
 			File.WriteAllBytes(path, png);
 			return path;
-		}
-	}
-
-	public class AndroidJavaClass : AndroidJavaObject
-	{
-		public AndroidJavaClass(string className) : base(className)
-		{
 		}
 	}
 }

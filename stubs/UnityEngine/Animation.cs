@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: the legacy Animation component with its clips and states; states advance in time, fire their clips' events and end, but pose nothing.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -8,69 +7,28 @@ namespace UnityEngine
 	public enum WrapMode
 	{
 		Default = 0,
-		Once = 1,
-		Clamp = 1,
-		Loop = 2,
-		PingPong = 4,
 		ClampForever = 8
 	}
 
 	public enum PlayMode
 	{
-		StopSameLayer = 0,
 		StopAll = 4
 	}
 
-	public enum AnimationBlendMode
-	{
-		Blend = 0,
-		Additive = 1
-	}
-
+	// Calls the method functionName, without an argument, when the clip passes time.
 	public sealed class AnimationEvent
 	{
 		public float time;
 		public string functionName;
-		public string stringParameter;
-		public float floatParameter;
-		public int intParameter;
-		public Object objectReferenceParameter;
-		public SendMessageOptions messageOptions = SendMessageOptions.RequireReceiver;
 
 		public AnimationEvent()
 		{
-		}
-
-		// What the receiving method is called with: the parameter that was set, if any.
-		internal object Argument
-		{
-			get
-			{
-				if (!string.IsNullOrEmpty(stringParameter))
-				{
-					return stringParameter;
-				}
-				if (objectReferenceParameter != null)
-				{
-					return objectReferenceParameter;
-				}
-				if (intParameter != 0)
-				{
-					return intParameter;
-				}
-				if (floatParameter != 0f)
-				{
-					return floatParameter;
-				}
-				return null;
-			}
 		}
 	}
 
 	public class AnimationClip : Object
 	{
 		float m_Length = 1f;
-		float m_FrameRate = 60f;
 		WrapMode m_WrapMode = WrapMode.Default;
 		List<AnimationEvent> m_Events = new List<AnimationEvent>();
 
@@ -85,27 +43,20 @@ namespace UnityEngine
 			set { m_Length = value; }
 		}
 
-		public float frameRate
-		{
-			get { return m_FrameRate; }
-			set { m_FrameRate = value; }
-		}
-
 		public WrapMode wrapMode
 		{
 			get { return m_WrapMode; }
 			set { m_WrapMode = value; }
 		}
 
-		public AnimationEvent[] events
-		{
-			get { return m_Events.ToArray(); }
-			set { m_Events = new List<AnimationEvent>(value); }
-		}
-
 		public void AddEvent(AnimationEvent evt)
 		{
 			m_Events.Add(evt);
+		}
+
+		public AnimationEvent[] events
+		{
+			get { return m_Events.ToArray(); }
 		}
 	}
 
@@ -118,27 +69,6 @@ namespace UnityEngine
 		internal bool m_Enabled;
 		internal float m_Time;
 		internal float m_Speed = 1f;
-		internal float m_Weight;
-		internal WrapMode m_WrapMode = WrapMode.Default;
-		internal int m_Layer;
-		internal AnimationBlendMode m_BlendMode = AnimationBlendMode.Blend;
-
-		public string name
-		{
-			get { return m_Name; }
-			set { m_Name = value; }
-		}
-
-		public AnimationClip clip
-		{
-			get { return m_Clip; }
-		}
-
-		public bool enabled
-		{
-			get { return m_Enabled; }
-			set { m_Enabled = value; }
-		}
 
 		public float time
 		{
@@ -150,30 +80,6 @@ namespace UnityEngine
 		{
 			get { return m_Speed; }
 			set { m_Speed = value; }
-		}
-
-		public float weight
-		{
-			get { return m_Weight; }
-			set { m_Weight = value; }
-		}
-
-		public WrapMode wrapMode
-		{
-			get { return m_WrapMode; }
-			set { m_WrapMode = value; }
-		}
-
-		public int layer
-		{
-			get { return m_Layer; }
-			set { m_Layer = value; }
-		}
-
-		public AnimationBlendMode blendMode
-		{
-			get { return m_BlendMode; }
-			set { m_BlendMode = value; }
 		}
 
 		public float length
@@ -190,48 +96,18 @@ namespace UnityEngine
 			}
 			set { m_Time = value * length; }
 		}
-
-		public float normalizedSpeed
-		{
-			get
-			{
-				float l = length;
-				return l > 0f ? m_Speed / l : 0f;
-			}
-			set { m_Speed = value * length; }
-		}
 	}
 
-	public class Animation : Behaviour, IEnumerable
+	// All its states are on one layer.
+	public class Animation : Behaviour
 	{
 		AnimationClip m_Clip;
-		bool m_PlayAutomatically = true;
-		WrapMode m_WrapMode = WrapMode.Default;
-		bool m_AnimatePhysics;
 		List<AnimationState> m_States = new List<AnimationState>();
 
 		public AnimationClip clip
 		{
 			get { return m_Clip; }
 			set { m_Clip = value; }
-		}
-
-		public bool playAutomatically
-		{
-			get { return m_PlayAutomatically; }
-			set { m_PlayAutomatically = value; }
-		}
-
-		public WrapMode wrapMode
-		{
-			get { return m_WrapMode; }
-			set { m_WrapMode = value; }
-		}
-
-		public bool animatePhysics
-		{
-			get { return m_AnimatePhysics; }
-			set { m_AnimatePhysics = value; }
 		}
 
 		// Unlike Unity, which returns null for an unknown name, the state is made on demand
@@ -291,46 +167,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void RemoveClip(string clipName)
-		{
-			AnimationState s = FindState(clipName);
-			if (s != null)
-			{
-				m_States.Remove(s);
-			}
-		}
-
-		public void RemoveClip(AnimationClip clip)
-		{
-			for (int i = m_States.Count - 1; i >= 0; i--)
-			{
-				if (m_States[i].m_Clip == clip)
-				{
-					m_States.RemoveAt(i);
-				}
-			}
-		}
-
-		public AnimationClip GetClip(string name)
-		{
-			AnimationState s = FindState(name);
-			if (s != null)
-			{
-				return s.m_Clip;
-			}
-			return m_Clip != null && m_Clip.name == name ? m_Clip : null;
-		}
-
-		public int GetClipCount()
-		{
-			return m_States.Count;
-		}
-
-		public IEnumerator GetEnumerator()
-		{
-			return m_States.ToArray().GetEnumerator();
-		}
-
 		public bool isPlaying
 		{
 			get
@@ -346,88 +182,39 @@ namespace UnityEngine
 			}
 		}
 
-		public bool IsPlaying(string name)
-		{
-			AnimationState s = FindState(name);
-			return s != null && s.m_Enabled;
-		}
-
 		public bool Play()
 		{
 			if (m_Clip == null)
 			{
 				return false;
 			}
-			return Play(m_Clip.name, PlayMode.StopSameLayer);
+			return Play(m_Clip.name);
 		}
 
-		public bool Play(PlayMode mode)
-		{
-			if (m_Clip == null)
-			{
-				return false;
-			}
-			return Play(m_Clip.name, mode);
-		}
-
+		// Stops the other states (they are all on one layer, so for either PlayMode).
 		public bool Play(string animation)
-		{
-			return Play(animation, PlayMode.StopSameLayer);
-		}
-
-		public bool Play(string animation, PlayMode mode)
 		{
 			AnimationState s = GetState(animation);
 			for (int i = 0; i < m_States.Count; i++)
 			{
-				AnimationState o = m_States[i];
-				if (o != s && (mode == PlayMode.StopAll || o.m_Layer == s.m_Layer))
+				if (m_States[i] != s)
 				{
-					StopState(o);
+					StopState(m_States[i]);
 				}
 			}
 			s.m_Enabled = true;
-			s.m_Weight = 1f;
 			return true;
 		}
 
-		public void CrossFade(string animation)
+		public bool Play(string animation, PlayMode mode)
 		{
-			Play(animation, PlayMode.StopSameLayer);
-		}
-
-		public void CrossFade(string animation, float fadeLength)
-		{
-			Play(animation, PlayMode.StopSameLayer);
-		}
-
-		public void CrossFade(string animation, float fadeLength, PlayMode mode)
-		{
-			Play(animation, mode);
-		}
-
-		public void Blend(string animation)
-		{
-			Blend(animation, 1f, 0.3f);
-		}
-
-		public void Blend(string animation, float targetWeight)
-		{
-			Blend(animation, targetWeight, 0.3f);
-		}
-
-		public void Blend(string animation, float targetWeight, float fadeLength)
-		{
-			AnimationState s = GetState(animation);
-			s.m_Enabled = true;
-			s.m_Weight = targetWeight;
+			return Play(animation);
 		}
 
 		static void StopState(AnimationState s)
 		{
 			s.m_Enabled = false;
 			s.m_Time = 0f;
-			s.m_Weight = 0f;
 		}
 
 		public void Stop()
@@ -435,15 +222,6 @@ namespace UnityEngine
 			for (int i = 0; i < m_States.Count; i++)
 			{
 				StopState(m_States[i]);
-			}
-		}
-
-		public void Stop(string name)
-		{
-			AnimationState s = FindState(name);
-			if (s != null)
-			{
-				StopState(s);
 			}
 		}
 
@@ -455,15 +233,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void Rewind(string name)
-		{
-			AnimationState s = FindState(name);
-			if (s != null)
-			{
-				s.m_Time = 0f;
-			}
-		}
-
 		// Would pose the object at the states' current times; there is no pose here.
 		public void Sample()
 		{
@@ -471,44 +240,16 @@ namespace UnityEngine
 
 		void OnEnable()
 		{
-			if (m_PlayAutomatically && m_Clip != null)
+			if (m_Clip != null)
 			{
 				Play();
 			}
 		}
 
+		// Moves the playing states on; a state whose clip does not clamp forever stops and rewinds at its end.
 		void Update()
 		{
-			if (!m_AnimatePhysics)
-			{
-				Advance(Time.deltaTime);
-			}
-		}
-
-		void FixedUpdate()
-		{
-			if (m_AnimatePhysics)
-			{
-				Advance(Time.deltaTime);
-			}
-		}
-
-		WrapMode WrapOf(AnimationState s)
-		{
-			if (s.m_WrapMode != WrapMode.Default)
-			{
-				return s.m_WrapMode;
-			}
-			if (s.m_Clip != null && s.m_Clip.wrapMode != WrapMode.Default)
-			{
-				return s.m_Clip.wrapMode;
-			}
-			return m_WrapMode;
-		}
-
-		// Moves the playing states on; a Once (or Default) state stops and rewinds at its end.
-		void Advance(float dt)
-		{
+			float dt = Time.deltaTime;
 			AnimationState[] states = m_States.ToArray();
 			for (int i = 0; i < states.Length; i++)
 			{
@@ -520,10 +261,9 @@ namespace UnityEngine
 				float len = s.length;
 				float from = s.m_Time;
 				float to = from + dt * s.m_Speed;
-				WrapMode wrap = WrapOf(s);
-				bool ends = (wrap == WrapMode.Default || wrap == WrapMode.Once) && ((s.m_Speed > 0f && to >= len) || (s.m_Speed < 0f && to <= 0f));
+				bool ends = s.m_Clip.wrapMode == WrapMode.Default && ((s.m_Speed > 0f && to >= len) || (s.m_Speed < 0f && to <= 0f));
 				s.m_Time = to;
-				FireEvents(s, from, ends ? Mathf.Clamp(to, 0f, len) : to, wrap);
+				FireEvents(s, from, ends ? Mathf.Clamp(to, 0f, len) : to);
 				if (ends && s.m_Enabled)
 				{
 					StopState(s);
@@ -531,38 +271,20 @@ namespace UnityEngine
 			}
 		}
 
-		void FireEvents(AnimationState s, float from, float to, WrapMode wrap)
+		// The events whose time is in (from, to], or at 0 when the state starts there.
+		void FireEvents(AnimationState s, float from, float to)
 		{
-			if (s.m_Clip == null || to <= from)
+			if (to <= from)
 			{
 				return;
 			}
 			AnimationEvent[] events = s.m_Clip.events;
-			if (events.Length == 0)
-			{
-				return;
-			}
-			float len = s.m_Clip.length;
-			bool loops = wrap == WrapMode.Loop || wrap == WrapMode.PingPong;
 			for (int i = 0; i < events.Length; i++)
 			{
-				AnimationEvent e = events[i];
-				// Every pass of the event's time in (from, to], counting the clip's loops.
-				float first = e.time;
-				if (loops && len > 0f)
+				float t = events[i].time;
+				if (t <= to && (t > from || (from == 0f && t == 0f)))
 				{
-					first = e.time + Mathf.Floor((from - e.time) / len + 1f) * len;
-				}
-				for (float t = first; t <= to; t += len)
-				{
-					if (t > from || (from == 0f && t == 0f))
-					{
-						gameObject.SendMessage(e.functionName, e.Argument, e.messageOptions);
-					}
-					if (!loops || len <= 0f)
-					{
-						break;
-					}
+					gameObject.SendMessage(events[i].functionName, null, SendMessageOptions.RequireReceiver);
 				}
 			}
 		}

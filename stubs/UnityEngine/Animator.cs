@@ -7,28 +7,18 @@ namespace UnityEngine
 {
 	public enum AnimatorCullingMode
 	{
-		AlwaysAnimate = 0,
-		BasedOnRenderers = 1
-	}
-
-	public enum AnimatorUpdateMode
-	{
-		Normal = 0,
-		AnimatePhysics = 1,
-		UnscaledTime = 2
+		AlwaysAnimate = 0
 	}
 
 	public struct AnimatorStateInfo
 	{
 		int m_NameHash;
 		float m_NormalizedTime;
-		float m_Length;
 
-		internal AnimatorStateInfo(int nameHash, float normalizedTime, float length)
+		internal AnimatorStateInfo(int nameHash, float normalizedTime)
 		{
 			m_NameHash = nameHash;
 			m_NormalizedTime = normalizedTime;
-			m_Length = length;
 		}
 
 		// The hash of the state's full path, e.g. "Base Layer.Idle"; 0 when there is no state.
@@ -43,46 +33,20 @@ namespace UnityEngine
 			get { return m_NormalizedTime; }
 		}
 
-		public float length
-		{
-			get { return m_Length; }
-		}
-
-		public bool loop
-		{
-			get { return false; }
-		}
-
-		public int tagHash
-		{
-			get { return 0; }
-		}
-
 		public bool IsName(string name)
 		{
-			return m_NameHash != 0 && (Animator.StringToHash(name) == m_NameHash || Animator.StringToHash(Animator.FullStateName(name)) == m_NameHash);
-		}
-
-		public bool IsTag(string tag)
-		{
-			return false;
+			return m_NameHash != 0 && Animator.StringToHash(Animator.FullStateName(name)) == m_NameHash;
 		}
 	}
 
+	// A clip's share in the blend of its layer.
 	public struct AnimationInfo
 	{
-		AnimationClip m_Clip;
 		float m_Weight;
 
-		internal AnimationInfo(AnimationClip clip, float weight)
+		internal AnimationInfo(float weight)
 		{
-			m_Clip = clip;
 			m_Weight = weight;
-		}
-
-		public AnimationClip clip
-		{
-			get { return m_Clip; }
 		}
 
 		public float weight
@@ -99,7 +63,6 @@ namespace UnityEngine
 		{
 			public int hash;
 			public float length;
-			public AnimationClip clip;
 		}
 
 		internal class Transition
@@ -127,9 +90,6 @@ namespace UnityEngine
 			State s = new State();
 			s.hash = Animator.StringToHash(Animator.FullStateName(name));
 			s.length = length;
-			s.clip = new AnimationClip();
-			s.clip.name = name;
-			s.clip.length = length;
 			m_States.Add(s);
 		}
 
@@ -195,12 +155,8 @@ namespace UnityEngine
 	{
 		RuntimeAnimatorController m_Controller;
 		List<AnimatorParameter> m_Parameters = new List<AnimatorParameter>();
-		float[] m_LayerWeights = new float[] { 1f };
 		float m_Speed = 1f;
 		AnimatorCullingMode m_CullingMode = AnimatorCullingMode.AlwaysAnimate;
-		AnimatorUpdateMode m_UpdateMode = AnimatorUpdateMode.Normal;
-		bool m_ApplyRootMotion = true;
-		bool m_Recording;
 		bool m_Playback;
 
 		// Layer 0's state machine: the current state, and the next one while a transition runs (times in seconds).
@@ -245,18 +201,6 @@ namespace UnityEngine
 			set { m_CullingMode = value; }
 		}
 
-		public AnimatorUpdateMode updateMode
-		{
-			get { return m_UpdateMode; }
-			set { m_UpdateMode = value; }
-		}
-
-		public bool applyRootMotion
-		{
-			get { return m_ApplyRootMotion; }
-			set { m_ApplyRootMotion = value; }
-		}
-
 		// No root motion is computed here.
 		public Vector3 deltaPosition
 		{
@@ -268,27 +212,9 @@ namespace UnityEngine
 			get { return Quaternion.identity; }
 		}
 
-		public int layerCount
-		{
-			get { return m_LayerWeights.Length; }
-		}
-
-		public float GetLayerWeight(int layerIndex)
-		{
-			return layerIndex >= 0 && layerIndex < m_LayerWeights.Length ? m_LayerWeights[layerIndex] : 0f;
-		}
-
+		// Only layer 0 has states here, and a weight would only blend poses, which there are none of.
 		public void SetLayerWeight(int layerIndex, float weight)
 		{
-			if (layerIndex < 0)
-			{
-				return;
-			}
-			if (layerIndex >= m_LayerWeights.Length)
-			{
-				Array.Resize(ref m_LayerWeights, layerIndex + 1);
-			}
-			m_LayerWeights[layerIndex] = weight;
 		}
 
 		// ---- parameters ----
@@ -317,60 +243,15 @@ namespace UnityEngine
 			Find(id, true).value = value;
 		}
 
-		public void SetFloat(string name, float value)
-		{
-			SetFloat(StringToHash(name), value);
-		}
-
 		public float GetFloat(int id)
 		{
 			AnimatorParameter p = Find(id, false);
 			return p == null ? 0f : p.value;
 		}
 
-		public float GetFloat(string name)
-		{
-			return GetFloat(StringToHash(name));
-		}
-
-		public void SetInteger(int id, int value)
-		{
-			Find(id, true).value = value;
-		}
-
-		public void SetInteger(string name, int value)
-		{
-			SetInteger(StringToHash(name), value);
-		}
-
-		public int GetInteger(int id)
-		{
-			return (int)GetFloat(id);
-		}
-
-		public int GetInteger(string name)
-		{
-			return GetInteger(StringToHash(name));
-		}
-
 		public void SetBool(int id, bool value)
 		{
 			Find(id, true).value = value ? 1f : 0f;
-		}
-
-		public void SetBool(string name, bool value)
-		{
-			SetBool(StringToHash(name), value);
-		}
-
-		public bool GetBool(int id)
-		{
-			return GetFloat(id) != 0f;
-		}
-
-		public bool GetBool(string name)
-		{
-			return GetBool(StringToHash(name));
 		}
 
 		public void SetTrigger(int id)
@@ -380,21 +261,11 @@ namespace UnityEngine
 			p.trigger = true;
 		}
 
-		public void SetTrigger(string name)
-		{
-			SetTrigger(StringToHash(name));
-		}
-
 		public void ResetTrigger(int id)
 		{
 			AnimatorParameter p = Find(id, true);
 			p.value = 0f;
 			p.trigger = true;
-		}
-
-		public void ResetTrigger(string name)
-		{
-			ResetTrigger(StringToHash(name));
 		}
 
 		// ---- states ----
@@ -412,27 +283,13 @@ namespace UnityEngine
 			return 1f;
 		}
 
-		AnimationClip ClipOf(int hash)
-		{
-			if (m_Controller != null)
-			{
-				RuntimeAnimatorController.State s = m_Controller.FindState(hash);
-				if (s != null)
-				{
-					return s.clip;
-				}
-			}
-			return null;
-		}
-
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
 			if (layerIndex != 0)
 			{
 				return new AnimatorStateInfo();
 			}
-			float len = LengthOf(m_Current);
-			return new AnimatorStateInfo(m_Current, m_CurrentTime / len, len);
+			return new AnimatorStateInfo(m_Current, m_CurrentTime / LengthOf(m_Current));
 		}
 
 		public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
@@ -441,13 +298,7 @@ namespace UnityEngine
 			{
 				return new AnimatorStateInfo();
 			}
-			float len = LengthOf(m_Next);
-			return new AnimatorStateInfo(m_Next, m_NextTime / len, len);
-		}
-
-		public bool IsInTransition(int layerIndex)
-		{
-			return layerIndex == 0 && m_InTransition;
+			return new AnimatorStateInfo(m_Next, m_NextTime / LengthOf(m_Next));
 		}
 
 		float TransitionWeight
@@ -462,7 +313,7 @@ namespace UnityEngine
 				return new AnimationInfo[0];
 			}
 			float w = m_InTransition ? 1f - TransitionWeight : 1f;
-			return new AnimationInfo[] { new AnimationInfo(ClipOf(m_Current), w) };
+			return new AnimationInfo[] { new AnimationInfo(w) };
 		}
 
 		public AnimationInfo[] GetNextAnimationClipState(int layerIndex)
@@ -471,17 +322,7 @@ namespace UnityEngine
 			{
 				return new AnimationInfo[0];
 			}
-			return new AnimationInfo[] { new AnimationInfo(ClipOf(m_Next), TransitionWeight) };
-		}
-
-		public void Play(string stateName)
-		{
-			Play(StringToHash(FullStateName(stateName)), -1, float.NegativeInfinity);
-		}
-
-		public void Play(string stateName, int layer)
-		{
-			Play(StringToHash(FullStateName(stateName)), layer, float.NegativeInfinity);
+			return new AnimationInfo[] { new AnimationInfo(TransitionWeight) };
 		}
 
 		public void Play(string stateName, int layer, float normalizedTime)
@@ -492,11 +333,6 @@ namespace UnityEngine
 		public void Play(int stateNameHash)
 		{
 			Play(stateNameHash, -1, float.NegativeInfinity);
-		}
-
-		public void Play(int stateNameHash, int layer)
-		{
-			Play(stateNameHash, layer, float.NegativeInfinity);
 		}
 
 		// Only layer 0 (or -1, the first layer with the state) has states here.
@@ -511,29 +347,9 @@ namespace UnityEngine
 			m_InTransition = false;
 		}
 
-		public void CrossFade(string stateName, float transitionDuration)
-		{
-			CrossFade(StringToHash(FullStateName(stateName)), transitionDuration, -1, float.NegativeInfinity);
-		}
-
-		public void CrossFade(string stateName, float transitionDuration, int layer)
-		{
-			CrossFade(StringToHash(FullStateName(stateName)), transitionDuration, layer, float.NegativeInfinity);
-		}
-
-		public void CrossFade(string stateName, float transitionDuration, int layer, float normalizedTime)
-		{
-			CrossFade(StringToHash(FullStateName(stateName)), transitionDuration, layer, normalizedTime);
-		}
-
 		public void CrossFade(int stateNameHash, float transitionDuration)
 		{
 			CrossFade(stateNameHash, transitionDuration, -1, float.NegativeInfinity);
-		}
-
-		public void CrossFade(int stateNameHash, float transitionDuration, int layer)
-		{
-			CrossFade(stateNameHash, transitionDuration, layer, float.NegativeInfinity);
 		}
 
 		// transitionDuration is in the current state's normalized time, as in Unity 4.
@@ -564,7 +380,7 @@ namespace UnityEngine
 		}
 
 		// Back to the controller's default state, as when the object is enabled again.
-		public void Rebind()
+		void Rebind()
 		{
 			m_InTransition = false;
 			m_Current = 0;
@@ -579,12 +395,10 @@ namespace UnityEngine
 
 		public void StartRecording(int frameCount)
 		{
-			m_Recording = true;
 		}
 
 		public void StopRecording()
 		{
-			m_Recording = false;
 		}
 
 		public void StartPlayback()
@@ -614,15 +428,7 @@ namespace UnityEngine
 
 		void Update()
 		{
-			if (m_UpdateMode != AnimatorUpdateMode.AnimatePhysics && !m_Playback)
-			{
-				Advance((m_UpdateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime) * m_Speed);
-			}
-		}
-
-		void FixedUpdate()
-		{
-			if (m_UpdateMode == AnimatorUpdateMode.AnimatePhysics && !m_Playback)
+			if (!m_Playback)
 			{
 				Advance(Time.deltaTime * m_Speed);
 			}

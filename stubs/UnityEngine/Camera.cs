@@ -1,65 +1,15 @@
 // Stand-in for the Unity engine: Camera, whose screen/viewport/world conversions are plain maths on its transform, size and the screen; nothing is drawn.
-using System;
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
-	public enum CameraClearFlags
-	{
-		Skybox = 1,
-		SolidColor = 2,
-		Depth = 3,
-		Nothing = 4
-	}
-
 	public class Camera : Behaviour
 	{
 		float m_FieldOfView = 60f;
 		bool m_Orthographic;
 		float m_OrthographicSize = 5f;
-		float m_NearClipPlane = 0.3f;
 		float m_FarClipPlane = 1000f;
-		float m_Depth;
-		int m_CullingMask = -1;
 		Color m_BackgroundColor = new Color(0.192f, 0.302f, 0.475f, 0f);
-		CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
 		Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
 		RenderTexture m_TargetTexture;
-		// 0 means: from the pixel size.
-		float m_Aspect;
-
-		public static Camera main
-		{
-			get
-			{
-				Camera[] all = Object.FindObjectsOfType<Camera>();
-				for (int i = 0; i < all.Length; i++)
-				{
-					if (all[i].enabled && all[i].gameObject.CompareTag("MainCamera"))
-					{
-						return all[i];
-					}
-				}
-				return null;
-			}
-		}
-
-		public static Camera[] allCameras
-		{
-			get
-			{
-				List<Camera> list = new List<Camera>();
-				Camera[] all = Object.FindObjectsOfType<Camera>();
-				for (int i = 0; i < all.Length; i++)
-				{
-					if (all[i].enabled)
-					{
-						list.Add(all[i]);
-					}
-				}
-				return list.ToArray();
-			}
-		}
 
 		public float fieldOfView
 		{
@@ -73,58 +23,16 @@ namespace UnityEngine
 			set { m_Orthographic = value; }
 		}
 
-		public bool isOrthoGraphic
-		{
-			get { return m_Orthographic; }
-			set { m_Orthographic = value; }
-		}
-
 		public float orthographicSize
 		{
 			get { return m_OrthographicSize; }
 			set { m_OrthographicSize = value; }
 		}
 
-		public float nearClipPlane
-		{
-			get { return m_NearClipPlane; }
-			set { m_NearClipPlane = value; }
-		}
-
 		public float farClipPlane
 		{
 			get { return m_FarClipPlane; }
 			set { m_FarClipPlane = value; }
-		}
-
-		public float depth
-		{
-			get { return m_Depth; }
-			set { m_Depth = value; }
-		}
-
-		public int cullingMask
-		{
-			get { return m_CullingMask; }
-			set { m_CullingMask = value; }
-		}
-
-		public Color backgroundColor
-		{
-			get { return m_BackgroundColor; }
-			set { m_BackgroundColor = value; }
-		}
-
-		public CameraClearFlags clearFlags
-		{
-			get { return m_ClearFlags; }
-			set { m_ClearFlags = value; }
-		}
-
-		public Rect rect
-		{
-			get { return m_Rect; }
-			set { m_Rect = value; }
 		}
 
 		public RenderTexture targetTexture
@@ -146,10 +54,6 @@ namespace UnityEngine
 		public Rect pixelRect
 		{
 			get { return new Rect(m_Rect.x * TargetWidth, m_Rect.y * TargetHeight, m_Rect.width * TargetWidth, m_Rect.height * TargetHeight); }
-			set
-			{
-				m_Rect = new Rect(value.x / TargetWidth, value.y / TargetHeight, value.width / TargetWidth, value.height / TargetHeight);
-			}
 		}
 
 		public int pixelWidth
@@ -164,20 +68,7 @@ namespace UnityEngine
 
 		public float aspect
 		{
-			get
-			{
-				if (m_Aspect > 0f)
-				{
-					return m_Aspect;
-				}
-				return pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f;
-			}
-			set { m_Aspect = value; }
-		}
-
-		public void ResetAspect()
-		{
-			m_Aspect = 0f;
+			get { return pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f; }
 		}
 
 		// Half the height of the view at distance z in front of the camera.
@@ -243,21 +134,6 @@ namespace UnityEngine
 			return ViewportToWorldPoint(ScreenToViewportPoint(position));
 		}
 
-		public Ray ViewportPointToRay(Vector3 position)
-		{
-			Vector3 onNear = ViewportToWorldPoint(new Vector3(position.x, position.y, m_NearClipPlane));
-			if (m_Orthographic)
-			{
-				return new Ray(onNear, transform.rotation * Vector3.forward);
-			}
-			return new Ray(onNear, onNear - transform.position);
-		}
-
-		public Ray ScreenPointToRay(Vector3 position)
-		{
-			return ViewportPointToRay(ScreenToViewportPoint(position));
-		}
-
 		// Draws nothing: tells the camera's scripts, and leaves a render target cleared to the background colour.
 		public void Render()
 		{
@@ -266,10 +142,9 @@ namespace UnityEngine
 			{
 				m_TargetTexture.m_ClearColor = m_BackgroundColor;
 			}
-			gameObject.SendMessage("OnPostRender", SendMessageOptions.DontRequireReceiver);
 		}
 
-		// Each frame, after the scripts' Update, an enabled camera "renders": its scripts get OnPreRender/OnPostRender.
+		// Each frame, after the scripts' Update, an enabled camera "renders": its scripts get OnPreRender.
 		void LateUpdate()
 		{
 			Render();

@@ -8,41 +8,13 @@ namespace UnityEngine
 	{
 	}
 
-	public sealed class WaitForSeconds : YieldInstruction
-	{
-		internal float m_Seconds;
-
-		public WaitForSeconds(float seconds)
-		{
-			m_Seconds = seconds;
-		}
-	}
-
 	public sealed class WaitForEndOfFrame : YieldInstruction
 	{
 	}
 
-	public sealed class WaitForFixedUpdate : YieldInstruction
-	{
-	}
-
+	// Everything loads at once: an operation is done when it is returned.
 	public class AsyncOperation : YieldInstruction
 	{
-		internal bool m_IsDone = true;
-
-		public bool isDone
-		{
-			get { return m_IsDone; }
-		}
-
-		public float progress
-		{
-			get { return m_IsDone ? 1f : 0f; }
-		}
-
-		public int priority { get; set; }
-
-		public bool allowSceneActivation { get; set; }
 	}
 
 	// A running coroutine: the driver resumes it when what it waits for is there.
@@ -50,25 +22,21 @@ namespace UnityEngine
 	{
 		internal enum Phase
 		{
-			Fixed,
 			Update,
 			EndOfFrame
 		}
 
 		internal MonoBehaviour m_Owner;
 		internal IEnumerator m_Routine;
-		internal string m_MethodName;
 		internal object m_Current;
-		internal double m_ResumeAt;
 		internal int m_LastFrame;
 		internal bool m_Finished;
 		internal Coroutine m_Waiter;
 
-		internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			m_Owner = owner;
 			m_Routine = routine;
-			m_MethodName = methodName;
 		}
 
 		internal bool IsReady(Phase phase)
@@ -78,29 +46,13 @@ namespace UnityEngine
 			{
 				return phase == Phase.EndOfFrame;
 			}
-			if (y is WaitForFixedUpdate)
-			{
-				return phase == Phase.Fixed;
-			}
 			if (phase != Phase.Update || Time.frameCount <= m_LastFrame)
 			{
 				return false;
 			}
-			if (y is WaitForSeconds)
-			{
-				return Time.s_Time >= m_ResumeAt;
-			}
 			if (y is Coroutine)
 			{
 				return ((Coroutine)y).m_Finished;
-			}
-			if (y is AsyncOperation)
-			{
-				return ((AsyncOperation)y).isDone;
-			}
-			if (y is WWW)
-			{
-				return ((WWW)y).isDone;
 			}
 			return true;
 		}
@@ -125,14 +77,6 @@ namespace UnityEngine
 				return;
 			}
 			object y = m_Routine.Current;
-			if (y is IEnumerator)
-			{
-				y = m_Owner.StartCoroutine((IEnumerator)y);
-			}
-			if (y is WaitForSeconds)
-			{
-				m_ResumeAt = Time.s_Time + ((WaitForSeconds)y).m_Seconds;
-			}
 			Coroutine child = y as Coroutine;
 			if (child != null && !child.m_Finished)
 			{

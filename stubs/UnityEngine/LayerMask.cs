@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine: LayerMask and the project's layer names (unknown names get the next free user layer).
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
 	public struct LayerMask
@@ -22,7 +20,6 @@ namespace UnityEngine
 		public int value
 		{
 			get { return m_Mask; }
-			set { m_Mask = value; }
 		}
 
 		public static implicit operator int(LayerMask mask)
@@ -52,25 +49,6 @@ namespace UnityEngine
 			}
 			s_Names[s_NextUserLayer] = layerName;
 			return s_NextUserLayer++;
-		}
-
-		public static string LayerToName(int layer)
-		{
-			return layer >= 0 && layer < 32 && s_Names[layer] != null ? s_Names[layer] : "";
-		}
-
-		public static int GetMask(params string[] layerNames)
-		{
-			int mask = 0;
-			for (int i = 0; i < layerNames.Length; i++)
-			{
-				int layer = NameToLayer(layerNames[i]);
-				if (layer >= 0)
-				{
-					mask |= 1 << layer;
-				}
-			}
-			return mask;
 		}
 	}
 }

@@ -93,30 +93,11 @@ namespace UnityEngine
 			}
 		}
 
-		public bool isIdentity { get { return this == identity; } }
-
-		public Matrix4x4 transpose
-		{
-			get
-			{
-				Matrix4x4 r = new Matrix4x4();
-				for (int i = 0; i < 4; i++)
-					for (int j = 0; j < 4; j++)
-						r[i, j] = this[j, i];
-				return r;
-			}
-		}
-
 		public Matrix4x4 inverse { get { return Inverse(this); } }
 
 		public Vector4 GetColumn(int i)
 		{
 			return new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]);
-		}
-
-		public Vector4 GetRow(int i)
-		{
-			return new Vector4(this[i, 0], this[i, 1], this[i, 2], this[i, 3]);
 		}
 
 		public void SetColumn(int i, Vector4 v)
@@ -127,42 +108,12 @@ namespace UnityEngine
 			this[3, i] = v.w;
 		}
 
-		public void SetRow(int i, Vector4 v)
-		{
-			this[i, 0] = v.x;
-			this[i, 1] = v.y;
-			this[i, 2] = v.z;
-			this[i, 3] = v.w;
-		}
-
-		public Vector3 MultiplyPoint(Vector3 v)
-		{
-			Vector3 r = MultiplyPoint3x4(v);
-			float w = m30 * v.x + m31 * v.y + m32 * v.z + m33;
-			if (w != 0f && w != 1f)
-				r = r / w;
-			return r;
-		}
-
 		public Vector3 MultiplyPoint3x4(Vector3 v)
 		{
 			return new Vector3(
 				m00 * v.x + m01 * v.y + m02 * v.z + m03,
 				m10 * v.x + m11 * v.y + m12 * v.z + m13,
 				m20 * v.x + m21 * v.y + m22 * v.z + m23);
-		}
-
-		public Vector3 MultiplyVector(Vector3 v)
-		{
-			return new Vector3(
-				m00 * v.x + m01 * v.y + m02 * v.z,
-				m10 * v.x + m11 * v.y + m12 * v.z,
-				m20 * v.x + m21 * v.y + m22 * v.z);
-		}
-
-		public void SetTRS(Vector3 pos, Quaternion q, Vector3 s)
-		{
-			this = TRS(pos, q, s);
 		}
 
 		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
@@ -175,39 +126,6 @@ namespace UnityEngine
 			m.SetColumn(1, new Vector4(yAxis.x, yAxis.y, yAxis.z, 0f));
 			m.SetColumn(2, new Vector4(zAxis.x, zAxis.y, zAxis.z, 0f));
 			m.SetColumn(3, new Vector4(pos.x, pos.y, pos.z, 1f));
-			return m;
-		}
-
-		public static Matrix4x4 Scale(Vector3 v)
-		{
-			Matrix4x4 m = identity;
-			m.m00 = v.x;
-			m.m11 = v.y;
-			m.m22 = v.z;
-			return m;
-		}
-
-		public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-		{
-			Matrix4x4 m = identity;
-			m.m00 = 2f / (right - left);
-			m.m11 = 2f / (top - bottom);
-			m.m22 = -2f / (zFar - zNear);
-			m.m03 = -(right + left) / (right - left);
-			m.m13 = -(top + bottom) / (top - bottom);
-			m.m23 = -(zFar + zNear) / (zFar - zNear);
-			return m;
-		}
-
-		public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-		{
-			float f = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad * 0.5f);
-			Matrix4x4 m = new Matrix4x4();
-			m.m00 = f / aspect;
-			m.m11 = f;
-			m.m22 = (zFar + zNear) / (zNear - zFar);
-			m.m23 = 2f * zFar * zNear / (zNear - zFar);
-			m.m32 = -1f;
 			return m;
 		}
 
@@ -268,33 +186,15 @@ namespace UnityEngine
 			return r;
 		}
 
-		public static Vector4 operator *(Matrix4x4 lhs, Vector4 v)
-		{
-			return new Vector4(
-				lhs.m00 * v.x + lhs.m01 * v.y + lhs.m02 * v.z + lhs.m03 * v.w,
-				lhs.m10 * v.x + lhs.m11 * v.y + lhs.m12 * v.z + lhs.m13 * v.w,
-				lhs.m20 * v.x + lhs.m21 * v.y + lhs.m22 * v.z + lhs.m23 * v.w,
-				lhs.m30 * v.x + lhs.m31 * v.y + lhs.m32 * v.z + lhs.m33 * v.w);
-		}
-
-		public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs)
-		{
-			for (int i = 0; i < 16; i++)
-				if (lhs[i] != rhs[i])
-					return false;
-			return true;
-		}
-
-		public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs)
-		{
-			return !(lhs == rhs);
-		}
-
 		public override bool Equals(object other)
 		{
 			if (!(other is Matrix4x4))
 				return false;
-			return this == (Matrix4x4)other;
+			Matrix4x4 m = (Matrix4x4)other;
+			for (int i = 0; i < 16; i++)
+				if (this[i] != m[i])
+					return false;
+			return true;
 		}
 
 		public override int GetHashCode()
@@ -304,17 +204,12 @@ namespace UnityEngine
 
 		public override string ToString()
 		{
-			return ToString("F5");
-		}
-
-		public string ToString(string format)
-		{
 			string s = "";
 			for (int i = 0; i < 4; i++)
 			{
 				for (int j = 0; j < 4; j++)
 				{
-					s += Vector3.Format(this[i, j], format);
+					s += Vector3.Format(this[i, j], "F5");
 					s += j < 3 ? "\t" : "\n";
 				}
 			}

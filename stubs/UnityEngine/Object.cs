@@ -82,11 +82,6 @@ namespace UnityEngine
 			return !CompareBaseObjects(a, b);
 		}
 
-		public static implicit operator bool(Object exists)
-		{
-			return !CompareBaseObjects(exists, null);
-		}
-
 		// Called on a fresh copy made by Instantiate.
 		internal virtual void OnCloned()
 		{
@@ -113,22 +108,13 @@ namespace UnityEngine
 			{
 				throw new ArgumentException("The Object you want to instantiate is null.");
 			}
+			// Only game objects and components are cloned, a component with its whole object.
 			GameObject rootGo = original as GameObject;
-			if (rootGo == null && original is Component)
+			if (rootGo == null)
 			{
 				rootGo = ((Component)original).gameObject;
 			}
 			Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
-			if (rootGo == null)
-			{
-				Object copy = (Object)original.MemberwiseClone();
-				copy.OnCloned();
-				map[original] = copy;
-				RemapFields(copy, map);
-				copy.m_Name = original.name + "(Clone)";
-				return copy;
-			}
-
 			List<Object> clones = new List<Object>();
 			CloneTree(rootGo, map, clones);
 			for (int i = 0; i < clones.Count; i++)
@@ -322,17 +308,9 @@ namespace UnityEngine
 			Engine.DestroyNow(obj);
 		}
 
+		// Levels are only loaded additively: nothing is ever unloaded.
 		public static void DontDestroyOnLoad(Object target)
 		{
-			GameObject go = target as GameObject;
-			if (go == null && target is Component)
-			{
-				go = ((Component)target).gameObject;
-			}
-			if (go != null)
-			{
-				go.transform.root.gameObject.m_DontDestroyOnLoad = true;
-			}
 		}
 
 		// ---- Find ----
@@ -350,39 +328,39 @@ namespace UnityEngine
 
 		public static Object[] FindObjectsOfType(Type type)
 		{
-			List<Object> result = new List<Object>();
+			return FindAll<Object>(type, false);
+		}
+
+		public static T[] FindObjectsOfType<T>() where T : Object
+		{
+			return FindAll<T>(typeof(T), false);
+		}
+
+		// The scene's objects and components of a type, those of inactive objects too if asked.
+		internal static T[] FindAll<T>(Type type, bool includeInactive) where T : Object
+		{
+			List<T> result = new List<T>();
 			GameObject[] all = Engine.SceneObjects();
 			for (int i = 0; i < all.Length; i++)
 			{
 				GameObject go = all[i];
-				if (!go.activeInHierarchy)
+				if (!includeInactive && !go.activeInHierarchy)
 				{
 					continue;
 				}
 				if (type.IsInstanceOfType(go))
 				{
-					result.Add(go);
+					result.Add((T)(Object)go);
 				}
 				for (int j = 0; j < go.m_Components.Count; j++)
 				{
 					if (type.IsInstanceOfType(go.m_Components[j]))
 					{
-						result.Add(go.m_Components[j]);
+						result.Add((T)(Object)go.m_Components[j]);
 					}
 				}
 			}
 			return result.ToArray();
-		}
-
-		public static T[] FindObjectsOfType<T>() where T : Object
-		{
-			Object[] all = FindObjectsOfType(typeof(T));
-			T[] result = new T[all.Length];
-			for (int i = 0; i < all.Length; i++)
-			{
-				result[i] = (T)all[i];
-			}
-			return result;
 		}
 	}
 }

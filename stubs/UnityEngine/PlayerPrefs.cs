@@ -95,35 +95,14 @@ namespace UnityEngine
 			File.WriteAllText(FilePath, sb.ToString(), Encoding.UTF8);
 		}
 
-		public static bool HasKey(string key)
-		{
-			return Values.ContainsKey(key);
-		}
-
-		public static void DeleteKey(string key)
-		{
-			Values.Remove(key);
-		}
-
-		public static void DeleteAll()
-		{
-			Values.Clear();
-		}
-
 		public static void SetInt(string key, int value)
 		{
 			Values[key] = value;
 		}
 
-		public static int GetInt(string key)
-		{
-			return GetInt(key, 0);
-		}
-
 		public static int GetInt(string key, int defaultValue)
 		{
-			object v;
-			return Values.TryGetValue(key, out v) && v is int ? (int)v : defaultValue;
+			return Get<int>(key, defaultValue);
 		}
 
 		public static void SetFloat(string key, float value)
@@ -131,15 +110,9 @@ namespace UnityEngine
 			Values[key] = value;
 		}
 
-		public static float GetFloat(string key)
-		{
-			return GetFloat(key, 0f);
-		}
-
 		public static float GetFloat(string key, float defaultValue)
 		{
-			object v;
-			return Values.TryGetValue(key, out v) && v is float ? (float)v : defaultValue;
+			return Get<float>(key, defaultValue);
 		}
 
 		public static void SetString(string key, string value)
@@ -147,15 +120,16 @@ namespace UnityEngine
 			Values[key] = value == null ? "" : value;
 		}
 
-		public static string GetString(string key)
-		{
-			return GetString(key, "");
-		}
-
 		public static string GetString(string key, string defaultValue)
 		{
+			return Get<string>(key, defaultValue);
+		}
+
+		// The stored value when it is of the type asked for, else the default.
+		static T Get<T>(string key, T defaultValue)
+		{
 			object v;
-			return Values.TryGetValue(key, out v) && v is string ? (string)v : defaultValue;
+			return Values.TryGetValue(key, out v) && v is T ? (T)v : defaultValue;
 		}
 	}
 }

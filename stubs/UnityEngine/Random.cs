@@ -59,10 +59,5 @@ namespace UnityEngine
 				return new Vector3((float)Math.Cos(angle) * r, (float)Math.Sin(angle) * r, z);
 			}
 		}
-
-		public static Vector3 insideUnitSphere
-		{
-			get { return onUnitSphere * (float)Math.Pow(value, 1.0 / 3.0); }
-		}
 	}
 }

@@ -1,6 +1,4 @@
-// Stand-in for the Unity engine: Ray and Ray2D, as Unity defines them.
-using System;
-
+// Stand-in for the Unity engine: Ray, as Unity defines it.
 namespace UnityEngine
 {
 	public struct Ray
@@ -14,38 +12,8 @@ namespace UnityEngine
 			m_Direction = direction.normalized;
 		}
 
-		public Vector3 origin { get { return m_Origin; } set { m_Origin = value; } }
-		public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
-
-		public Vector3 GetPoint(float distance)
-		{
-			return m_Origin + m_Direction * distance;
-		}
-
-		public override string ToString()
-		{
-			return "Origin: " + m_Origin + ", Dir: " + m_Direction;
-		}
-	}
-
-	public struct Ray2D
-	{
-		Vector2 m_Origin;
-		Vector2 m_Direction;
-
-		public Ray2D(Vector2 origin, Vector2 direction)
-		{
-			m_Origin = origin;
-			m_Direction = direction.normalized;
-		}
-
-		public Vector2 origin { get { return m_Origin; } set { m_Origin = value; } }
-		public Vector2 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
-
-		public Vector2 GetPoint(float distance)
-		{
-			return m_Origin + m_Direction * distance;
-		}
+		public Vector3 origin { get { return m_Origin; } }
+		public Vector3 direction { get { return m_Direction; } }
 
 		public override string ToString()
 		{

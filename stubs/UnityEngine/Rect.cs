@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine: Rect, as Unity defines it.
-using System;
-
 namespace UnityEngine
 {
 	public struct Rect
@@ -18,69 +16,37 @@ namespace UnityEngine
 			m_Height = height;
 		}
 
-		public Rect(Rect source)
-		{
-			m_XMin = source.m_XMin;
-			m_YMin = source.m_YMin;
-			m_Width = source.m_Width;
-			m_Height = source.m_Height;
-		}
-
 		public static Rect MinMaxRect(float left, float top, float right, float bottom)
 		{
 			return new Rect(left, top, right - left, bottom - top);
 		}
 
-		public void Set(float left, float top, float width, float height)
-		{
-			m_XMin = left;
-			m_YMin = top;
-			m_Width = width;
-			m_Height = height;
-		}
-
-		public float x { get { return m_XMin; } set { m_XMin = value; } }
-		public float y { get { return m_YMin; } set { m_YMin = value; } }
-		public float width { get { return m_Width; } set { m_Width = value; } }
-		public float height { get { return m_Height; } set { m_Height = value; } }
-
-		public Vector2 position
-		{
-			get { return new Vector2(m_XMin, m_YMin); }
-			set { m_XMin = value.x; m_YMin = value.y; }
-		}
-
-		public Vector2 size
-		{
-			get { return new Vector2(m_Width, m_Height); }
-			set { m_Width = value.x; m_Height = value.y; }
-		}
+		public float x { get { return m_XMin; } }
+		public float y { get { return m_YMin; } }
+		public float width { get { return m_Width; } }
+		public float height { get { return m_Height; } }
 
 		public Vector2 center
 		{
 			get { return new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f); }
-			set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
 		}
 
 		public Vector2 min
 		{
 			get { return new Vector2(xMin, yMin); }
-			set { xMin = value.x; yMin = value.y; }
 		}
 
 		public Vector2 max
 		{
 			get { return new Vector2(xMax, yMax); }
-			set { xMax = value.x; yMax = value.y; }
 		}
 
-		// Setting a side keeps the opposite side where it is.
 		public float xMin
 		{
 			get { return m_XMin; }
-			set { float oldXMax = xMax; m_XMin = value; m_Width = oldXMax - m_XMin; }
 		}
 
+		// Setting a side keeps the opposite side where it is.
 		public float yMin
 		{
 			get { return m_YMin; }
@@ -90,7 +56,6 @@ namespace UnityEngine
 		public float xMax
 		{
 			get { return m_Width + m_XMin; }
-			set { m_Width = value - m_XMin; }
 		}
 
 		public float yMax
@@ -104,31 +69,12 @@ namespace UnityEngine
 			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
 		}
 
-		public bool Contains(Vector3 point)
-		{
-			return Contains(new Vector2(point.x, point.y));
-		}
-
-		public bool Overlaps(Rect other)
-		{
-			return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-		}
-
-		public static bool operator ==(Rect lhs, Rect rhs)
-		{
-			return lhs.x == rhs.x && lhs.y == rhs.y && lhs.width == rhs.width && lhs.height == rhs.height;
-		}
-
-		public static bool operator !=(Rect lhs, Rect rhs)
-		{
-			return !(lhs == rhs);
-		}
-
 		public override bool Equals(object other)
 		{
 			if (!(other is Rect))
 				return false;
-			return this == (Rect)other;
+			Rect r = (Rect)other;
+			return x == r.x && y == r.y && width == r.width && height == r.height;
 		}
 
 		public override int GetHashCode()

@@ -4,17 +4,12 @@ namespace UnityEngine
 {
 	public class ScriptableObject : Object
 	{
-		public static ScriptableObject CreateInstance(System.Type type)
+		public static T CreateInstance<T>() where T : ScriptableObject
 		{
-			ScriptableObject so = (ScriptableObject)System.Activator.CreateInstance(type, true);
+			T so = (T)System.Activator.CreateInstance(typeof(T), true);
 			Engine.CallCallback(so, "Awake");
 			Engine.CallCallback(so, "OnEnable");
 			return so;
-		}
-
-		public static T CreateInstance<T>() where T : ScriptableObject
-		{
-			return (T)CreateInstance(typeof(T));
 		}
 	}
 }

@@ -5,39 +5,26 @@ namespace UnityEngine
 	{
 		internal static double s_Time;
 		internal static double s_FixedTime;
-		internal static double s_UnscaledTime;
-		internal static double s_LevelLoadTime;
 		internal static float s_DeltaTime;
-		internal static float s_UnscaledDeltaTime;
-		internal static float s_SmoothDeltaTime;
 		internal static int s_FrameCount;
 		internal static bool s_InFixedStep;
-		static float s_TimeScale = 1f;
 		static float s_FixedDeltaTime = 0.02f;
 
 		internal static void ResetState()
 		{
 			s_Time = 0;
 			s_FixedTime = 0;
-			s_UnscaledTime = 0;
-			s_LevelLoadTime = 0;
 			s_DeltaTime = 0f;
-			s_UnscaledDeltaTime = 0f;
-			s_SmoothDeltaTime = 0f;
 			s_FrameCount = 0;
 			s_InFixedStep = false;
-			s_TimeScale = 1f;
 			s_FixedDeltaTime = 0.02f;
 		}
 
 		internal static void BeginFrame(float dt)
 		{
 			s_FrameCount++;
-			s_UnscaledDeltaTime = dt;
-			s_UnscaledTime += dt;
-			s_DeltaTime = dt * s_TimeScale;
+			s_DeltaTime = dt;
 			s_Time += s_DeltaTime;
-			s_SmoothDeltaTime = s_FrameCount == 1 ? s_DeltaTime : s_SmoothDeltaTime * 0.8f + s_DeltaTime * 0.2f;
 		}
 
 		// Inside FixedUpdate time and deltaTime are the fixed step's, as in Unity.
@@ -62,35 +49,10 @@ namespace UnityEngine
 			set { s_FixedDeltaTime = value; }
 		}
 
-		public static float timeScale
-		{
-			get { return s_TimeScale; }
-			set { s_TimeScale = value; }
-		}
-
+		// No time scale: unscaled is the frame's step.
 		public static float unscaledDeltaTime
 		{
-			get { return s_UnscaledDeltaTime; }
-		}
-
-		public static float unscaledTime
-		{
-			get { return (float)s_UnscaledTime; }
-		}
-
-		public static float realtimeSinceStartup
-		{
-			get { return (float)s_UnscaledTime; }
-		}
-
-		public static float smoothDeltaTime
-		{
-			get { return s_SmoothDeltaTime; }
-		}
-
-		public static float timeSinceLevelLoad
-		{
-			get { return (float)(s_Time - s_LevelLoadTime); }
+			get { return s_DeltaTime; }
 		}
 
 		public static int frameCount

@@ -5,8 +5,6 @@ namespace UnityEngine
 {
 	public struct Vector2
 	{
-		public const float kEpsilon = 1E-05f;
-
 		public float x;
 		public float y;
 
@@ -16,30 +14,7 @@ namespace UnityEngine
 			this.y = y;
 		}
 
-		public float this[int index]
-		{
-			get
-			{
-				switch (index)
-				{
-				case 0: return x;
-				case 1: return y;
-				default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
-				}
-			}
-			set
-			{
-				switch (index)
-				{
-				case 0: x = value; break;
-				case 1: y = value; break;
-				default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
-				}
-			}
-		}
-
 		public static Vector2 zero { get { return new Vector2(0f, 0f); } }
-		public static Vector2 one { get { return new Vector2(1f, 1f); } }
 		public static Vector2 up { get { return new Vector2(0f, 1f); } }
 		public static Vector2 down { get { return new Vector2(0f, -1f); } }
 		public static Vector2 left { get { return new Vector2(-1f, 0f); } }
@@ -48,92 +23,16 @@ namespace UnityEngine
 		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
 		public float sqrMagnitude { get { return x * x + y * y; } }
 
-		public Vector2 normalized
-		{
-			get
-			{
-				Vector2 v = new Vector2(x, y);
-				v.Normalize();
-				return v;
-			}
-		}
-
-		public void Set(float newX, float newY)
-		{
-			x = newX;
-			y = newY;
-		}
-
-		public void Normalize()
-		{
-			float mag = magnitude;
-			if (mag > kEpsilon)
-				this = this / mag;
-			else
-				this = zero;
-		}
-
-		public void Scale(Vector2 scale)
-		{
-			x *= scale.x;
-			y *= scale.y;
-		}
-
-		public static Vector2 Scale(Vector2 a, Vector2 b)
-		{
-			return new Vector2(a.x * b.x, a.y * b.y);
-		}
-
-		public static float Dot(Vector2 lhs, Vector2 rhs)
-		{
-			return lhs.x * rhs.x + lhs.y * rhs.y;
-		}
-
-		public static float Distance(Vector2 a, Vector2 b)
-		{
-			return (a - b).magnitude;
-		}
-
-		public static float SqrMagnitude(Vector2 a)
-		{
-			return a.sqrMagnitude;
-		}
-
-		public static float Angle(Vector2 from, Vector2 to)
-		{
-			return (float)Math.Acos(Mathf.Clamp(Dot(from.normalized, to.normalized), -1f, 1f)) * Mathf.Rad2Deg;
-		}
+		public Vector2 normalized { get { return Vector3.Normalize(this); } }
 
 		public static Vector2 Lerp(Vector2 from, Vector2 to, float t)
 		{
-			t = Mathf.Clamp01(t);
-			return new Vector2(from.x + (to.x - from.x) * t, from.y + (to.y - from.y) * t);
+			return Vector3.Lerp(from, to, t);
 		}
 
 		public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta)
 		{
-			Vector2 d = target - current;
-			float mag = d.magnitude;
-			if (mag <= maxDistanceDelta || mag == 0f)
-				return target;
-			return current + d / mag * maxDistanceDelta;
-		}
-
-		public static Vector2 ClampMagnitude(Vector2 vector, float maxLength)
-		{
-			if (vector.sqrMagnitude > maxLength * maxLength)
-				return vector.normalized * maxLength;
-			return vector;
-		}
-
-		public static Vector2 Min(Vector2 a, Vector2 b)
-		{
-			return new Vector2(Math.Min(a.x, b.x), Math.Min(a.y, b.y));
-		}
-
-		public static Vector2 Max(Vector2 a, Vector2 b)
-		{
-			return new Vector2(Math.Max(a.x, b.x), Math.Max(a.y, b.y));
+			return Vector3.MoveTowards(current, target, maxDistanceDelta);
 		}
 
 		public static Vector2 operator +(Vector2 a, Vector2 b)
@@ -156,11 +55,6 @@ namespace UnityEngine
 			return new Vector2(a.x * d, a.y * d);
 		}
 
-		public static Vector2 operator *(float d, Vector2 a)
-		{
-			return new Vector2(a.x * d, a.y * d);
-		}
-
 		public static Vector2 operator /(Vector2 a, float d)
 		{
 			return new Vector2(a.x / d, a.y / d);
@@ -168,7 +62,7 @@ namespace UnityEngine
 
 		public static bool operator ==(Vector2 lhs, Vector2 rhs)
 		{
-			return SqrMagnitude(lhs - rhs) < 9.99999944E-11f;
+			return (lhs - rhs).sqrMagnitude < 9.99999944E-11f;
 		}
 
 		public static bool operator !=(Vector2 lhs, Vector2 rhs)
@@ -201,12 +95,7 @@ namespace UnityEngine
 
 		public override string ToString()
 		{
-			return ToString("F1");
-		}
-
-		public string ToString(string format)
-		{
-			return "(" + Vector3.Format(x, format) + ", " + Vector3.Format(y, format) + ")";
+			return "(" + Vector3.Format(x, "F1") + ", " + Vector3.Format(y, "F1") + ")";
 		}
 	}
 }

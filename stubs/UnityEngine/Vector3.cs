@@ -57,7 +57,6 @@ namespace UnityEngine
 		public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
 		public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
 		public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
-		public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
 
 		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
 		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
@@ -105,43 +104,15 @@ namespace UnityEngine
 			return new Vector3(lhs.y * rhs.z - lhs.z * rhs.y, lhs.z * rhs.x - lhs.x * rhs.z, lhs.x * rhs.y - lhs.y * rhs.x);
 		}
 
-		public static float Magnitude(Vector3 a)
-		{
-			return a.magnitude;
-		}
-
-		public static float SqrMagnitude(Vector3 a)
-		{
-			return a.sqrMagnitude;
-		}
-
 		public static float Distance(Vector3 a, Vector3 b)
 		{
 			return (a - b).magnitude;
-		}
-
-		public static float Angle(Vector3 from, Vector3 to)
-		{
-			float d = Mathf.Clamp(Dot(from.normalized, to.normalized), -1f, 1f);
-			return (float)Math.Acos(d) * Mathf.Rad2Deg;
 		}
 
 		public static Vector3 Lerp(Vector3 from, Vector3 to, float t)
 		{
 			t = Mathf.Clamp01(t);
 			return new Vector3(from.x + (to.x - from.x) * t, from.y + (to.y - from.y) * t, from.z + (to.z - from.z) * t);
-		}
-
-		public static Vector3 Slerp(Vector3 from, Vector3 to, float t)
-		{
-			t = Mathf.Clamp01(t);
-			float lenFrom = from.magnitude;
-			float lenTo = to.magnitude;
-			if (lenFrom < kEpsilon || lenTo < kEpsilon)
-				return Lerp(from, to, t);
-			float angle = Angle(from, to);
-			float len = lenFrom + (lenTo - lenFrom) * t;
-			return RotateDirection(from / lenFrom, to / lenTo, angle * t * Mathf.Deg2Rad) * len;
 		}
 
 		public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
@@ -180,16 +151,6 @@ namespace UnityEngine
 			return Quaternion.AngleAxis(radians * Mathf.Rad2Deg, axis.normalized) * from;
 		}
 
-		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
-		{
-			return SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
-		}
-
-		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed)
-		{
-			return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-		}
-
 		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
 		{
 			smoothTime = Math.Max(0.0001f, smoothTime);
@@ -223,16 +184,6 @@ namespace UnityEngine
 			if (sqr < Mathf.Epsilon)
 				return zero;
 			return onNormal * Dot(vector, onNormal) / sqr;
-		}
-
-		public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
-		{
-			return vector - Project(vector, planeNormal);
-		}
-
-		public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
-		{
-			return -2f * Dot(inNormal, inDirection) * inNormal + inDirection;
 		}
 
 		public static Vector3 Min(Vector3 a, Vector3 b)
@@ -277,7 +228,7 @@ namespace UnityEngine
 
 		public static bool operator ==(Vector3 lhs, Vector3 rhs)
 		{
-			return SqrMagnitude(lhs - rhs) < 9.99999944E-11f;
+			return (lhs - rhs).sqrMagnitude < 9.99999944E-11f;
 		}
 
 		public static bool operator !=(Vector3 lhs, Vector3 rhs)
@@ -300,7 +251,7 @@ namespace UnityEngine
 
 		public override string ToString()
 		{
-			return ToString("F1");
+			return "(" + Format(x, "F1") + ", " + Format(y, "F1") + ", " + Format(z, "F1") + ")";
 		}
 
 		// Formats as Unity's runtime did: invariant culture, and no "-0.0" for a value that rounds to zero.
@@ -310,11 +261,6 @@ namespace UnityEngine
 			if (s.StartsWith("-") && s.Trim('-', '0', '.') == "")
 				s = s.Substring(1);
 			return s;
-		}
-
-		public string ToString(string format)
-		{
-			return "(" + Vector3.Format(x, format) + ", " + Vector3.Format(y, format) + ", " + Vector3.Format(z, format) + ")";
 		}
 	}
 }

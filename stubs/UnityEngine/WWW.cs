@@ -2,7 +2,6 @@
 using System;
 using System.IO;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -11,7 +10,6 @@ namespace UnityEngine
 	{
 		static HttpClient s_Client;
 
-		string m_Url;
 		Task<byte[]> m_Task;
 		byte[] m_Bytes;
 		string m_Error;
@@ -19,7 +17,6 @@ namespace UnityEngine
 
 		public WWW(string url)
 		{
-			m_Url = url;
 			try
 			{
 				if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
@@ -56,11 +53,6 @@ namespace UnityEngine
 			}
 		}
 
-		public string url
-		{
-			get { return m_Url; }
-		}
-
 		public bool isDone
 		{
 			get
@@ -86,11 +78,6 @@ namespace UnityEngine
 			}
 		}
 
-		public float progress
-		{
-			get { return isDone ? 1f : 0f; }
-		}
-
 		// Null when the fetch went well.
 		public string error
 		{
@@ -100,11 +87,6 @@ namespace UnityEngine
 		public byte[] bytes
 		{
 			get { return isDone && m_Bytes != null ? m_Bytes : new byte[0]; }
-		}
-
-		public string text
-		{
-			get { return Encoding.UTF8.GetString(bytes); }
 		}
 
 		public void Dispose()

@@ -5,24 +5,9 @@ using UnityEngine;
 
 public static class EncryptedPlayerPrefs
 {
-	public static bool HasKey(string key)
-	{
-		return PlayerPrefs.HasKey(key);
-	}
-
-	public static void DeleteKey(string key)
-	{
-		PlayerPrefs.DeleteKey(key);
-	}
-
 	public static void Save()
 	{
 		PlayerPrefs.Save();
-	}
-
-	public static int GetInt(string key)
-	{
-		return PlayerPrefs.GetInt(key, 0);
 	}
 
 	public static int GetInt(string key, int defaultValue)
@@ -50,11 +35,6 @@ public static class EncryptedPlayerPrefs
 		PlayerPrefs.SetInt(key, value ? 1 : 0);
 	}
 
-	public static float GetFloat(string key)
-	{
-		return PlayerPrefs.GetFloat(key, 0.0f);
-	}
-
 	public static float GetFloat(string key, float defaultValue)
 	{
 		return PlayerPrefs.GetFloat(key, defaultValue);
@@ -63,11 +43,6 @@ public static class EncryptedPlayerPrefs
 	public static void SetFloat(string key, float value)
 	{
 		PlayerPrefs.SetFloat(key, value);
-	}
-
-	public static string GetString(string key)
-	{
-		return PlayerPrefs.GetString(key, string.Empty);
 	}
 
 	public static string GetString(string key, string defaultValue)

@@ -6,7 +6,6 @@ public interface IPoolObject<T> where T : Component, IPoolObject<T>
 {
 	Pool<T> Pool { get; set; }
 	bool IsUsed { get; set; }
-	uint InstanceID { get; set; }
 	void OnInstantiation();
 	void OnRequested();
 	void OnFreed();
@@ -14,7 +13,6 @@ public interface IPoolObject<T> where T : Component, IPoolObject<T>
 
 public interface IPoolCollectionObject<T> where T : Component, IPoolObject<T>, IPoolCollectionObject<T>
 {
-	uint OriginalID { get; set; }
 	PoolCollection<T> PoolCollection { get; set; }
 }
 
@@ -26,7 +24,6 @@ public struct Pool<T> where T : Component, IPoolObject<T>
 		public T prefab;
 		public List<T> instances = new List<T>();
 		public List<T> free = new List<T>();
-		public uint lastInstanceID;
 	}
 
 	private PoolData data;
@@ -104,7 +101,6 @@ public struct Pool<T> where T : Component, IPoolObject<T>
 		obj.gameObject.SetActive(false);
 		obj.Pool = this;
 		obj.IsUsed = false;
-		obj.InstanceID = ++data.lastInstanceID;
 		data.instances.Add(obj);
 		obj.OnInstantiation();
 		return obj;
@@ -137,7 +133,6 @@ public struct PoolCollection<T> where T : Component, IPoolObject<T>, IPoolCollec
 	{
 		Pool<T> pool = data.pools[(int)prefabId];
 		T obj = pool.Take();
-		obj.OriginalID = prefabId;
 		obj.PoolCollection = this;
 		data.used.Add(obj);
 		pool.Hand(obj);

@@ -20,10 +20,6 @@ public class TimeSource
 	protected float sloMoTime;
 	protected List<SloMoStep> sloMoQueue = new List<SloMoStep>();
 
-	public TimeSource()
-	{
-	}
-
 	public float TotalTime
 	{
 		get { return totalTime; }

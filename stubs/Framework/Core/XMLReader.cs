@@ -40,11 +40,6 @@ namespace DALTETEC.XML
 			return defaultValue;
 		}
 
-		public float GetAttributeAsFloat(string name)
-		{
-			return GetAttributeAsFloat(name, 0.0f);
-		}
-
 		public float GetAttributeAsFloat(string name, float defaultValue)
 		{
 			float result;

@@ -89,7 +89,7 @@ public class UIManager : Manager<UIManager>
 	 */
 	public void GoToPage(string pageName)
 	{
-		UIPage page = FindPage(pageName);
+		UIPage page = FindByName<UIPage>(pageName);
 		if (null == page)
 		{
 			Debug.LogError("UIManager: no page named " + pageName);
@@ -137,13 +137,14 @@ public class UIManager : Manager<UIManager>
 		page.gameObject.SendMessage("OnShow", page, SendMessageOptions.DontRequireReceiver);
 	}
 
-	protected UIPage FindPage(string pageName)
+	// The page or popup among the children, inactive ones included
+	protected T FindByName<T>(string objectName) where T : Component
 	{
-		UIPage[] pages = GetComponentsInChildren<UIPage>(true);
-		for (int i = 0; i < pages.Length; ++i)
+		T[] found = GetComponentsInChildren<T>(true);
+		for (int i = 0; i < found.Length; ++i)
 		{
-			if (pages[i].name == pageName)
-				return pages[i];
+			if (found[i].name == objectName)
+				return found[i];
 		}
 		return null;
 	}
@@ -153,17 +154,7 @@ public class UIManager : Manager<UIManager>
 	 */
 	public void PushPopup(string popupName)
 	{
-		UIPopup popup = null;
-		UIPopup[] popups = GetComponentsInChildren<UIPopup>(true);
-		for (int i = 0; i < popups.Length; ++i)
-		{
-			if (popups[i].name == popupName)
-			{
-				popup = popups[i];
-				break;
-			}
-		}
-
+		UIPopup popup = FindByName<UIPopup>(popupName);
 		if (null == popup)
 		{
 			Debug.LogError("UIManager: no popup named " + popupName);
@@ -179,7 +170,6 @@ public class UIManager : Manager<UIManager>
 
 		popup.gameObject.SetActive(true);
 		popup.gameObject.SendMessage("OnShow", popup, SendMessageOptions.DontRequireReceiver);
-		popup.onShowEvent.Send(popup);
 	}
 
 	public void PopPopup()
@@ -232,16 +222,9 @@ public class UIManager : Manager<UIManager>
 		if (Screen.width > 0 && Screen.height > 0)
 			s = ((float)Screen.width / (float)Screen.height) / (referenceWidth / referenceHeight);
 
-		switch (type)
-		{
-		case UILayoutAndScaling.ScalingType.INGAME:
-			// fits narrower screens, never grows
+		// INGAME fits narrower screens, never grows
+		if (UILayoutAndScaling.ScalingType.INGAME == type)
 			s = Mathf.Min(1.0f, s);
-			break;
-		case UILayoutAndScaling.ScalingType.HORIZ_LANDSCAPE:
-		case UILayoutAndScaling.ScalingType.WIDTH:
-			break;
-		}
 		return new Vector3(s, s, s);
 	}
 

@@ -3,8 +3,6 @@ using UnityEngine;
 
 public class UIPopup : MonoBehaviour
 {
-	// sent with the popup when it is shown, after the OnShow message
-	public TargetEvent onShowEvent = new TargetEvent();
 	// sent with the popup when it leaves the popup stack
 	public TargetEvent onRemoveFromStack = new TargetEvent();
 	// the game clock (TimeManager's MasterSource) is paused while the popup is in the stack

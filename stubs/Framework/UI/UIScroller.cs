@@ -51,7 +51,6 @@ public class UIScroller : MonoBehaviour
 	public Vector2 snapSpace
 	{
 		get { return mSnapSpace; }
-		set { mSnapSpace = value; }
 	}
 
 	// Setting a slot jumps to it
@@ -61,10 +60,7 @@ public class UIScroller : MonoBehaviour
 		set
 		{
 			snapXValue = value;
-			isEasing = false;
-			offset.x = value * mSnapSpace.x;
-			offsetVelocity.x = 0.0f;
-			PlaceElements();
+			JumpTo(new Vector2(value * mSnapSpace.x, offset.y), new Vector2(0.0f, offsetVelocity.y));
 		}
 	}
 
@@ -74,10 +70,7 @@ public class UIScroller : MonoBehaviour
 		set
 		{
 			snapYValue = value;
-			isEasing = false;
-			offset.y = value * mSnapSpace.y;
-			offsetVelocity.y = 0.0f;
-			PlaceElements();
+			JumpTo(new Vector2(offset.x, value * mSnapSpace.y), new Vector2(offsetVelocity.x, 0.0f));
 		}
 	}
 
@@ -96,12 +89,7 @@ public class UIScroller : MonoBehaviour
 	public Vector2 Offset
 	{
 		get { return offset; }
-		set
-		{
-			offset = value;
-			isEasing = false;
-			PlaceElements();
-		}
+		set { JumpTo(value, offsetVelocity); }
 	}
 
 	public Vector2 OffsetVelocity
@@ -253,6 +241,14 @@ public class UIScroller : MonoBehaviour
 			if (element != null && element.parent == transform)
 				element.localPosition = basePositions[i] + new Vector3(offset.x, offset.y, 0.0f);
 		}
+	}
+
+	protected void JumpTo(Vector2 target, Vector2 velocity)
+	{
+		offset = target;
+		offsetVelocity = velocity;
+		isEasing = false;
+		PlaceElements();
 	}
 
 	protected void EaseTo(Vector2 target)
