@@ -64,15 +64,6 @@ static class RewardScene
 		{
 			Page(name);
 		}
-		StrawberryBonus.Type[] types = { StrawberryBonus.Type.DoubleFruits, StrawberryBonus.Type.Butterfly, StrawberryBonus.Type.Rainbow, StrawberryBonus.Type.WateringCan };
-		StrawberryBoostsManager.BoostData[] boosts = new StrawberryBoostsManager.BoostData[types.Length];
-		for (int i = 0; i < types.Length; i++)
-		{
-			boosts[i] = new StrawberryBoostsManager.BoostData();
-			boosts[i].type = types[i];
-			boosts[i].Load();
-		}
-		StrawberryBoostsManager.Instance.boosts = boosts;
 		GameObject cake = new GameObject("cupcake_01");
 		cake.SetActive(false);
 		cake.AddComponent<UICake>().decorations = new UIDecorationPool[0];

@@ -16,16 +16,6 @@ static class RunFeatures
 		Engine.ThrowExceptions = true;
 		RunScene.Build(ingameTutorial);
 		RunScene.Layout(layout);
-		// The boosts as the managers object lists them, at their first level.
-		StrawberryBonus.Type[] types = { StrawberryBonus.Type.DoubleFruits, StrawberryBonus.Type.Butterfly, StrawberryBonus.Type.Rainbow, StrawberryBonus.Type.WateringCan };
-		StrawberryBoostsManager boosts = StrawberryBoostsManager.Instance;
-		boosts.boosts = new StrawberryBoostsManager.BoostData[types.Length];
-		for (int i = 0; i < types.Length; i++)
-		{
-			boosts.boosts[i] = new StrawberryBoostsManager.BoostData();
-			boosts.boosts[i].type = types[i];
-			boosts.boosts[i].Load();
-		}
 	}
 
 	// The first frame (Awake/Start of the scene), then a run started from the in-game page.

@@ -55,23 +55,10 @@ static class ShopTestScene
 		InAppPurchase.restoreCount = 0;
 		Engine.LevelLoader = LoadLevel;
 
-		GameObject managers = new GameObject("Managers");
-		managers.SetActive(false);
-		managers.AddComponent<StrawberryAchievements>();
-		StrawberryDataLoader loader = managers.AddComponent<StrawberryDataLoader>();
-		loader.configuration = (TextAsset)Resources.Load("config", typeof(TextAsset));
-		loader.localization = (TextAsset)Resources.Load("localization", typeof(TextAsset));
-		StrawberryShopItemsManager items = managers.AddComponent<StrawberryShopItemsManager>();
-		items.shopDatas = new StrawberryShopItemsManager.ShopDataPerItemType[] { ShopData(ItemType.Dress), ShopData(ItemType.PuppySkin), ShopData(ItemType.FruitBox) };
-		StrawberryBoostsManager boosts = managers.AddComponent<StrawberryBoostsManager>();
-		StrawberryBonus.Type[] types = { StrawberryBonus.Type.DoubleFruits, StrawberryBonus.Type.Butterfly, StrawberryBonus.Type.Rainbow, StrawberryBonus.Type.WateringCan };
-		boosts.boosts = new StrawberryBoostsManager.BoostData[types.Length];
-		for (int i = 0; i < types.Length; i++)
+		TestScene.Managers(delegate(GameObject managers)
 		{
-			boosts.boosts[i] = new StrawberryBoostsManager.BoostData();
-			boosts.boosts[i].type = types[i];
-		}
-		managers.SetActive(true);
+			managers.GetComponent<StrawberryShopItemsManager>().shopDatas = new StrawberryShopItemsManager.ShopDataPerItemType[] { ShopData(ItemType.Dress), ShopData(ItemType.PuppySkin), ShopData(ItemType.FruitBox) };
+		});
 		// the store knows every pack of the config
 		foreach (KeyValuePair<string, bool> product in AndroidInAppPurchase.products)
 		{

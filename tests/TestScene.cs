@@ -19,8 +19,14 @@ public static class TestScene
 		StrawberryDataLoader.CurrentLanguage = "en";
 	}
 
-	// The managers object as the first scene holds it; Awake and Start have run after one frame.
+	// The managers object as the first scene holds it, with its boosts; the scene's other inspector
+	// values are set by beforeWake. Awake and Start have run after one frame.
 	public static GameObject Managers()
+	{
+		return Managers(null);
+	}
+
+	public static GameObject Managers(Action<GameObject> beforeWake)
 	{
 		GameObject managers = new GameObject("Managers");
 		managers.SetActive(false);
@@ -29,7 +35,16 @@ public static class TestScene
 		loader.configuration = (TextAsset)Resources.Load("config", typeof(TextAsset));
 		loader.localization = (TextAsset)Resources.Load("localization", typeof(TextAsset));
 		managers.AddComponent<StrawberryShopItemsManager>();
-		managers.AddComponent<StrawberryBoostsManager>();
+		StrawberryBoostsManager boosts = managers.AddComponent<StrawberryBoostsManager>();
+		StrawberryBonus.Type[] types = { StrawberryBonus.Type.DoubleFruits, StrawberryBonus.Type.Butterfly, StrawberryBonus.Type.Rainbow, StrawberryBonus.Type.WateringCan };
+		boosts.boosts = new StrawberryBoostsManager.BoostData[types.Length];
+		for (int i = 0; i < types.Length; i++)
+		{
+			boosts.boosts[i] = new StrawberryBoostsManager.BoostData();
+			boosts.boosts[i].type = types[i];
+		}
+		if (beforeWake != null)
+			beforeWake(managers);
 		managers.SetActive(true);
 		Engine.Step();
 		return managers;
