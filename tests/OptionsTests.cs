@@ -110,18 +110,7 @@ static class OptionsScene
 
 	static GameObject Child(GameObject root, string path)
 	{
-		Transform t = root.transform;
-		foreach (string part in path.Split('/'))
-		{
-			Transform c = t.FindChild(part);
-			if (null == c)
-			{
-				c = new GameObject(part).transform;
-				c.parent = t;
-			}
-			t = c;
-		}
-		return t.gameObject;
+		return TestScene.Child(root.transform, path);
 	}
 
 	static GameObject Inactive(GameObject root, string name)

@@ -11,18 +11,7 @@ static class RewardScene
 {
 	public static Transform Node(Transform root, string path)
 	{
-		Transform t = root;
-		foreach (string part in path.Split('/'))
-		{
-			Transform c = t.FindChild(part);
-			if (c == null)
-			{
-				c = new GameObject(part).transform;
-				c.parent = t;
-			}
-			t = c;
-		}
-		return t;
+		return TestScene.Child(root, path).transform;
 	}
 
 	public static T Add<T>(Transform root, string path) where T : Component

@@ -34,18 +34,9 @@ static class RunFeatures
 
 	public static GameObject Child(Transform parent, string path, Vector3 localPosition)
 	{
-		foreach (string part in path.Split('/'))
-		{
-			Transform child = parent.FindChild(part);
-			if (null == child)
-			{
-				child = new GameObject(part).transform;
-				child.parent = parent;
-			}
-			parent = child;
-		}
-		parent.localPosition = localPosition;
-		return parent.gameObject;
+		GameObject go = TestScene.Child(parent, path);
+		go.transform.localPosition = localPosition;
+		return go;
 	}
 
 	// A popup of the UI (inactive, found by name) with the text field the game's text popups fill.

@@ -577,17 +577,6 @@ public static class RunScene
 	/// </summary>
 	static GameObject Child(Transform parent, string path)
 	{
-		foreach (string part in path.Split('/'))
-		{
-			Transform child = parent.FindChild(part);
-			if (null == child)
-			{
-				child = new GameObject(part).transform;
-				child.parent = parent;
-				child.localPosition = Vector3.zero;
-			}
-			parent = child;
-		}
-		return parent.gameObject;
+		return TestScene.Child(parent, path);
 	}
 }

@@ -296,18 +296,7 @@ static class ShopTestScene
 	// The children on the path, made when missing
 	public static GameObject Child(GameObject parent, string path)
 	{
-		Transform t = parent.transform;
-		foreach (string name in path.Split('/'))
-		{
-			Transform child = t.FindChild(name);
-			if (null == child)
-			{
-				child = new GameObject(name).transform;
-				child.parent = t;
-			}
-			t = child;
-		}
-		return t.gameObject;
+		return TestScene.Child(parent.transform, path);
 	}
 
 	static T Add<T>(GameObject parent, string path) where T : Component

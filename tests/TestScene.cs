@@ -19,6 +19,23 @@ public static class TestScene
 		StrawberryDataLoader.CurrentLanguage = "en";
 	}
 
+	// The child at path ("a/b/c") under parent, made where missing, at its parent's origin.
+	public static GameObject Child(Transform parent, string path)
+	{
+		foreach (string part in path.Split('/'))
+		{
+			Transform child = parent.FindChild(part);
+			if (null == child)
+			{
+				child = new GameObject(part).transform;
+				child.parent = parent;
+				child.localPosition = Vector3.zero;
+			}
+			parent = child;
+		}
+		return parent.gameObject;
+	}
+
 	// The managers object as the first scene holds it, with its boosts; the scene's other inspector
 	// values are set by beforeWake. Awake and Start have run after one frame.
 	public static GameObject Managers()
