@@ -33,6 +33,11 @@ public class StrawberryAppsFlyerManager : Manager<StrawberryAppsFlyerManager>
 		Initialize();
 	}
 
+	void Start ()
+	{
+		OnSessionBegin();
+	}
+
 	private void Initialize()
 	{
 		SetKeys();

@@ -101,7 +101,7 @@ public class UIIngamePage : MonoBehaviour
             StrawberryOmniataManager.Instance.TrackUiMenu("ingame");
         }
 
-		// Interstitials are locked during play, and OnDisable unlocks them again.
+		// Interstitials are locked during play; OnDisable unlocks them again and asks for one.
 		if (StrawberryDataLoader.Instance.EnableChartboost() == true)
 		{
 			ChartboostBinding.LockInterstitials();
@@ -140,6 +140,7 @@ public class UIIngamePage : MonoBehaviour
 		if (StrawberryDataLoader.Instance != null && StrawberryDataLoader.Instance.EnableChartboost() == true)
 		{
 			ChartboostBinding.UnlockInterstitials();
+			StrawberryDataLoader.Instance.ShowChartboostInterstitial();
 		}
 
 		StrawberryTutorialManager tutorialManager = Manager<StrawberryTutorialManager>.Get();

@@ -97,6 +97,7 @@ public class UIOptionsPopup : MonoBehaviour {
 	
 	void Signal_OnRestorePurchasesRelease(UIButton button) {
         (Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>() as StrawberryInterfaceSounds).PlayClick();
+        InAppPurchase.RestorePurchases();
     }
     
     void Signal_OnForParentsRelease(UIButton button) {

@@ -191,6 +191,11 @@ public class UIRoot : Manager<UIRoot>
 				UIManager.Instance.PopPopup();
 				
 				StrawberryGame.Instance.GiveInApp(productName);
+
+				if(StrawberryAppsFlyerManager.Instance != null)
+				{
+					StrawberryAppsFlyerManager.Instance.OnInAppDone(StrawberryDataLoader.Instance.GetPack(productName).price);
+				}
 				
 				ShowNotificationPopup("store_purchase_successful");
 			}

@@ -1,4 +1,4 @@
-// The start page's localized texts, set again when the language changes (UILanguageSelector).
+// The start page: its localized texts, set again when the language changes (UILanguageSelector), and its Play, Options and Cookbook buttons.
 using System;
 using UnityEngine;
 
@@ -37,5 +37,23 @@ public class UIStartPage : MonoBehaviour
 	private void OnShow(UIPage page)
 	{
 		OnLanguageChanged();
+	}
+
+	void Signal_OnPlayRelease(UIButton button)
+	{
+		Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().PlayClick();
+		UIManager.Instance.GoToPage("ShopPage");
+	}
+
+	void Signal_OnOptionsRelease(UIButton button)
+	{
+		Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().PlayClick();
+		UIManager.Instance.PushPopup("OptionsPopup");
+	}
+
+	void Signal_OnCookbookRelease(UIButton button)
+	{
+		Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().PlayClick();
+		UIManager.Instance.GoToPage("CookCategoriesPage");
 	}
 }

@@ -28,6 +28,9 @@ static class OptionsScene
 
 		GameObject start = Child(root, "StartPage");
 		start.AddComponent<UIPage>();
+		start.AddComponent<UIStartPage>();
+		Button(start, "OptionsButton", "Signal_OnOptionsRelease");
+		Button(start, "CookbookButton", "Signal_OnCookbookRelease");
 		GameObject flag = Child(start, "FlagButton");
 		flag.AddComponent<UILanguageSelector>().SelectorType = UILanguageSelector.Type.POPUP;
 		flag.AddComponent<UIButton>().onReleaseEvent.AddTarget(flag, "OnFlagClick");
@@ -53,6 +56,7 @@ static class OptionsScene
 		popup.versionText = Text(options, "PopupElements/VersionText");
 		Text(options, "PopupElements/ForParentButton/buttonText");
 		Button(options, "PopupElements/ForParentButton", "Signal_OnForParentsRelease");
+		Button(options, "PopupElements/RestoreButton", "Signal_OnRestorePurchasesRelease");
 		Button(options, "PopupElements/AchievementsButton", "Signal_OnAchievementsButtonRelease");
 		Button(options, "PopupElements/CloseButton", "Signal_OnCloseButtonRelease");
 		Button(options, "PopupElements/MusicsButton", "Signal_OnMusicsButtonRelease");
@@ -142,7 +146,8 @@ public class OptionsTests
 	{
 		UIManager ui = OptionsScene.Build();
 		StrawberryTutorialManager tutorial = Manager<StrawberryTutorialManager>.Get();
-		ui.PushPopup("OptionsPopup");
+		int restores = InAppPurchase.restoreCount;
+		OptionsScene.Release("StartPage/OptionsButton");
 		Assert.True(OptionsScene.Obj(Elements + "SoundsButton/icon_sound_on").activeSelf);
 		Assert.True(OptionsScene.Obj(Elements + "TutorialButton/icon_tutorial_yes").activeSelf);
 		Assert.Equal("Version 1.0", OptionsScene.Obj(Elements + "VersionText").GetComponent<UITextField>().text);
@@ -157,6 +162,8 @@ public class OptionsTests
 		Assert.True(OptionsScene.Obj(Elements + "SoundsButton/icon_sound_off").activeSelf);
 		Assert.False(OptionsScene.Obj(Elements + "MusicsButton/icon_music").activeSelf);
 		Assert.True(OptionsScene.Obj(Elements + "TutorialButton/icon_tutorial_no").activeSelf);
+		OptionsScene.Release(Elements + "RestoreButton");
+		Assert.Equal(restores + 1, InAppPurchase.restoreCount);
 
 		OptionsScene.Release(Elements + "ForParentButton");
 		Assert.Equal("CreditsPopup", OptionsScene.FrontName());
@@ -212,7 +219,8 @@ public class BackKeyTests
 	{
 		UIManager ui = OptionsScene.Build();
 		Manager<StrawberryTutorialManager>.Get().cooklabTutorialActive = false;
-		ui.GoToPage("CookCategoriesPage");
+		OptionsScene.Release("StartPage/CookbookButton");
+		Assert.Equal("CookCategoriesPage", ui.ActivePageName);
 		ui.PushPopup("OptionsPopup");
 		OptionsScene.Release("OptionsPopup/PopupElements/ForParentButton");
 

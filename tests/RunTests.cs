@@ -58,7 +58,8 @@ public class StartRunTests
 		shop.SetActive(false);
 		shop.AddComponent<UIPage>();
 		shop.transform.parent = RunScene.UI.transform;
-		RunScene.UI.GoToPage("ShopPage");
+		Run.Release(typeof(UIStartPage), "Signal_OnPlayRelease");
+		Assert.Equal("ShopPage", RunScene.UI.ActivePageName);
 		Run.Release(typeof(UIShopPage), "Signal_OnPlayRelease");
 		Assert.Equal("IngamePage", RunScene.UI.ActivePageName);
 		Assert.Equal("StartPage", RunScene.UI.PreviousPageName);

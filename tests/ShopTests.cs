@@ -80,6 +80,7 @@ static class ShopTestScene
 		puppy.shadow = Child(puppyGo, "Shadow").transform;
 		player.puppy = puppy;
 		new GameObject("Game").AddComponent<StrawberryGame>();
+		new GameObject("AppsFlyer").AddComponent<StrawberryAppsFlyerManager>();
 		Child(Tagged("SceneLight"), "ShopLight");
 
 		GameObject ui = new GameObject("UI");
@@ -564,10 +565,13 @@ public class InAppStoreTests : ShopTestBase
 		Assert.False(StrawberryDataLoader.Instance.GetPack("char_blueberry").owned);
 		Assert.False(StrawberryShopItemsManager.Instance.IsFruitUnlocked(FruitType.Blueberry));
 		Scene.UI.PopPopup();
+		List<string> appsFlyerEvents = StrawberryAppsFlyerManager.Instance.GetComponent<AppsFlyerImplementation>().events;
+		Assert.Empty(appsFlyerEvents);
 
 		AndroidInAppPurchase.TestPays = true;
 		character.Release();
 		Assert.Equal("Purchase successful!", Scene.PopupText());
+		Assert.Equal(new[] { "InAppPurchase 0.99" }, appsFlyerEvents);
 		Assert.True(StrawberryDataLoader.Instance.GetPack("char_blueberry").owned);
 		Assert.True(StrawberryShopItemsManager.Instance.IsFruitUnlocked(FruitType.Blueberry));
 		Assert.Equal(UIButton.StateType.DISABLED, character.State);
@@ -629,6 +633,7 @@ public class InAppStoreTests : ShopTestBase
 		Scene.UI.transform.FindChild("OptionsPage/PopupElements/RestoreButton").GetComponent<UIButton>().Release();
 		Assert.Equal(1, InAppPurchase.restoreCount);
 		Assert.True(StrawberryDataLoader.Instance.GetPack("char_blueberry").owned);
+		Assert.Empty(StrawberryAppsFlyerManager.Instance.GetComponent<AppsFlyerImplementation>().events);
 		Assert.Null(Scene.FrontPopup);
 	}
 }

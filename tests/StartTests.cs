@@ -41,7 +41,7 @@ public class StartTests
 		return go;
 	}
 
-	static void WriteZip(params string[] namesAndTexts)
+	public static void WriteZip(params string[] namesAndTexts)
 	{
 		using (ZipFile zip = new ZipFile())
 		{
@@ -53,7 +53,7 @@ public class StartTests
 		}
 	}
 
-	static string Resource(string name)
+	public static string Resource(string name)
 	{
 		return File.ReadAllText(Path.Combine(Engine.ResourcesPath, name));
 	}
@@ -145,6 +145,7 @@ public class LanguageTests
 		button.onReleaseEvent.AddTarget(flagButton, "OnFlagClick");
 		ui.SetActive(true);
 		Engine.Step();
+		Assert.Equal("Oui", yes.text);
 
 		// the forced language is taken at start; the flag offers English
 		Assert.Equal("Oui", loader.GetLocaleString("yes"));
@@ -231,18 +232,15 @@ public class SaveTests
 
 public class AdsAndAnalyticsTests
 {
-	// The managers with Chartboost switched on in the config (installed `daysAgo` days ago), and the UI
+	// The managers with Chartboost switched on in a downloaded config (installed `daysAgo` days ago), and the UI
 	// with the start page and the in-game page (its HUD as UIIngamePage looks it up) and the pause popup.
 	static UIIngamePage Launch(int daysAgo, bool restart)
 	{
 		if (!restart)
 		{
 			TestScene.Reset();
-			string folder = Path.Combine(Engine.DataPath, "Resources");
-			Directory.CreateDirectory(folder);
-			File.WriteAllText(Path.Combine(folder, "config.xml"), File.ReadAllText(Path.Combine(Engine.ResourcesPath, "config.xml")).Replace("enableChartboost=\"false\"", "enableChartboost=\"true\""));
-			File.Copy(Path.Combine(Engine.ResourcesPath, "localization.xml"), Path.Combine(folder, "localization.xml"));
-			Engine.ResourcesPath = folder;
+			StartTests.WriteZip("config.xml", StartTests.Resource("config.xml").Replace("<config version=\"1\"", "<config version=\"2\"").Replace("enableChartboost=\"false\"", "enableChartboost=\"true\""),
+				"localization.xml", StartTests.Resource("localization.xml").Replace("<localization version=\"1\"", "<localization version=\"2\""));
 		}
 		else
 		{
@@ -296,15 +294,19 @@ public class AdsAndAnalyticsTests
 
 		// a month later: locked while playing, unlocked after
 		Launch(30, true);
-		StrawberryDataLoader loader = StrawberryDataLoader.Instance;
 		UIManager.Instance.GoToPage("IngamePage");
 		Assert.True(ChartboostBinding.interstitialsLocked);
 		UIManager.Instance.GoToPage("StartPage");
 		Assert.False(ChartboostBinding.interstitialsLocked);
 
-		// the first interstitial of an install is skipped; the daily limit (2) ends the gating
-		loader.ShowChartboostInterstitial();
-		loader.ShowChartboostInterstitial();
+		// leaving a run asks for an interstitial: the first of an install is skipped; the daily limit (2) ends the gating
+		Assert.Equal(0, ChartboostBinding.showInterstitialCount);
+		UIManager.Instance.GoToPage("IngamePage");
+		UIManager.Instance.GoToPage("StartPage");
+		Assert.Equal(1, ChartboostBinding.showInterstitialCount);
+		UIManager.Instance.GoToPage("IngamePage");
+		Assert.False(ChartboostBinding.interstitialsLocked);
+		UIManager.Instance.GoToPage("StartPage");
 		Assert.Equal(1, ChartboostBinding.showInterstitialCount);
 		Engine.ApplicationPause(true);
 		Launch(30, true);
@@ -335,5 +337,14 @@ public class AdsAndAnalyticsTests
 		appsFlyer.AddComponent<StrawberryAppsFlyerManager>().mcDeveloperKey = "mc-key";
 		appsFlyer.SetActive(true);
 		Assert.Equal("mc-key", appsFlyer.GetComponent<AppsFlyerImplementation>().devKey);
+		// the session begin asks for the install's conversion data once per install
+		Engine.Step();
+		Assert.Equal(new[] { "AppsFlyer.OnConversionDataLoaded" }, appsFlyer.GetComponent<AppsFlyerImplementation>().conversionDataRequests);
+		Engine.ApplicationPause(true);
+		Launch(0, true);
+		appsFlyer = new GameObject("AppsFlyer");
+		appsFlyer.AddComponent<StrawberryAppsFlyerManager>();
+		Engine.Step();
+		Assert.Empty(appsFlyer.GetComponent<AppsFlyerImplementation>().conversionDataRequests);
 	}
 }

@@ -17,6 +17,7 @@ public class UIManager : Manager<UIManager>
 	protected TimeSource uiTimeSource = new TimeSource();
 	protected Camera uiCamera = null;
 	protected Dictionary<int, UIButton> pressedButtons = new Dictionary<int, UIButton>();
+	protected bool firstPageShown = false;
 
 	public UIPage ActivePage
 	{
@@ -368,6 +369,15 @@ public class UIManager : Manager<UIManager>
 	protected void Update()
 	{
 		uiTimeSource.Advance(Time.deltaTime);
+
+		// The page active in the scene is shown as a page shown later is, once every object has
+		// started (the language is set), unless another page was shown first
+		if (!firstPageShown)
+		{
+			firstPageShown = true;
+			if (activePage != null && 0 == pagesHistory.Count)
+				ShowPage(activePage);
+		}
 
 		if (disableInputs)
 		{
