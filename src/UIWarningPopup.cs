@@ -1,5 +1,5 @@
 // The game's confirmation popup ("WarningPopup"): the pause popup points its OK button at one of the
-// handlers below; Cancel and the blocking background close it.
+// handlers below; Cancel, the blocking background and the back key close it.
 using UnityEngine;
 
 [RequireComponent(typeof(UIPopup))]
@@ -20,6 +20,11 @@ public class UIWarningPopup : MonoBehaviour
 		Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().PlayClick();
 		okButton.onReleaseEvent.RemoveTarget(gameObject);
 		UIManager.Instance.PopPopup();
+	}
+
+	void OnAndroidBackButtonRelease()
+	{
+		Signal_OnCancelRelease(null);
 	}
 
 	void Signal_OnGoToShop(UIButton button)

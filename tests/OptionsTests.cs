@@ -31,7 +31,7 @@ static class OptionsScene
 		GameObject flag = Child(start, "FlagButton");
 		flag.AddComponent<UILanguageSelector>().SelectorType = UILanguageSelector.Type.POPUP;
 		flag.AddComponent<UIButton>().onReleaseEvent.AddTarget(flag, "OnFlagClick");
-		Inactive(root, "PopupLanguage").AddComponent<UIPopup>();
+		Inactive(root, "PopupLanguage").AddComponent<UIClosePopup>();
 
 		GameObject categories = Inactive(root, "CookCategoriesPage");
 		categories.AddComponent<UIPage>();
@@ -202,6 +202,9 @@ public class OptionsTests
 		OptionsScene.Release("StartPage/FlagButton");
 		Assert.Null(ui.FrontPopup);
 		Assert.Equal("en", StrawberryDataLoader.CurrentLanguage);
+		OptionsScene.Release("StartPage/FlagButton");
+		OptionsScene.Back();
+		Assert.Null(ui.FrontPopup);
 	}
 }
 

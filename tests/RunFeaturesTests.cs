@@ -344,6 +344,8 @@ public class PauseTests
 		pause.homeButton = Button("HomeButton", "Signal_OnHomeButtonRelease");
 		pause.achievementsButton = Button("AchievementsButton", "Signal_OnAchievementsButtonRelease");
 		Button("ResumeButton", "Signal_OnResumeButtonRelease");
+		Button("HelpButton", "Signal_OnHelpButtonRelease");
+		TestScene.ClosePopup(RunFeatures.Popup("HelpPopup"));
 		GameObject warning = RunFeatures.Popup("WarningPopup");
 		foreach (string buttonName in new string[] { "PopupElements/OkButton", "PopupElements/CancelButton", "BlockButton" })
 			RunFeatures.Child(warning.transform, buttonName, Vector3.zero).AddComponent<UIButton>();
@@ -411,15 +413,21 @@ public class PauseTests
 	}
 
 	/// <summary>
-	/// The back key in the pause popup resumes as its button does; a pause asked for during the
-	/// countdown holds the run again, and so does the countdown that follows it.
+	/// The back key closes the help and cancels a confirmation, then resumes as the pause popup's
+	/// button does; a pause asked for during the countdown holds the run again, and so does the
+	/// countdown that follows it.
 	/// </summary>
 	[Fact]
 	public void BackKeyResumesAndAPauseInTheCountdownStillHoldsTheRun()
 	{
 		Running();
 		RunScene.IngamePage.pauseButton.Release();
-		pause.SendMessage("OnAndroidBackButtonRelease");
+		Release("HelpButton");
+		TestScene.Closes("HelpPopup", delegate { Release("HelpButton"); });
+		Release("HomeButton");
+		OptionsScene.Back();
+		Assert.Same(pause.gameObject, UIManager.Instance.FrontPopup.gameObject);
+		OptionsScene.Back();
 		Assert.Equal("3", Countdown());
 		Engine.RunSeconds(1.5f);
 		RunScene.IngamePage.pauseButton.Release();
@@ -457,7 +465,7 @@ public class TutorialTests
 	static void Scene()
 	{
 		RunFeatures.Scene(true, "Empty");
-		RunFeatures.Popup("BadCakePopup");
+		TestScene.ClosePopup(RunFeatures.Popup("BadCakePopup"));
 		// (prefabs are assets, active; a clone is as its prefab)
 		RunScene.TutorialManager.handPrefab.SetActive(true);
 		RunScene.TutorialManager.arrowPrefab.SetActive(true);
@@ -481,6 +489,7 @@ public class TutorialTests
 		Assert.Equal(Vector2.zero, Prompt());
 		Assert.True(RunFeatures.RunUntil(delegate { return UIManager.Instance.IsPopupInStack("BadCakePopup"); }, 3.0f));
 		Assert.Equal(1, EncryptedPlayerPrefs.GetInt("ingameTutorialActive", 0));
+		TestScene.Closes("BadCakePopup", UIRoot.Instance.ShowGoodLuckPopup);
 		RunScene.Swipe(Vector2.right);
 		Engine.RunSeconds(1.0f);
 		Assert.Equal(1.2f, RunScene.Player.transform.position.x, 1);

@@ -105,7 +105,10 @@ static class ShopTestScene
 			popup.SetActive(false);
 			popup.AddComponent<UIPopup>();
 			Add<UITextField>(popup, "PopupElements/CakeTexts/CakeText");
+			if (name != "LoadingPopup")
+				TestScene.ClosePopup(popup);
 		}
+		Button(ui, "GoToInAppPopup/PopupElements/OkButton", Child(ui, "GoToInAppPopup"), "Signal_OnGoToInAppRelease");
 		ui.SetActive(true);
 		GameObject root = new GameObject("UIRoot");
 		root.AddComponent<StrawberryInterfaceSounds>();
@@ -429,8 +432,7 @@ public class ShopTests : ShopTestBase
 		Assert.Equal("You need more coins.", Scene.PopupText());
 		Assert.Equal(999, Scene.Coins);
 		Assert.False(items.IsFruitUnlocked(FruitType.Blueberry));
-		Scene.UI.PopPopup();
-		Engine.Run(3);
+		TestScene.Closes("GoToInAppPopup", buy.Release);
 
 		Scene.Coins = 1500;
 		buy.Release();
@@ -440,9 +442,9 @@ public class ShopTests : ShopTestBase
 		Assert.Equal(10, StrawberryPersistentData.Instance.GetFruitQuantity(FruitType.Blueberry));
 		Assert.True(StrawberryDataLoader.Instance.GetPack("char_blueberry").owned);
 		Assert.False(StrawberryDataLoader.Instance.GetItemFromFruitype(FruitType.Blueberry, ItemType.PuppySkin).locked);
-		Assert.Equal("UnlockedPopup", Scene.FrontPopup);
 		Assert.True(Scene.Find("ShopElements/CenterAnchor/PlayButton").gameObject.activeSelf);
 		Assert.False(Scene.shop.BuyButtonsGroup.activeSelf);
+		TestScene.Closes("UnlockedPopup", UIRoot.Instance.ShowUnlockedItemsPopup);
 	}
 }
 
@@ -496,9 +498,10 @@ public class FruitBoxAndPuppyTests : ShopTestBase
 		Assert.Equal(500, Scene.Coins);
 		Assert.Equal(0, StrawberryPersistentData.Instance.GetFruitQuantity(FruitType.Blueberry));
 
-		Scene.Find("ShopElements/CenterAnchor/DisabledBuyButton").Release();
-		Assert.Equal("BadCakePopup", Scene.FrontPopup);
+		UIButton disabled = Scene.Find("ShopElements/CenterAnchor/DisabledBuyButton");
+		disabled.Release();
 		Assert.Equal("Unlock Blueberry first.", Scene.PopupText());
+		TestScene.Closes("BadCakePopup", disabled.Release);
 	}
 }
 
@@ -539,6 +542,12 @@ public class BoostsTabTests : ShopTestBase
 		Assert.Equal(4, boost.GetLevel());
 		Assert.Equal(0, Scene.Coins);
 		Assert.False(upgrade.gameObject.activeSelf);
+
+		// Another boost's upgrade offers the store, and OK opens it.
+		panels[1].transform.FindChild("UpgradeButton").GetComponent<UIButton>().Release();
+		Scene.UI.FrontPopup.transform.FindChild("PopupElements/OkButton").GetComponent<UIButton>().Release();
+		Assert.Null(Scene.FrontPopup);
+		Assert.Equal("InAppPage", Scene.UI.ActivePageName);
 	}
 }
 

@@ -36,6 +36,26 @@ public static class TestScene
 		return parent.gameObject;
 	}
 
+	// A popup's UIClosePopup, with its Close button bound as the scene binds it.
+	public static void ClosePopup(GameObject popup)
+	{
+		Child(popup.transform, "PopupElements/CloseButton").AddComponent<UIButton>().onReleaseEvent.AddTarget(popup, "Signal_OnCloseButtonRelease");
+		popup.AddComponent<UIClosePopup>();
+	}
+
+	// The front popup closes on its Close button; shown again by show, it closes on the back key.
+	public static void Closes(string popupName, Action show)
+	{
+		UIManager ui = UIManager.Instance;
+		Assert.Equal(popupName, ui.FrontPopup.name);
+		ui.FrontPopup.transform.FindChild("PopupElements/CloseButton").GetComponent<UIButton>().Release();
+		Assert.False(ui.IsPopupInStack(popupName));
+		show();
+		Assert.Equal(popupName, ui.FrontPopup.name);
+		OptionsScene.Back();
+		Assert.False(ui.IsPopupInStack(popupName));
+	}
+
 	// The managers object as the first scene holds it, with its boosts; the scene's other inspector
 	// values are set by beforeWake. Awake and Start have run after one frame.
 	public static GameObject Managers()
