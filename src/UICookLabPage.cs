@@ -423,11 +423,11 @@ public class UICookLabPage : MonoBehaviour {
 		title_photo.SetActive(false);
 		logo_photo.SetActive(false);
 		
-		// The sell elements are hidden again after the photo.
-		coinsGained.SetActive(false);
-		btSell.gameObject.SetActive(false);
-		tfCakeText1.gameObject.SetActive(false);
-		tfCakeText2.gameObject.SetActive(false);
+		// The sell elements are hidden again after the photo once the sale is over; before it they stay.
+		coinsGained.SetActive(!sellCompleted);
+		btSell.gameObject.SetActive(!sellCompleted);
+		tfCakeText1.gameObject.SetActive(!sellCompleted);
+		tfCakeText2.gameObject.SetActive(!sellCompleted);
 		
 		StrawberryAchievements.Instance.TrackEvent(StrawberryAchievements.Event.TakePhoto, (int)currentCake.GetRecipeType());
 	}

@@ -350,7 +350,7 @@ public class CookLabTests
 	}
 
 	[Fact]
-	public void OkPaysThePrizeOnceThenSellAndPhotoSaved()
+	public void OkPaysThePrizeOnceThenPhotoSavedAndSell()
 	{
 		OpenLab();
 		Drag(TrayPosition(), cake.transform.TransformPoint(new Vector3(0f, -0.5f, 0f)));
@@ -379,25 +379,25 @@ public class CookLabTests
 		Tap(cake.transform.TransformPoint(new Vector3(0f, 0.7f, 0f)));
 		Assert.Equal(White, PartRenderer("Frosting").color);
 
-		// Sell shows the saved total and the Back button, and pays nothing more.
-		TapButton("btSell");
-		Engine.RunSeconds(1.5f);
-		Assert.True(lab.transform.FindChild("TopLeftAnchor/BackButton").gameObject.activeSelf);
-		Assert.False(lab.transform.FindChild("btSell").gameObject.activeSelf);
-		Assert.Equal("150", lab.transform.FindChild("TopRightAnchor/CoinsElements/tfCoins").GetComponent<UITextField>().text);
-		Assert.Equal(150, StrawberryPersistentData.Instance.GetTotalCoins());
-
-		// The photo is written as a PNG into the gallery (the Android side stands in under persistentDataPath/Pictures).
+		// The photo, taken before the sale, is written as a PNG into the gallery (the Android side stands in under persistentDataPath/Pictures).
 		TapButton("DownAnchor/AnimatedAnchor/PhotoButton");
 		Engine.Run(3);
 		string[] photos = Directory.GetFiles(System.IO.Path.Combine(Application.persistentDataPath, "Pictures"), "*.png", SearchOption.AllDirectories);
 		Assert.Single(photos);
 		Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(photos[0]).Take(4).ToArray());
-		Assert.True(lab.transform.FindChild("TopLeftAnchor").gameObject.activeSelf);
+
+		// Sell, still there, shows the saved total and the Back button, and pays nothing more.
+		TapButton("btSell");
+		Engine.RunSeconds(1.5f);
+		Assert.True(lab.transform.FindChild("TopLeftAnchor/BackButton").gameObject.activeInHierarchy);
+		Assert.False(lab.transform.FindChild("btSell").gameObject.activeSelf);
+		Assert.Equal("150", lab.transform.FindChild("TopRightAnchor/CoinsElements/tfCoins").GetComponent<UITextField>().text);
+		Assert.Equal(150, StrawberryPersistentData.Instance.GetTotalCoins());
 
 		// Back reports the session and returns to the cookbook.
 		TapButton("TopLeftAnchor/BackButton");
 		Assert.Equal("CookBookPage", UIManager.Instance.ActivePageName);
+		Assert.Equal(150, StrawberryPersistentData.Instance.GetTotalCoins());
 		RecipeTracking tracking = (RecipeTracking)StrawberryOmniataManager.Instance.events.Last(e => e.name == "Recipe").values[0];
 		Assert.Equal(1, tracking.NumDecorations);
 		Assert.True(tracking.PhotoTaken);
