@@ -10,7 +10,7 @@ public static class Program
 	public static void Main(string[] args)
 	{
 		Engine.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
-		Engine.DataPath = Path.Combine(Directory.GetCurrentDirectory(), "example", "save");
+		Engine.DataPath = Path.Combine(AppContext.BaseDirectory, "save");
 		Engine.Reset();
 
 		GameObject managers = new GameObject("Managers");
