@@ -1,5 +1,4 @@
-// Stand-in for the platform service: the device utilities (focus, version, bundle id, locale).
-using System.Globalization;
+// Stand-in for the platform service: the device utilities (focus, version, bundle id).
 
 public static class AndroidUtils
 {
@@ -23,10 +22,5 @@ public static class iOSUtils
 	public static string GetBundleIdentifier()
 	{
 		return "com.example.game";
-	}
-
-	public static string GetLocaleLanguage()
-	{
-		return CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
 	}
 }

@@ -1,6 +1,5 @@
-// Stand-in for the Unity engine: the Android Java bridge, answering as a phone would for the calls the game makes (back key, device language, saving a photo to the gallery); any other call gives a default value.
+// Stand-in for the Unity engine: the Android Java bridge, answering as a phone would for the calls the game makes (back key, saving a photo to the gallery); any other call gives a default value.
 using System;
-using System.Globalization;
 using System.IO;
 
 namespace UnityEngine
@@ -33,10 +32,6 @@ namespace UnityEngine
 					// The game handles the back key itself.
 					return true;
 				}
-				if (methodName == "getLocaleLanguage")
-				{
-					return DeviceLanguage();
-				}
 			}
 			if (className.EndsWith(".CapturePhotoUtils") && methodName == "insertImage")
 			{
@@ -48,18 +43,6 @@ namespace UnityEngine
 		static object Default(Type type)
 		{
 			return type.IsValueType ? Activator.CreateInstance(type) : null;
-		}
-
-		// java.util.Locale.getDefault().getLanguage(): the two-letter code of the machine's language.
-		static string DeviceLanguage()
-		{
-			CultureInfo c = CultureInfo.CurrentUICulture;
-			string code = c.TwoLetterISOLanguageName;
-			if (string.IsNullOrEmpty(code) || code == "iv")
-			{
-				return "en";
-			}
-			return code;
 		}
 
 		// Stores the PNG in the gallery folder <persistentDataPath>/Pictures/<title>/ and returns its path.

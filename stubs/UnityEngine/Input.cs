@@ -72,30 +72,9 @@ namespace UnityEngine
 			get { return Vector3.zero; }
 		}
 
-		// There is no mouse: it rests at the corner with no button down.
-		public static Vector3 mousePosition
-		{
-			get { return Vector3.zero; }
-		}
-
 		public static bool GetKeyDown(KeyCode key)
 		{
 			return s_KeysNow.Contains(key) && !s_KeysBefore.Contains(key);
-		}
-
-		public static bool GetMouseButton(int button)
-		{
-			return false;
-		}
-
-		public static bool GetMouseButtonDown(int button)
-		{
-			return false;
-		}
-
-		public static bool GetMouseButtonUp(int button)
-		{
-			return false;
 		}
 
 		// No axes are set up: every axis rests at 0.

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: materials, textures, render textures, sprites and meshes, kept as plain values; nothing is drawn.
+// Stand-in for the Unity engine: materials, textures, render textures and sprites, kept as plain values; nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -316,16 +316,6 @@ namespace UnityEngine
 				Vector3 center = new Vector3((m_Rect.width * 0.5f - m_Pivot.x) / m_PixelsPerUnit, (m_Rect.height * 0.5f - m_Pivot.y) / m_PixelsPerUnit, 0f);
 				return new Bounds(center, size);
 			}
-		}
-	}
-
-	public class Mesh : Object
-	{
-		Bounds m_Bounds;
-
-		public Bounds bounds
-		{
-			get { return m_Bounds; }
 		}
 	}
 

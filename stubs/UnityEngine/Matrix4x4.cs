@@ -78,8 +78,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static Matrix4x4 zero { get { return new Matrix4x4(); } }
-
 		public static Matrix4x4 identity
 		{
 			get
@@ -91,13 +89,6 @@ namespace UnityEngine
 				m.m33 = 1f;
 				return m;
 			}
-		}
-
-		public Matrix4x4 inverse { get { return Inverse(this); } }
-
-		public Vector4 GetColumn(int i)
-		{
-			return new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]);
 		}
 
 		public void SetColumn(int i, Vector4 v)
@@ -129,63 +120,6 @@ namespace UnityEngine
 			return m;
 		}
 
-		public static Matrix4x4 Inverse(Matrix4x4 m)
-		{
-			// Gauss-Jordan elimination with partial pivoting; a singular matrix gives zero, as in Unity.
-			double[,] a = new double[4, 8];
-			for (int i = 0; i < 4; i++)
-			{
-				for (int j = 0; j < 4; j++)
-					a[i, j] = m[i, j];
-				a[i, i + 4] = 1.0;
-			}
-			for (int c = 0; c < 4; c++)
-			{
-				int pivot = c;
-				for (int r = c + 1; r < 4; r++)
-					if (Math.Abs(a[r, c]) > Math.Abs(a[pivot, c]))
-						pivot = r;
-				if (Math.Abs(a[pivot, c]) < 1E-12)
-					return zero;
-				if (pivot != c)
-				{
-					for (int j = 0; j < 8; j++)
-					{
-						double t = a[c, j];
-						a[c, j] = a[pivot, j];
-						a[pivot, j] = t;
-					}
-				}
-				double p = a[c, c];
-				for (int j = 0; j < 8; j++)
-					a[c, j] /= p;
-				for (int r = 0; r < 4; r++)
-				{
-					if (r == c)
-						continue;
-					double f = a[r, c];
-					if (f == 0.0)
-						continue;
-					for (int j = 0; j < 8; j++)
-						a[r, j] -= f * a[c, j];
-				}
-			}
-			Matrix4x4 result = new Matrix4x4();
-			for (int i = 0; i < 4; i++)
-				for (int j = 0; j < 4; j++)
-					result[i, j] = (float)a[i, j + 4];
-			return result;
-		}
-
-		public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
-		{
-			Matrix4x4 r = new Matrix4x4();
-			for (int i = 0; i < 4; i++)
-				for (int j = 0; j < 4; j++)
-					r[i, j] = lhs[i, 0] * rhs[0, j] + lhs[i, 1] * rhs[1, j] + lhs[i, 2] * rhs[2, j] + lhs[i, 3] * rhs[3, j];
-			return r;
-		}
-
 		public override bool Equals(object other)
 		{
 			if (!(other is Matrix4x4))
@@ -199,7 +133,10 @@ namespace UnityEngine
 
 		public override int GetHashCode()
 		{
-			return GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
+			int h = 0;
+			for (int i = 0; i < 16; i++)
+				h = h * 31 + this[i].GetHashCode();
+			return h;
 		}
 
 		public override string ToString()

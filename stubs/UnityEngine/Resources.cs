@@ -28,7 +28,6 @@ namespace UnityEngine
 
 	public sealed class Resources
 	{
-		static readonly string[] s_TextExtensions = { ".txt", ".xml", ".bytes", ".json", ".csv", ".html", ".htm", ".yaml", ".fnt" };
 		static Dictionary<string, Object> s_Loaded = new Dictionary<string, Object>();
 
 		internal static void ResetState()
@@ -36,7 +35,7 @@ namespace UnityEngine
 			s_Loaded.Clear();
 		}
 
-		// Only text is loaded: a TextAsset read from "<path>.txt/.xml/.bytes/...".
+		// Only text is loaded: a TextAsset read from "<path>.xml".
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			Object cached;
@@ -44,27 +43,14 @@ namespace UnityEngine
 			{
 				return cached;
 			}
-			string textFile = FindFile(path);
-			if (textFile == null)
+			string textFile = Path.Combine(Engine.ResourcesPath, path) + ".xml";
+			if (!File.Exists(textFile))
 			{
 				return null;
 			}
 			Object result = new TextAsset(Path.GetFileName(path), File.ReadAllBytes(textFile));
 			s_Loaded[path] = result;
 			return result;
-		}
-
-		static string FindFile(string path)
-		{
-			string full = Path.Combine(Engine.ResourcesPath, path);
-			for (int i = 0; i < s_TextExtensions.Length; i++)
-			{
-				if (File.Exists(full + s_TextExtensions[i]))
-				{
-					return full + s_TextExtensions[i];
-				}
-			}
-			return null;
 		}
 
 		// Every object in the scene, inactive ones included.

@@ -127,9 +127,4 @@ namespace UnityEngine
 			t.position = t.position + v * dt;
 		}
 	}
-
-	// Only its type: the component shortcut rigidbody2D names it; the game has no 2D bodies.
-	public class Rigidbody2D : Component
-	{
-	}
 }

@@ -23,8 +23,6 @@ namespace UnityEngine
 		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
 		public float sqrMagnitude { get { return x * x + y * y; } }
 
-		public Vector2 normalized { get { return Vector3.Normalize(this); } }
-
 		public static Vector2 Lerp(Vector2 from, Vector2 to, float t)
 		{
 			return Vector3.Lerp(from, to, t);

@@ -13,13 +13,6 @@ namespace DALTETEC.Pool
 	}
 }
 
-namespace SBS
-{
-	internal class NamespaceMarker
-	{
-	}
-}
-
 namespace SBS.Pool
 {
 	internal class NamespaceMarker

@@ -345,23 +345,12 @@ public class UIManager : Manager<UIManager>
 		return best;
 	}
 
-	// The touches of this frame; the left mouse button counts as finger -1 when nothing touches
+	// The touches of this frame
 	internal static List<Touch> GetTouches()
 	{
 		List<Touch> touches = new List<Touch>();
 		for (int i = 0; i < Input.touchCount; ++i)
 			touches.Add(Input.GetTouch(i));
-
-		if (0 == touches.Count)
-		{
-			Vector2 mousePos = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
-			if (Input.GetMouseButtonDown(0))
-				touches.Add(new Touch(-1, mousePos, Vector2.zero, TouchPhase.Began));
-			else if (Input.GetMouseButtonUp(0))
-				touches.Add(new Touch(-1, mousePos, Vector2.zero, TouchPhase.Ended));
-			else if (Input.GetMouseButton(0))
-				touches.Add(new Touch(-1, mousePos, Vector2.zero, TouchPhase.Moved));
-		}
 		return touches;
 	}
 
