@@ -50,7 +50,7 @@ public class StrawberryInputs : MonoBehaviour
 	private void StartGame(StrawberryGame.StartGameFlags flags)
 	{
 		// Bit 1 of the flags asks for the start scene; running then waits for OnEndStartScene.
-		showStartScene = ((int)flags & (int)StrawberryGame.StartGameFlags.WithStartScene) == (int)StrawberryGame.StartGameFlags.WithStartScene;
+		showStartScene = ((int)flags & 1) == 1;
 	}
 	
 	private void StartRunning()

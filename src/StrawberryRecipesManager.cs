@@ -76,11 +76,6 @@ public class StrawberryRecipesManager : Manager<StrawberryRecipesManager>
 			description = _description;
 		}
 
-		public bool HasRecipe()
-		{
-			return hasRecipe;
-		}
-
 		public StrawberryDataLoader.Recipe GetRecipe()
 		{
 			return recipe;

@@ -5,9 +5,9 @@ using UnityEngine;
 public class UIBonusBar : MonoBehaviour
 {
 	/// <summary>
-	/// The fruits at each notch, as UIRewardPageWeb.bonusThresholds; the bar is full at the last.
+	/// The fruits at each notch, the page's own bonusThresholds; the bar is full at the last.
 	/// </summary>
-	public int[] thresholds = new int[] {50, 100, 150, 200};
+	protected int[] thresholds;
 
 	protected SpriteRenderer fill;
 	protected float fillFullScaleX;
@@ -24,6 +24,7 @@ public class UIBonusBar : MonoBehaviour
 			return;
 		}
 
+		thresholds = GetComponentInParent<UIRewardPageWeb>().bonusThresholds;
 		fill = transform.FindChild("Fill").GetComponent<SpriteRenderer>();
 		fillFullScaleX = fill.transform.localScale.x;
 

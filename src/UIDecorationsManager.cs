@@ -5,8 +5,7 @@ using UnityEngine;
 /// <summary>
 /// UICake.StartCookLab sets the cake and EndCookLab clears it. Input is read while the cook lab is
 /// the active page and no popup is in front; a touch that takes a decoration is not also a tap on
-/// the cake. Fingers 0 to 3 can each hold one piece; the mouse counts as finger 0 when nothing
-/// touches.
+/// the cake. Fingers 0 to 3 can each hold one piece.
 /// </summary>
 [AddComponentMenu("TorroVex/UI/UIDecorationsManager")]
 public class UIDecorationsManager : Manager<UIDecorationsManager>
@@ -35,17 +34,6 @@ public class UIDecorationsManager : Manager<UIDecorationsManager>
 		for (int i = 0; i < Input.touchCount; ++i)
 		{
 			touches.Add(Input.GetTouch(i));
-		}
-
-		if (0 == touches.Count)
-		{
-			Vector2 mousePos = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
-			if (Input.GetMouseButtonDown(0))
-				touches.Add(new Touch(0, mousePos, Vector2.zero, TouchPhase.Began));
-			else if (Input.GetMouseButtonUp(0))
-				touches.Add(new Touch(0, mousePos, Vector2.zero, TouchPhase.Ended));
-			else if (Input.GetMouseButton(0))
-				touches.Add(new Touch(0, mousePos, Vector2.zero, TouchPhase.Moved));
 		}
 	}
 
