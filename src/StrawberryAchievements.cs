@@ -135,6 +135,8 @@ public class StrawberryAchievements : Manager<StrawberryAchievements> {
 
 		if (isLoggedInOnPlayGameServices) {
 			PlayGameServices.incrementAchievement(id, increment);
+			// Counted as held at once, so a later update before the confirmation sends only the rest.
+			progress[Array.FindIndex(progress, delegate(AchievementProgress p) { return p.id == id; })].progressSent += increment;
 		}
 	}
 
@@ -476,6 +478,7 @@ public class StrawberryAchievements : Manager<StrawberryAchievements> {
 
 	void userSignedOutEvent()
 	{
+		isLoggedInOnPlayGameServices = false;
 	}
 
 	

@@ -231,21 +231,21 @@ public class StrawberryBoostsManager : Manager<StrawberryBoostsManager>
 		EncryptedPlayerPrefs.SetInt(kSessionsWithoutBoostsKey, sessionsWithoutBoosts);
 
 		StrawberryDataLoader loader = StrawberryDataLoader.Instance;
-		bool found = false;
+		BoostData found = null;
 		if (sessionsWithoutBoosts > loader.boostEnforcingData.sessionsForInactivity) {
 			int currency = StrawberryPersistentData.Instance.GetTotalCoins();
-			// Every affordable boost resets the offer in turn, so the last one in array order is
-			// the one kept.
+			// The last affordable boost in array order is offered, and only it resets the offer.
 			foreach (BoostData boost in boosts) {
 				if (boost.IsUpgradable() && boost.GetCurrentPrice() <= currency) {
-					boostToShowAfterReward.Reset(boost, StrawberryDataLoader.Instance.GetLocaleString("popup_boostenforcing_generic"));
-					found = true;
+					found = boost;
 				}
 			}
 		}
 
-		if (!found) {
+		if (found == null) {
 			boostToShowAfterReward.Reset();
+		} else {
+			boostToShowAfterReward.Reset(found, StrawberryDataLoader.Instance.GetLocaleString("popup_boostenforcing_generic"));
 		}
 	}
 }

@@ -223,6 +223,7 @@ public class StrawberryDataLoader : Manager<StrawberryDataLoader> {
             // NO ZIP CONFIGURATION ON DEVICE, USE STANDALONE
             ParseConfigXML(configuration.text, false);
             ParseLocalizationXML(localization.text, false);
+            PushNotificationsManager.Instance.Init();
             return;
         }
 
@@ -237,6 +238,7 @@ public class StrawberryDataLoader : Manager<StrawberryDataLoader> {
                 Debug.Log("Downloaded configuration INVALID!");
                 ParseConfigXML(configuration.text, false);
                 ParseLocalizationXML(localization.text, false);
+                PushNotificationsManager.Instance.Init();
                 return;
             }
 
@@ -464,6 +466,7 @@ public class StrawberryDataLoader : Manager<StrawberryDataLoader> {
         }
 
         abtestData.active = false;
+        abtestData.suffix = "__@";
 
         Int32 count = 0;
         foreach (XMLNode node in xmlConfig.children) {
@@ -588,10 +591,10 @@ public class StrawberryDataLoader : Manager<StrawberryDataLoader> {
 
     public void ChangeLanguage(String strLang) {
         CurrentLanguage = strLang;
-        localeHash = stringsHash[CurrentLanguage];
 
         if (ForcedLang != null)
             CurrentLanguage = ForcedLang;
+        localeHash = stringsHash[CurrentLanguage];
     }
 
     public Boolean EnableChartboost() {

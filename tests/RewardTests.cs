@@ -286,6 +286,27 @@ public class RewardTests
 	}
 
 	[Fact]
+	public void BoostOfferKeepsItsLimitsWhenSeveralBoostsAreAffordable()
+	{
+		// every boost affordable at each game start after inactivity: shown three times (its
+		// limit), with four games between
+		RewardScene.Build(1000, 0);
+		EncryptedPlayerPrefs.SetInt("swbo", 5);
+		StrawberryBoostsManager boosts = StrawberryBoostsManager.Instance;
+		int shows = 0;
+		for (int game = 0; game < 12; game++)
+		{
+			boosts.SendMessage("OnStartGame");
+			if (boosts.boostToShowAfterReward.IsValid())
+			{
+				boosts.boostToShowAfterReward.OnShow();
+				shows++;
+			}
+		}
+		Assert.Equal(3, shows);
+	}
+
+	[Fact]
 	public void ButtonsLeaveThePage()
 	{
 		RunToReward(100, 100, null);

@@ -29,6 +29,7 @@ public class StartTests
 		// The Play Games stand-in is the service: its steps stay across launches, its listeners do not.
 		GPGManager.authenticationSucceededEvent = null;
 		GPGManager.incrementAchievementSucceededEvent = null;
+		GPGManager.userSignedOutEvent = null;
 		PlayGameServices.authenticateCount = 0;
 		TestScene.Managers();
 		return StrawberryDataLoader.Instance;
@@ -115,6 +116,24 @@ public class StartTests
 		Assert.Equal(500, loader.GetItemFromId("dress_strawberry_02").price);
 		Assert.Equal("Yes", loader.GetLocaleString("yes"));
 	}
+
+	[Fact]
+	public void PushStartsAndProductsAreNamedWithoutAZipOrAnABTest()
+	{
+		// a first launch without a zip, then one with an invalid zip: push notifications start both times
+		int inits = PushNotificationsManager.Instance.initCount;
+		Session();
+		TestScene.Reset();
+		WriteZip("readme.txt", "nothing here");
+		Launch();
+		Assert.Equal(inits + 2, PushNotificationsManager.Instance.initCount);
+
+		// a newer config without an abtest node: a product id still maps back to its name
+		TestScene.Reset();
+		WriteZip("config.xml", Resource("config.xml").Replace("<config version=\"1\"", "<config version=\"2\"").Replace("<abtest active=\"false\" groups=\"2\" suffix=\"__@\"/>", ""), "localization.xml", Resource("localization.xml"));
+		Launch();
+		Assert.Equal("coins_small", InAppUtils.GetProductNameFromId(InAppUtils.GetProductIdFromName("coins_small")));
+	}
 }
 
 public class LanguageTests
@@ -200,6 +219,26 @@ public class AchievementsTests
 		GPGManager.authenticationSucceededEvent("");
 		Assert.Equal(100, PlayGameServices.achievementSteps["CggI54XC8C0QAhAI"]);
 		Assert.Equal(25, PlayGameServices.achievementSteps["CggI54XC8C0QAhAO"]);
+	}
+
+	[Fact]
+	public void UnconfirmedStepsAreSentOnceAndNothingWhileSignedOut()
+	{
+		PlayGameServices.achievementSteps.Clear();
+		StartTests.Session();
+		GPGManager.authenticationSucceededEvent("");
+
+		// two boosts of five taken before the service confirms the first: 40 steps in all
+		StrawberryAchievements.Instance.TrackEvent(StrawberryAchievements.Event.TakeBoost, 2);
+		StrawberryAchievements.Instance.TrackEvent(StrawberryAchievements.Event.TakeBoost, 2);
+		Assert.Equal(40, PlayGameServices.achievementSteps["CggI54XC8C0QAhAD"]);
+
+		// signed out: nothing is sent, and showing the achievements signs in first
+		GPGManager.userSignedOutEvent();
+		StrawberryAchievements.Instance.TrackEvent(StrawberryAchievements.Event.TakeBoost, 2);
+		Assert.Equal(40, PlayGameServices.achievementSteps["CggI54XC8C0QAhAD"]);
+		StrawberryAchievements.Instance.ShowAchievements();
+		Assert.Equal(2, PlayGameServices.authenticateCount);
 	}
 }
 

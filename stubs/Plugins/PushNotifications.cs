@@ -8,7 +8,11 @@ public class PushNotificationsManager
 		get { return instance; }
 	}
 
+	// Times Init was called.
+	public int initCount = 0;
+
 	public void Init()
 	{
+		initCount++;
 	}
 }
