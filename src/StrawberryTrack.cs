@@ -482,6 +482,11 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 			float trackPos = bonus.GetTrackPosition();
 			if (trackPos >= trackPosBegin && trackPos < trackPosEnd)
 			{
+				if (bufferIndex == doublingBonusesBuffer.Length)
+				{
+					Array.Resize(ref doublingBonusesTrackDist, bufferIndex * 2);
+					Array.Resize(ref doublingBonusesBuffer, bufferIndex * 2);
+				}
 				doublingBonusesTrackDist[bufferIndex] = trackPos;
 				doublingBonusesBuffer[bufferIndex] = bonus;
 				++bufferIndex; 
@@ -520,6 +525,10 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 		}
 		
 		int newSize = addIndex;
+		if (doublingBonusesQueueSize + bufferCount > doublingBonusesQueue.Length)
+		{
+			Array.Resize(ref doublingBonusesQueue, doublingBonusesQueueSize + bufferCount);
+		}
 		// Moves the later entries up by bufferCount, copying from the back so none is overwritten
 		// before it is moved.
 		if (newSize < doublingBonusesQueueSize)

@@ -196,6 +196,23 @@ public class CollectTests
 		Assert.Equal(6, RunScene.Player.GetFruits());
 		Assert.Equal(6, RunScene.Player.GetCoins());
 	}
+
+	[Fact]
+	public void DoublingTakesMoreThan32FruitsAhead()
+	{
+		TestScene.Reset();
+		RunScene.Build();
+		RunScene.Layout("Bonuses");
+		for (int i = 0; i < 15; i++)
+			RunScene.AddBonus(RunScene.Block.transform.FindChild("BonusFruits"), StrawberryBonus.Type.Fruit, StrawberryObjects.BonusFruit, new Vector3(-1.2f, 0.5f, 1 + i));
+		Engine.ThrowExceptions = true;
+		Engine.Step();
+		RunScene.Start();
+		Run.ToMeters(21.0f);
+		RunScene.Track.StartDoublingFruits();
+		Run.ToMeters(37.0f);
+		Assert.Equal(6, RunScene.Player.GetFruits());
+	}
 }
 
 public class ObstacleTests

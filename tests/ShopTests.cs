@@ -447,6 +447,19 @@ public class ShopTests : ShopTestBase
 		Assert.False(Scene.shop.BuyButtonsGroup.activeSelf);
 		TestScene.Closes("UnlockedPopup", UIRoot.Instance.ShowUnlockedItemsPopup);
 	}
+
+	// A character whose first dress is not in the config is unlocked all the same.
+	[Fact]
+	public void CharacterWithoutItsFirstDressIsStillUnlocked()
+	{
+		UnlockFruit fruit = (UnlockFruit)ShopItemsFactory.Create(new DALTETEC.XML.XMLReader().read("<unlockfruit id=\"unlock_x\" fruitType=\"banana\" price=\"100\" firstAmount=\"5\" firstDress=\"dress_none\"/>").children[0]);
+		int coins = 300;
+		fruit.Buy(ref coins);
+		fruit.CheckDressOwnership();
+		Assert.True(fruit.unlocked);
+		Assert.Equal(200, coins);
+		Assert.Equal(5, StrawberryPersistentData.Instance.GetFruitQuantity(FruitType.Banana));
+	}
 }
 
 public class FruitBoxAndPuppyTests : ShopTestBase

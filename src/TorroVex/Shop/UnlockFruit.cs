@@ -45,7 +45,7 @@ namespace TorroVex.Shop
 		}
 
 		/// <summary>
-		/// The order matters: the base purchase first, then the starting dress is equipped or
+		/// The order matters: the base purchase first, then the starting dress, if any, is equipped or
 		/// bought, then the starting amount is added, and only then is the fruit marked unlocked
 		/// and saved.
 		/// </summary>
@@ -58,12 +58,12 @@ namespace TorroVex.Shop
 			if (loader != null)
 				dress = loader.GetDressFromId(firstDress);
 
-			if (dress.owned)
+			if (dress != null && dress.owned)
 			{
 				if (!dress.equipped)
 					dress.Equip();
 			}
-			else
+			else if (dress != null)
 			{
 				// The dress is bought with the same currency reference, so a dress that is not yet
 				// owned takes its price from the balance this purchase left.
@@ -95,7 +95,7 @@ namespace TorroVex.Shop
 
 			// A dress that is not owned is bought at zero currency, which grants the starting
 			// dress without charging the player.
-			if (!dress.owned)
+			if (dress != null && !dress.owned)
 			{
 				int currency = 0;
 				dress.Buy(ref currency);
