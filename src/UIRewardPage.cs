@@ -705,10 +705,10 @@ public class UIRewardPage : MonoBehaviour
         fruitIcon.sprite = Manager<UIDatas>.Get().GetFruitSprite(selectedFruitType);
         fruitIconPrefab = transform.FindChild("RewardPopupElements/RewardRow1/FruitIcon").gameObject;
         coinIconPrefab = transform.FindChild("RewardPopupElements/ScoreRow5/MoneyIcon").gameObject;
-        startFruitPosition = transform.TransformPoint(transform.FindChild("RewardPopupElements/RewardRow1/FruitIcon").transform.position);
-        endFruitPosition = transform.TransformPoint(transform.FindChild("RewardPopupElements/ScoreRow4/FruitIcon").transform.position);
-        startCoinsPosition = transform.TransformPoint(transform.FindChild("RewardPopupElements/RewardRow2/MoneyIcon1").transform.position);
-        endCoinsPosition = transform.TransformPoint(transform.FindChild("RewardPopupElements/ScoreRow5/MoneyIcon").transform.position);
+        startFruitPosition = transform.FindChild("RewardPopupElements/RewardRow1/FruitIcon").transform.position;
+        endFruitPosition = transform.FindChild("RewardPopupElements/ScoreRow4/FruitIcon").transform.position;
+        startCoinsPosition = transform.FindChild("RewardPopupElements/RewardRow2/MoneyIcon1").transform.position;
+        endCoinsPosition = transform.FindChild("RewardPopupElements/ScoreRow5/MoneyIcon").transform.position;
 
         // Stars are drawn one sorting layer above the popup background so they appear in front of
         // it.

@@ -717,8 +717,8 @@ public class UIRewardPageWeb : MonoBehaviour
 		fruitIcon.sprite = Manager<UIDatas>.Get().GetFruitSprite(selectedFruitType);
 		
 		fruitIconPrefab = transform.FindChild("RewardPopupElements/RewardRow3/FruitIcon").gameObject;
-		startFruitPosition = transform.TransformPoint(transform.FindChild("RewardPopupElements/RewardRow3/FruitIcon").transform.position);
-		endFruitPosition = transform.TransformPoint(transform.FindChild("RewardPopupElements/RewardRow3/BonusBar/FruitIcon").transform.position);
+		startFruitPosition = transform.FindChild("RewardPopupElements/RewardRow3/FruitIcon").transform.position;
+		endFruitPosition = transform.FindChild("RewardPopupElements/RewardRow3/BonusBar/FruitIcon").transform.position;
 		
 		
 		for(int i = 0; i < stars.Length; i++)
@@ -789,10 +789,10 @@ public class UIRewardPageWeb : MonoBehaviour
 					
 					localFruitsDelta++;
 					fruitCountTimer += fruitsCountDt;
-					// A bonus is awarded only when the count passes a threshold strictly. The
+					// A bonus is awarded when the count reaches a threshold, as when skipping. The
 					// length check comes first, so the index is never read past the last
 					// threshold.
-					if(thresholdIndex < bonusThresholds.Length && localFruitsDelta > bonusThresholds[thresholdIndex])
+					if(thresholdIndex < bonusThresholds.Length && localFruitsDelta >= bonusThresholds[thresholdIndex])
 					{
 						localFruitsBonus = bonusThresholds[thresholdIndex];
 						bonusBar.UpdateNotch(thresholdIndex);
@@ -942,10 +942,6 @@ public class UIRewardPageWeb : MonoBehaviour
 					tfCurrentMeters.text = localMetersDelta.ToString();
 					tfTotalScoreValue.text = localTotalScore.ToString();
 					
-					tfCurrentFruits.color = finishCountColor;
-					tfCurrentFruits.ApplyParameters();
-					tfCurrentCoins.color = finishCountColor;
-					tfCurrentCoins.ApplyParameters();
 					tfCurrentMeters.color = finishCountColor;
 					tfCurrentMeters.ApplyParameters();
 				}

@@ -341,6 +341,18 @@ public class WebRewardTests
 	}
 
 	[Fact]
+	public void FiftyFruitsEarnTheFirstBonus()
+	{
+		// The run picks up 18 fruits; 32 more make exactly the first threshold.
+		UIRewardPageWeb page = RunToReward(32);
+		Assert.Equal(50, RunScene.Player.GetFruits());
+		int meters = Mathf.RoundToInt(RunScene.Player.GetMeters());
+		Engine.RunSeconds(8);
+		Assert.Equal("50", page.tfCurrentBonus.text);
+		Assert.Equal((meters + RunScene.Player.GetCoins() + 50).ToString(), page.tfTotalScoreValue.text);
+	}
+
+	[Fact]
 	public void StorePanelComesEveryThirdShowing()
 	{
 		UIRewardPageWeb page = RunToReward(0);
