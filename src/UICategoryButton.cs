@@ -23,8 +23,7 @@ public class UICategoryButton : MonoBehaviour
 
         categoryDescription = transform.FindChild("Texts/CategoryDescription").GetComponent<UITextField>();
         iconNormal = transform.FindChild("Icons/IcoNormal").gameObject;
-        // The ghost icon is optional, but SetState and SetIconGh use it unchecked, so both throw
-        // without it.
+        // The ghost icon is optional; it stays null when the child is missing.
         if ( transform.FindChild("Icons/IcoGhost") != null ) 
             iconGhost = transform.FindChild("Icons/IcoGhost").gameObject;
         rays = transform.FindChild("Rays").gameObject;
@@ -37,7 +36,8 @@ public class UICategoryButton : MonoBehaviour
 
     public void SetIconGh( Sprite iconGh )
     {
-		iconGhost.GetComponent<SpriteRenderer>().sprite = iconGh;
+		if ( iconGhost != null )
+			iconGhost.GetComponent<SpriteRenderer>().sprite = iconGh;
     }
 
     public void SetState(bool enabled, string nameText, string descrText)
@@ -62,7 +62,8 @@ public class UICategoryButton : MonoBehaviour
 			: new Color(0.4431f, 0.2157f, 0.1372f);
 		categoryDescription.ApplyParameters();
 
-        iconGhost.SetActive(!enabled);
+        if ( iconGhost != null )
+            iconGhost.SetActive(!enabled);
         iconNormal.SetActive(enabled);
         rays.SetActive(enabled);
     }

@@ -372,6 +372,7 @@ public class UICookLabPage : MonoBehaviour {
 		yield return new WaitForEndOfFrame();
 		
 		// Create a texture the size of the screen, RGB24 format(final photo format)
+		Vector3 anchorPos = animatedAnchor.localPosition;
 		animatedAnchor.localPosition = new Vector3(0, -10, 0);
 		transform.FindChild("CenterLayoutAnchor/Coins").gameObject.SetActive(false);
 		transform.FindChild("TopLeftAnchor").gameObject.SetActive(false);
@@ -410,6 +411,7 @@ public class UICookLabPage : MonoBehaviour {
 		// Everything hidden for the capture is restored, and the temporary texture is released
 		// back to Unity's pool.
 		uiCam.targetTexture = null;
+		RenderTexture.active = null;
 		uiCam.enabled = true;
 		Object.Destroy(t);
 		t = null;
@@ -419,7 +421,7 @@ public class UICookLabPage : MonoBehaviour {
 		transform.FindChild("TopRightAnchor").gameObject.SetActive(true);
 		transform.FindChild("TopLeftAnchor").gameObject.SetActive(true);
 		transform.FindChild("CenterLayoutAnchor/Coins").gameObject.SetActive(true);
-		animatedAnchor.localPosition = startAnchorPos;
+		animatedAnchor.localPosition = anchorPos;
 		title_photo.SetActive(false);
 		logo_photo.SetActive(false);
 		
@@ -520,8 +522,7 @@ public class UICookLabPage : MonoBehaviour {
 		endCoinsPosition = coinIconPrefab.transform.position;
 		
 		
-		// The resting position of the strip is kept with z 0. Both the photo restore and the
-		// slide-down start from it.
+		// The resting position of the strip is kept with z 0. The slide-down starts from it.
 		startAnchorPos = animatedAnchor.localPosition;
 		startAnchorPos.z = 0.0f;
 		

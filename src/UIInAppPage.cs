@@ -87,12 +87,14 @@ public class UIInAppPage : MonoBehaviour
 			else
 			{
 				TorroVex.Shop.Pack pack = StrawberryDataLoader.Instance.GetPack(inApps[i].id);
+				// Outside the test build a pack with no store product stays disabled.
+				bool noProduct = (false == MCUtilsBindings.IsMassiveTestBuild() && InAppUtils.GetProductFromName(inApps[i].id) == null);
 				
-				// Consumable packs such as coins can be bought again, so they are always
-				// re-enabled here.
+				// Consumable packs such as coins can be bought again, so they are re-enabled here
+				// once the store has them.
 				if (pack.consumable)
 				{
-					inAppButtons[i].buyButton.State = UIButton.StateType.NORMAL;
+					inAppButtons[i].buyButton.State = noProduct ? UIButton.StateType.DISABLED : UIButton.StateType.NORMAL;
 				}
 				else
 				{
@@ -103,7 +105,7 @@ public class UIInAppPage : MonoBehaviour
 					// Each of owned, unlocked through play or coming soon blocks the purchase.
 					// Only owned or unlocked shows the check, and the price shows only when none
 					// of the three applies.
-					inAppButtons[i].buyButton.State = ((pack.owned || isUnlocked || isComingSoon)? UIButton.StateType.DISABLED : UIButton.StateType.NORMAL);
+					inAppButtons[i].buyButton.State = ((pack.owned || isUnlocked || isComingSoon || noProduct)? UIButton.StateType.DISABLED : UIButton.StateType.NORMAL);
 					inAppButtons[i].inAppCheck.SetActive(pack.owned || isUnlocked);
 					inAppButtons[i].inAppCost.gameObject.SetActive(!pack.owned && !isUnlocked && !isComingSoon);
 

@@ -99,8 +99,6 @@ public class UIMovableManager : Manager<UIMovableManager> {
                 movableObjectUnderFinger[t.fingerId] = null;
             }
 
-            bool found = false;
-
 			switch (t.phase) {
                 case TouchPhase.Began:
                     Vector2 wp = UICamera.ScreenToWorldPoint(tp);
@@ -112,7 +110,6 @@ public class UIMovableManager : Manager<UIMovableManager> {
                         // centre on the finger.
                         movableObjPosOffset = wp - (Vector2)movableObjectUnderFinger[t.fingerId].transform.position;
                     }
-                    found = true;
 				break;
 
                 case TouchPhase.Moved:
@@ -130,7 +127,6 @@ public class UIMovableManager : Manager<UIMovableManager> {
                         }
                         movableObjectUnderFinger[t.fingerId] = null;
                     }
-                    found = true;
                 break;
 
                 case TouchPhase.Canceled:
@@ -142,14 +138,7 @@ public class UIMovableManager : Manager<UIMovableManager> {
                         }
                         movableObjectUnderFinger[t.fingerId] = null;
                     }
-                    found = true;
                 break;
-			}
-
-			// Only one began, ended or canceled touch is handled per frame; later touches in the
-			// same frame wait for the next Update.
-			if (found) {
-				break;
 			}
         }
 	}

@@ -88,9 +88,7 @@ public class UIOptionsPopup : MonoBehaviour {
 		tutorialActive = !tutorialActive;
 		tutorialNoIco.SetActive(!tutorialActive);
 		tutorialYesIco.SetActive(tutorialActive);
-		// Writes the same value to all three flags, so tutorialFinished becomes true when the
-		// tutorial is switched on.
-		Manager<StrawberryTutorialManager>.Get().tutorialFinished = tutorialActive;
+		Manager<StrawberryTutorialManager>.Get().tutorialFinished = !tutorialActive;
 		Manager<StrawberryTutorialManager>.Get().cooklabTutorialActive = tutorialActive;
 		Manager<StrawberryTutorialManager>.Get().ingameTutorialActive = tutorialActive;
 	}

@@ -98,7 +98,10 @@ public class UISaveMe : MonoBehaviour
 				if(StrawberryOmniataManager.Instance!=null)
 				{
 					StrawberryOmniataManager.Instance.TrackSaveMe(trackCount, trackClicked ,trackInAppPurch && Pack.hasDonePurchase);
-					StrawberryOmniataManager.Instance.TrackVirtualPurchase("save_me", CurrencyType.Coins, saveMePrice, string.Empty);
+					if(trackClicked)
+					{
+						StrawberryOmniataManager.Instance.TrackVirtualPurchase("save_me", CurrencyType.Coins, saveMePrice, string.Empty);
+					}
 
 				}
 

@@ -476,6 +476,35 @@ public class OldCupcakeTests
 		Near(new Vector2(2.5f, 3f), piece.transform.position);
 	}
 
+	// Two fingers take a piece each, drag them off the cupcake and are lifted in the same frame.
+	[Fact]
+	public void TwoPiecesLetGoInTheSameFrameBothSlideBack()
+	{
+		GameObject other = new GameObject("Piece2");
+		other.transform.position = new Vector3(-2.5f, 3f, 0f);
+		other.AddComponent<UIMovableObject>();
+		Engine.Step();
+		Frame(At(0, 2.5f, 3f, TouchPhase.Began));
+		Frame(At(0, 2.5f, 4f, TouchPhase.Moved), At(1, -2.5f, 3f, TouchPhase.Began));
+		Frame(At(0, 2.5f, 4f, TouchPhase.Moved), At(1, -2.5f, 4f, TouchPhase.Moved));
+		Frame(At(0, 2.5f, 4f, TouchPhase.Ended), At(1, -2.5f, 4f, TouchPhase.Ended));
+		Frame();
+		Engine.RunSeconds(0.5f);
+		Near(new Vector2(2.5f, 3f), piece.transform.position);
+		Near(new Vector2(-2.5f, 3f), other.transform.position);
+	}
+
+	static Touch At(int finger, float x, float y, TouchPhase phase)
+	{
+		return new Touch(finger, UIManager.Instance.UICamera.WorldToScreenPoint(new Vector3(x, y, 0f)), Vector2.zero, phase);
+	}
+
+	static void Frame(params Touch[] touches)
+	{
+		Engine.SetTouches(touches);
+		Engine.Step();
+	}
+
 	static void Near(Vector2 expected, Vector3 actual)
 	{
 		Assert.True((expected - (Vector2)actual).magnitude < 0.001f, "expected " + expected + ", was " + actual);

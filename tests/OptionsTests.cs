@@ -186,6 +186,42 @@ public class OptionsTests
 	}
 
 	[Fact]
+	public void TutorialSwitchedOffThenOnAgainIsNotFinished()
+	{
+		OptionsScene.Build();
+		StrawberryTutorialManager tutorial = Manager<StrawberryTutorialManager>.Get();
+		OptionsScene.Release("StartPage/OptionsButton");
+		OptionsScene.Release(Elements + "TutorialButton");
+		Assert.True(tutorial.tutorialFinished);
+		OptionsScene.Release(Elements + "TutorialButton");
+		Assert.False(tutorial.tutorialFinished);
+		Assert.True(tutorial.cooklabTutorialActive);
+	}
+
+	// A category button of the cookbook whose prefab has no ghost icon; its icon and rays start hidden.
+	[Fact]
+	public void CookbookCategoryWithoutAGhostIconShowsItsState()
+	{
+		OptionsScene.Build();
+		Manager<StrawberryTutorialManager>.Get().cooklabTutorialActive = false;
+		Transform page = OptionsScene.Obj("CookCategoriesPage").transform;
+		Transform cupcakes = TestScene.Child(page, "Cupcakes").transform;
+		TestScene.Child(cupcakes, "DisableButton").AddComponent<UIButton>();
+		TestScene.Child(cupcakes, "ChooseButton").AddComponent<UIButton>();
+		TestScene.Child(cupcakes, "Texts/CategoryDescription").AddComponent<UITextField>();
+		GameObject icon = TestScene.Child(cupcakes, "Icons/IcoNormal");
+		GameObject rays = TestScene.Child(cupcakes, "Rays");
+		icon.SetActive(false);
+		rays.SetActive(false);
+		page.GetComponent<UICookCategoriesPage>().categories = new UICategoryButton[] { cupcakes.gameObject.AddComponent<UICategoryButton>() };
+
+		// Cupcakes are open from the start.
+		OptionsScene.Release("StartPage/CookbookButton");
+		Assert.True(icon.activeSelf);
+		Assert.True(rays.activeSelf);
+	}
+
+	[Fact]
 	public void OptionsPageShowsItsTextsRestoresPurchasesAndGoesBack()
 	{
 		UIManager ui = OptionsScene.Build();
