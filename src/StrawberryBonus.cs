@@ -175,7 +175,7 @@ public class StrawberryBonus : IntrusiveListNode<StrawberryBonus>
             placeholder.GetInstance().transform.position = Vector3.Lerp(startPlaceholderMagnetPoint, placeholderTarget, t);
 
             // Update shadow
-            Vector3 shadowRaycastPos = thisPos + Vector3.up;
+            Vector3 shadowRaycastPos = transform.position + Vector3.up;
             RaycastHit shadowHitInfo;
             if (Physics.Raycast(shadowRaycastPos, Vector3.down, out shadowHitInfo, 10.0f, shadowGround.value))
             {

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using DALTETEC.Math;
 using UnityEngine;
 
@@ -24,6 +25,9 @@ public class StrawberryBonusGfx : IntrusiveListNode<StrawberryBonusGfx>
 
     public bool rotateWhileFloating = true;
     public Color fxColor;
+
+    // The untinted start colour of each pooled taken effect, by its particle system.
+    static readonly Dictionary<ParticleSystem, Color> fxBaseColors = new Dictionary<ParticleSystem, Color>();
 
     UnityEngine.Vector3 startPosition;
     UnityEngine.Quaternion startRotation;
@@ -90,9 +94,16 @@ public class StrawberryBonusGfx : IntrusiveListNode<StrawberryBonusGfx>
                 if (!fxSpawned && time >= data.goingUpDuration * 0.8f)
                 {
                     StrawberryPoolObject inst = (StrawberryPoolObject)StrawberryTrack.Instance.Instantiate(TorroVex.StrawberryObjects.FxBonusTaken);
-                    // Multiplies the prefab's colour by fxColor. This changes the pooled particle
-                    // system, so repeated spawns may compound the tint.
-                    inst.gameObject.GetComponent<ParticleSystem>().startColor *= fxColor;
+                    // Tints the effect's own colour, kept the first time the pooled instance is
+                    // seen, so a reused instance is not tinted over its previous tint.
+                    ParticleSystem fx = inst.gameObject.GetComponent<ParticleSystem>();
+                    Color fxBaseColor;
+                    if (!fxBaseColors.TryGetValue(fx, out fxBaseColor))
+                    {
+                        fxBaseColor = fx.startColor;
+                        fxBaseColors.Add(fx, fxBaseColor);
+                    }
+                    fx.startColor = fxBaseColor * fxColor;
                     inst.transform.position = transform.position;
                     // Parented to the camera so the effect stays on screen as the player moves.
                     inst.transform.parent = StrawberryGame.Instance.playerCamera.transform;

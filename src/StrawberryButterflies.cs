@@ -77,10 +77,10 @@ public class StrawberryButterflies : MonoBehaviour {
         else {
             
             float time = TimeManager.Instance.MasterSource.TotalTime - triggerTime;
-            // Both wings use the same angle, swinging between -65 and 65 degrees about 3.2 times
-            // per second (20 rad/s).
+            // The wings mirror each other, swinging between -65 and 65 degrees about 3.2 times
+            // per second (20 rad/s), from the placed pose (left -65, right 65).
             float wingAngleY = Mathf.Cos(time * 20.0f) * -65;
-            float wingAngleZ = wingAngleY;
+            float wingAngleZ = -wingAngleY;
 
             foreach (var p in wingsList) {
                 p.First.localRotation = Quaternion.Euler(0, 0, wingAngleY);

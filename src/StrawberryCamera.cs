@@ -73,14 +73,15 @@ public class StrawberryCamera : MonoBehaviour
 
 	protected void UpdateFieldOfView()
 	{
-		// Both sizes are integers, so this is integer division: 640x960 gives 0, not 0.667.
-		float aspect = camera.pixelWidth / camera.pixelHeight;
+		// Both sizes are integers, so one is made a float before dividing: 640x960 gives 0.667.
+		float aspect = (float)camera.pixelWidth / camera.pixelHeight;
 		if (Mathf.Abs(aspect - 2.0f / 3.0f) > 0.001f)
 		{
-			// The field of view is refitted against a 2:3 reference aspect; at that aspect it
-			// stays unchanged.
-			float t = Mathf.Tan(baseFov * Mathf.Deg2Rad) * ((2.0f / 3.0f) / aspect);
-			camera.fieldOfView = Mathf.Atan(t) * Mathf.Rad2Deg;
+			// The field of view is refitted against a 2:3 reference aspect, keeping the horizontal
+			// view of that aspect; at that aspect it stays unchanged. The vertical field of view is
+			// the full angle, so the tangent is taken of its half.
+			float t = Mathf.Tan(baseFov * 0.5f * Mathf.Deg2Rad) * ((2.0f / 3.0f) / aspect);
+			camera.fieldOfView = 2.0f * Mathf.Atan(t) * Mathf.Rad2Deg;
 		}
 	}
 

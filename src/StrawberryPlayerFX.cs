@@ -70,9 +70,9 @@ public class StrawberryPlayerFX : MonoBehaviour
 			footsTrail.time = Mathf.SmoothDamp(footsTrail.time, trailTargetTime, ref trailTargetTimeVel, 0.08f, 6f, dt);
 			//Smooths trail width
 			float currWidth = footsTrail.endWidth;
-			// Width uses the 0.08 smoothing without a max speed or explicit delta, so it follows
-			// Unity frame time rather than the master time source.
-			currWidth = Mathf.SmoothDamp(currWidth, trailTargetWidth, ref trailTargetWidthVel, 0.08f);
+			// Width uses the 0.08 smoothing without a max speed, on the master time source as the
+			// trail's time and position do.
+			currWidth = Mathf.SmoothDamp(currWidth, trailTargetWidth, ref trailTargetWidthVel, 0.08f, Mathf.Infinity, dt);
 			footsTrail.startWidth = footsTrail.endWidth = currWidth;
 		}
 		

@@ -488,7 +488,8 @@ public class StrawberryPuppy : MonoBehaviour
 			if (dir.sqrMagnitude >= 1.0f)
 			{
 				// Smooth direction
-				direction = Vector3.RotateTowards(direction, dir.normalized, 90f * TimeManager.Instance.MasterSource.DeltaTime, 0f);
+				// RotateTowards takes its step in radians.
+				direction = Vector3.RotateTowards(direction, dir.normalized, 90f * Mathf.Deg2Rad * TimeManager.Instance.MasterSource.DeltaTime, 0f);
 				transform.LookAt(transform.position + direction, Vector3.up);
 			}
 		}

@@ -62,12 +62,13 @@ public class StrawberryPuppySkin : MonoBehaviour
 		puppy.animator = gameObject.GetComponent<Animator>();
 		puppy.head = head;
 		
-		// The bark effect is briefly parented to the head to take the head's offset, then handed
-		// back to the puppy so it no longer follows head animation.
+		// The bark effect is briefly parented to the head to take its configured offset and
+		// rotation from the head, then handed back to the puppy so it no longer follows head
+		// animation.
 		Transform fxBark = puppy.fxBark.transform;
 		
 		fxBark.parent = head;
-		fxBark.rotation = Quaternion.LookRotation(transform.forward);
+		fxBark.localRotation = Quaternion.Euler(fxBarkLocalRotation);
 		fxBark.localPosition = fxBarkLocalPostion;
 		fxBark.parent = puppy.transform;
 		
