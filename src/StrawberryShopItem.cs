@@ -25,106 +25,64 @@ public class StrawberryShopItem : IntrusiveListNode <StrawberryShopItem>
     protected int indexInScroller = -1;
 
     protected Renderer[] renderers = null;
-
-    // What the shop changes, as it was before any shop item changed it, with the number of shop
-    // items that hold it changed: each material's rim colour and each texture's mipmap bias. Items
-    // share materials, and materials share textures, so the first item to change one keeps its
-    // game value and the last to let go of it puts that value back.
-    protected class GameValue<T>
+    protected struct MaterialData
     {
-        public T value;
-        public int holders;
+        public bool hasTexture;
+        public bool hasRimColor;
+        public float mipmapBias;
+        public Color rimColor;
     }
-    protected static Dictionary<Material, GameValue<Color>> gameRimColors = new Dictionary<Material, GameValue<Color>>();
-    protected static Dictionary<Texture, GameValue<float>> gameMipmapBiases = new Dictionary<Texture, GameValue<float>>();
-
-    // The materials and textures this item holds changed for the shop.
-    protected HashSet<Material> heldMaterials = new HashSet<Material>();
-    protected HashSet<Texture> heldTextures = new HashSet<Texture>();
-
-    // One more holder of key; the first keeps current as the game value.
-    protected static void Hold<TKey, TValue>(Dictionary<TKey, GameValue<TValue>> gameValues, TKey key, TValue current)
-    {
-        GameValue<TValue> entry;
-        if (!gameValues.TryGetValue(key, out entry))
-        {
-            entry = new GameValue<TValue>();
-            entry.value = current;
-            gameValues.Add(key, entry);
-        }
-        entry.holders++;
-    }
-
-    // One holder fewer of key; true, with the game value, when it was the last.
-    protected static bool LetGo<TKey, TValue>(Dictionary<TKey, GameValue<TValue>> gameValues, TKey key, out TValue gameValue)
-    {
-        GameValue<TValue> entry;
-        gameValue = default(TValue);
-        if (!gameValues.TryGetValue(key, out entry))
-            return false;
-        if (--entry.holders > 0)
-            return false;
-        gameValues.Remove(key);
-        gameValue = entry.value;
-        return true;
-    }
-
-    // Lets go of what this item holds changed; what no other item holds gets its game value back
-    // when resetMaterials is true, and is left as it is otherwise.
-    protected void ReleaseMaterials(bool resetMaterials)
-    {
-        foreach (Material mtl in this.heldMaterials)
-        {
-            Color rimColor;
-            if (LetGo(gameRimColors, mtl, out rimColor) && resetMaterials && null != mtl)
-                mtl.SetColor("_RimColor", rimColor);
-        }
-        foreach (Texture texture in this.heldTextures)
-        {
-            float mipmapBias;
-            if (LetGo(gameMipmapBiases, texture, out mipmapBias) && resetMaterials && null != texture)
-                texture.mipMapBias = mipmapBias;
-        }
-        this.heldMaterials.Clear();
-        this.heldTextures.Clear();
-    }
+    protected Dictionary<Material, MaterialData> materialsData = new Dictionary<Material, MaterialData>();
+    // The game values, kept the first time a material or texture is set up for the shop, so an item
+    // or material that shares one set up later does not take the shop values as the originals.
+    protected static Dictionary<Material, Color> gameRimColors = new Dictionary<Material, Color>();
+    protected static Dictionary<Texture, float> gameMipmapBiases = new Dictionary<Texture, float>();
 
     protected void SetupMaterialsForShop(bool changeLayer)
     {
         // This layer is given to the renderers only when changeLayer is true.
         int shopLayer = LayerMask.NameToLayer("UI_DALTETEC");
 
-        // A second setup without SetupMaterialsForGame in between lets go of the first one's hold
-        // before taking it again.
-        ReleaseMaterials(true);
-
         // fetch renderers
         this.renderers = this.gameObject.GetComponentsInChildren<Renderer>(true);
+        this.materialsData.Clear();
 
         foreach (Renderer renderer in renderers)
         {
             // assuming fruit boxes are not meant to be transformed into the shop
             if (this.type != ItemType.FruitBox)
             {
+                // backup the original data in each materials
                 Material[] materials = renderer.sharedMaterials;
                 foreach (Material mtl in materials)
                 {
-                    // A material used by several renderers of the item is held once.
-                    if (!this.heldMaterials.Add(mtl))
+                    // Shared materials are saved once, so a material used by several renderers
+                    // keeps its first, unaltered values.
+                    if (materialsData.ContainsKey(mtl))
                         continue;
 
-                    // hold the game data and set the material data for shop
-                    Texture texture = mtl.mainTexture;
-                    if (null != texture && this.heldTextures.Add(texture))
+                    bool mtlHasTexture = null != mtl.mainTexture;
+                    bool mtlHasRimColor = mtl.HasProperty("_RimColor");
+                    if (mtlHasTexture && !gameMipmapBiases.ContainsKey(mtl.mainTexture))
+                        gameMipmapBiases.Add(mtl.mainTexture, mtl.mainTexture.mipMapBias);
+                    if (mtlHasRimColor && !gameRimColors.ContainsKey(mtl))
+                        gameRimColors.Add(mtl, mtl.GetColor("_RimColor"));
+                    float mtlMipmapBias = mtlHasTexture ? gameMipmapBiases[mtl.mainTexture] : 0;
+                    Color mtlRimColor = mtlHasRimColor ? gameRimColors[mtl] : Color.white;
+
+                    materialsData.Add(mtl, new MaterialData()
                     {
-                        Hold(gameMipmapBiases, texture, texture.mipMapBias);
-                        texture.mipMapBias = -1;
-                    }
-                    if (mtl.HasProperty("_RimColor"))
-                    {
-                        Hold(gameRimColors, mtl, mtl.GetColor("_RimColor"));
+                        hasTexture = mtlHasTexture,
+                        hasRimColor = mtlHasRimColor,
+                        mipmapBias = mtlMipmapBias,
+                        rimColor = mtlRimColor
+                    });
+
+                    // set material data for shop
+                    if (mtlHasTexture)
+                        mtl.mainTexture.mipMapBias = -1;
+                    if (mtlHasRimColor)
                         mtl.SetColor("_RimColor", Color.black);
-                    }
                 }
             }
 
@@ -150,8 +108,24 @@ public class StrawberryShopItem : IntrusiveListNode <StrawberryShopItem>
             renderer.gameObject.layer = 0;
         }
 
-        // reset and release materials
-        ReleaseMaterials(resetMaterials);
+        // reset materials
+        if (resetMaterials)
+        {
+            foreach (var entry in this.materialsData)
+            {
+                if (null == entry.Key)
+                    continue;
+
+                if (entry.Value.hasTexture && entry.Key.mainTexture != null)
+                    entry.Key.mainTexture.mipMapBias = entry.Value.mipmapBias;
+
+                if (entry.Value.hasRimColor)
+                    entry.Key.SetColor("_RimColor", entry.Value.rimColor);
+            }
+        }
+
+        // release materials
+        this.materialsData.Clear();
         // Clearing the renderers makes further calls return early until the next shop setup.
         this.renderers = null;
     }
@@ -173,9 +147,9 @@ public class StrawberryShopItem : IntrusiveListNode <StrawberryShopItem>
 
     public bool IsSetuppedForStartScene()
     {
-        // True only after a shop setup that holds at least one material, so fruit boxes always
+        // True only after a shop setup that saved at least one material, so fruit boxes always
         // report false.
-        return this.renderers != null && this.heldMaterials.Count > 0;
+        return this.renderers != null && this.materialsData.Count > 0;
     }
 
     public void EndStartScene()

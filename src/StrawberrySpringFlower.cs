@@ -70,9 +70,9 @@ public class StrawberrySpringFlower : MonoBehaviour
 		// The root position is saved so the forward shift below can be undone in Remove.
 		prevRootLocalPos = placeholdersRoot.transform.localPosition;
 		
-		// Coins are placed further ahead, along the flower's facing, at higher speed: 4 units per
-		// unit of speed factor above 1.
-		placeholdersRoot.position += transform.forward * 4.0f * (speedFactor-1f);
+		// Coins are placed further ahead at higher speed: 4 units per unit of speed factor above
+		// 1.
+		placeholdersRoot.position += Vector3.forward * 4.0f * (speedFactor-1f);
 		
 		
 		

@@ -447,6 +447,42 @@ public class ShopTests : ShopTestBase
 		Assert.False(Scene.shop.BuyButtonsGroup.activeSelf);
 		TestScene.Closes("UnlockedPopup", UIRoot.Instance.ShowUnlockedItemsPopup);
 	}
+
+	/// <summary>
+	/// Items that share materials, and materials that share a texture, set up for the shop one
+	/// after the other and let go of in either order, leave them with their game look.
+	/// </summary>
+	[Fact]
+	public void ItemsSharingMaterialsGiveThemBackTheirGameLook()
+	{
+		Color rimBody = new Color(0.9f, 0.6f, 0.3f, 1.0f);
+		Color rimEyes = new Color(0.2f, 0.4f, 0.8f, 1.0f);
+		Texture2D texture = new Texture2D(4, 4);
+		texture.mipMapBias = 0.5f;
+		Material body = new Material();
+		body.mainTexture = texture;
+		body.SetColor("_RimColor", rimBody);
+		Material eyes = new Material();
+		eyes.mainTexture = texture;
+		eyes.SetColor("_RimColor", rimEyes);
+		StrawberryShopItem[] items = new StrawberryShopItem[2];
+		for (int i = 0; i < 2; i++)
+		{
+			items[i] = new GameObject("Dress").AddComponent<StrawberryShopItem>();
+			Scene.Child(items[i].gameObject, "Body").AddComponent<MeshRenderer>().sharedMaterial = body;
+			Scene.Child(items[i].gameObject, "Eyes").AddComponent<MeshRenderer>().sharedMaterial = eyes;
+		}
+		foreach (int last in new int[] { 0, 1 })
+		{
+			items[0].SetupForStartScene();
+			items[1].SetupForStartScene();
+			items[1 - last].EndStartScene();
+			items[last].EndStartScene();
+			Assert.Equal(rimBody, body.GetColor("_RimColor"));
+			Assert.Equal(rimEyes, eyes.GetColor("_RimColor"));
+			Assert.Equal(0.5f, texture.mipMapBias);
+		}
+	}
 }
 
 public class FruitBoxAndPuppyTests : ShopTestBase
