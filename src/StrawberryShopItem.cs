@@ -33,6 +33,10 @@ public class StrawberryShopItem : IntrusiveListNode <StrawberryShopItem>
         public Color rimColor;
     }
     protected Dictionary<Material, MaterialData> materialsData = new Dictionary<Material, MaterialData>();
+    // The game values, kept the first time a material or texture is set up for the shop, so an item
+    // or material that shares one set up later does not take the shop values as the originals.
+    protected static Dictionary<Material, Color> gameRimColors = new Dictionary<Material, Color>();
+    protected static Dictionary<Texture, float> gameMipmapBiases = new Dictionary<Texture, float>();
 
     protected void SetupMaterialsForShop(bool changeLayer)
     {
@@ -41,8 +45,6 @@ public class StrawberryShopItem : IntrusiveListNode <StrawberryShopItem>
 
         // fetch renderers
         this.renderers = this.gameObject.GetComponentsInChildren<Renderer>(true);
-        // Calling this twice without SetupMaterialsForGame in between would record the shop values
-        // as the originals.
         this.materialsData.Clear();
 
         foreach (Renderer renderer in renderers)
@@ -61,8 +63,12 @@ public class StrawberryShopItem : IntrusiveListNode <StrawberryShopItem>
 
                     bool mtlHasTexture = null != mtl.mainTexture;
                     bool mtlHasRimColor = mtl.HasProperty("_RimColor");
-                    float mtlMipmapBias = mtlHasTexture ? mtl.mainTexture.mipMapBias : 0;
-                    Color mtlRimColor = mtlHasRimColor ? mtl.GetColor("_RimColor") : Color.white;
+                    if (mtlHasTexture && !gameMipmapBiases.ContainsKey(mtl.mainTexture))
+                        gameMipmapBiases.Add(mtl.mainTexture, mtl.mainTexture.mipMapBias);
+                    if (mtlHasRimColor && !gameRimColors.ContainsKey(mtl))
+                        gameRimColors.Add(mtl, mtl.GetColor("_RimColor"));
+                    float mtlMipmapBias = mtlHasTexture ? gameMipmapBiases[mtl.mainTexture] : 0;
+                    Color mtlRimColor = mtlHasRimColor ? gameRimColors[mtl] : Color.white;
 
                     materialsData.Add(mtl, new MaterialData()
                     {

@@ -41,7 +41,7 @@ public class StrawberrySpringFlower : MonoBehaviour
 		
 		transform.position = position;
 		
-		transform.rotation = Quaternion.identity;
+		transform.rotation = rotation;
 		
 		
 		anim.Play();
