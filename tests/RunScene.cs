@@ -539,8 +539,9 @@ public static class RunScene
 
 		GameObject inApp = Child(go.transform, "SaveMeInAppPopup");
 		inApp.SetActive(false);
-		inApp.AddComponent<UIPopup>();
+		inApp.AddComponent<UIPopup>().onAddToStack.AddTarget(inApp, "Signal_OnShopPopup");
 		inApp.AddComponent<UISaveMeInAppPopup>();
+		ShopTestScene.BuildInAppPage(ShopTestScene.Page(go, "InAppPage"));
 
 		// Its clip calls AnimEvent_OnSaveMe halfway, as the flash's animation does.
 		GameObject flash = Child(go.transform, "SaveMeFlash");

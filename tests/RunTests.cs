@@ -273,10 +273,17 @@ public class ObstacleTests
 		Assert.Equal(10, StrawberryPersistentData.Instance.GetTotalCoins());
 		Assert.Equal(0, RunScene.Player.GetCoins());
 
+		// Short of coins, the store opens on its coins, with the offer behind it; back goes to the run.
 		HitObstacle();
 		RunScene.SaveMeBuyButton.Release();
+		Engine.Run(2);
 		Assert.True(RunScene.UI.IsPopupInStack("SaveMeInAppPopup"));
+		Assert.Equal("InAppPage", RunScene.UI.ActivePageName);
+		Assert.Equal(UIInAppPage.InAppCategories.Coins, UIManager.Instance.GetComponentInChildren<UIInAppPage>().currentCategory);
 		Assert.Equal(10, StrawberryPersistentData.Instance.GetTotalCoins());
+		OptionsScene.Back();
+		Assert.Equal("IngamePage", RunScene.UI.ActivePageName);
+		Assert.False(RunScene.UI.IsPopupInStack("SaveMeInAppPopup"));
 		Run.Until(delegate() { return "RewardPage" == RunScene.UI.ActivePageName; }, 6.0f);
 		Assert.True(RunScene.Player.HasCollidedWithObstacle());
 	}

@@ -241,7 +241,7 @@ static class ShopTestScene
 		return shopPage;
 	}
 
-	static UIInAppPage BuildInAppPage(GameObject page)
+	public static UIInAppPage BuildInAppPage(GameObject page)
 	{
 		UIInAppPage inAppPage = page.AddComponent<UIInAppPage>();
 		Child(page, "TopRightAnchor/CoinsElements/PlusButton");
@@ -282,7 +282,7 @@ static class ShopTestScene
 		return prefab;
 	}
 
-	static GameObject Page(GameObject ui, string name)
+	public static GameObject Page(GameObject ui, string name)
 	{
 		GameObject page = Child(ui, name);
 		page.SetActive(false);

@@ -171,6 +171,7 @@ public class UIManager : Manager<UIManager>
 
 		popup.gameObject.SetActive(true);
 		popup.gameObject.SendMessage("OnShow", popup, SendMessageOptions.DontRequireReceiver);
+		popup.onAddToStack.Send(popup);
 	}
 
 	public void PopPopup()

@@ -3,6 +3,8 @@ using UnityEngine;
 
 public class UIPopup : MonoBehaviour
 {
+	// sent with the popup when it is pushed on the popup stack
+	public TargetEvent onAddToStack = new TargetEvent();
 	// sent with the popup when it leaves the popup stack
 	public TargetEvent onRemoveFromStack = new TargetEvent();
 	// the game clock (TimeManager's MasterSource) is paused while the popup is in the stack
