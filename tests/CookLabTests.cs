@@ -1,4 +1,4 @@
-// Tests of the cookbook and the cook lab (job 18) and of the old cupcake prototype (job 25).
+// Tests of the cookbook and the cook lab and of the old cupcake prototype.
 using System.IO;
 using System.Linq;
 using TorroVex.Shop;

@@ -1,4 +1,4 @@
-// Tests of the options screens (job 21) and of the Android back key (job 22).
+// Tests of the options screens and of the Android back key.
 using UnityEngine;
 using Xunit;
 

@@ -1,4 +1,4 @@
-// Tests of a run: starting it, steering, collecting, and an obstacle hit with save-me (issue 10, jobs 3, 4, 5 and 8).
+// Tests of a run: starting it, steering, collecting, and an obstacle hit with save-me.
 using System.Reflection;
 using UnityEngine;
 using TorroVex;
