@@ -11,7 +11,7 @@ public class UIPausePopup : MonoBehaviour {
     public UIButton achievementsButton;
 
 	void Signal_OnShopButtonRelease(UIButton button) {
-		(Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>() as StrawberryInterfaceSounds).PlayClick();
+		Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().PlayClick();
 		// Each confirmation reuses WarningPopup and attaches its own OK handler to whatever popup
 		// is in front right after the push.
 		UIManager.Instance.PushPopup("WarningPopup");
@@ -23,7 +23,7 @@ public class UIPausePopup : MonoBehaviour {
 	}
 
 	void Signal_OnRestartButtonRelease(UIButton button) {
-		(Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>() as StrawberryInterfaceSounds).PlayClick();
+		Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().PlayClick();
 		UIManager.Instance.PushPopup("WarningPopup");
 		GameObject popup = UIManager.Instance.FrontPopup.gameObject;
 		popup.transform.FindChild("PopupElements/OkButton").gameObject.GetComponent<UIButton>().onReleaseEvent.AddTarget(popup, "Signal_OnRestartGame");
@@ -33,7 +33,7 @@ public class UIPausePopup : MonoBehaviour {
 	}
 
 	void Signal_OnHomeButtonRelease(UIButton button) {
-		(Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>() as StrawberryInterfaceSounds).PlayClick();
+		Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().PlayClick();
 		UIManager.Instance.PushPopup("WarningPopup");
 		GameObject popup = UIManager.Instance.FrontPopup.gameObject;
 		popup.transform.FindChild("PopupElements/OkButton").gameObject.GetComponent<UIButton>().onReleaseEvent.AddTarget(popup, "Signal_OnGoToStartPage");
@@ -43,7 +43,7 @@ public class UIPausePopup : MonoBehaviour {
 	}
 
 	void Signal_OnCakesButtonRelease(UIButton button) {
-		(Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>() as StrawberryInterfaceSounds).PlayClick();
+		Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().PlayClick();
 		UIManager.Instance.PushPopup("WarningPopup");
 		GameObject popup = UIManager.Instance.FrontPopup.gameObject;
 		popup.transform.FindChild("PopupElements/OkButton").gameObject.GetComponent<UIButton>().onReleaseEvent.AddTarget(popup, "Signal_OnGoToCategoriesPage");
@@ -53,7 +53,7 @@ public class UIPausePopup : MonoBehaviour {
 	}
 
 	void Signal_OnInAppButtonRelease(UIButton button) {
-		(Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>() as StrawberryInterfaceSounds).PlayClick();
+		Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().PlayClick();
 		UIManager.Instance.PushPopup("WarningPopup");
 		GameObject popup = UIManager.Instance.FrontPopup.gameObject;
 		popup.transform.FindChild("PopupElements/OkButton").gameObject.GetComponent<UIButton>().onReleaseEvent.AddTarget(popup, "Signal_OnGoToInAppPage");
@@ -63,7 +63,7 @@ public class UIPausePopup : MonoBehaviour {
 	}
 
 	void Signal_OnResumeButtonRelease(UIButton button) {
-		(Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>() as StrawberryInterfaceSounds).PlayClick();
+		Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().PlayClick();
 		UIManager.Instance.PopPopup();
 		// Assumes the active page is the in-game page; the countdown restarts play after resuming.
 		UIIngamePage page = UIManager.Instance.ActivePage.gameObject.GetComponent<UIIngamePage>();
@@ -71,12 +71,12 @@ public class UIPausePopup : MonoBehaviour {
 	}
 
 	void Signal_OnHelpButtonRelease(UIButton button) {
-		(Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>() as StrawberryInterfaceSounds).PlayClick();
+		Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().PlayClick();
 		UIManager.Instance.PushPopup("HelpPopup");
 	}
 
     void Signal_OnAchievementsButtonRelease(UIButton button) {
-        (Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>() as StrawberryInterfaceSounds).PlayClick();
+        Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().PlayClick();
         Manager<StrawberryAchievements>.Get().ShowAchievements();
     }
 
