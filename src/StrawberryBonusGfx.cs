@@ -128,17 +128,17 @@ public class StrawberryBonusGfx : IntrusiveListNode<StrawberryBonusGfx>
                 // height.
                 offsetY = bonusPopping ? 0.0f : delay.EaseOutBounce(0.0f, 0.3f, 0.65f);
                 // Scale bounces 1 to 1.65 when doubling, or 0 to 1.5 when popping, over 0.65s.
-                float bounceT = delay.EaseOutBounce(bonusPopping ? 0.0f : 1.0f, bonusPopping ? 1.5f : 0.65f, 0.65f);
+                float bounceScale = delay.EaseOutBounce(bonusPopping ? 0.0f : 1.0f, bonusPopping ? 1.5f : 0.65f, 0.65f);
                 transform.position = startPosition + offset + Vector3.up * offsetY;
                 transform.rotation = rotOffset * startRotation;
-                transform.localScale = startLocalScale * bounceT;
+                transform.localScale = startLocalScale * bounceScale;
                 // Snaps to the final values so no easing overshoot remains, then goes back to
                 // floating.
                 if (delay >= 0.65f)
                 {
                     offsetY = bonusPopping ? 0.0f : 0.3f;
-                    bounceT = bonusPopping ? 1.5f : 1.65f;
-                    transform.localScale = startLocalScale * bounceT;
+                    bounceScale = bonusPopping ? 1.5f : 1.65f;
+                    transform.localScale = startLocalScale * bounceScale;
                     state = State.Floating;
                 }
             }
@@ -148,9 +148,8 @@ public class StrawberryBonusGfx : IntrusiveListNode<StrawberryBonusGfx>
 
     void PoolObject_AfterPlacing()
     {
-        float phaseMax = 3.1415927f;
         // Random bob phase in [0, pi) keeps neighbouring items out of step.
-        phase = Random.Range(0.0f, phaseMax);
+        phase = Random.Range(0.0f, Mathf.PI);
         spawnTime = TimeManager.Instance.MasterSource.TotalTime;
         state = State.Floating;
     }
