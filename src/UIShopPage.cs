@@ -1301,28 +1301,28 @@ public class UIShopPage : MonoBehaviour
         
         var boosts = StrawberryBoostsManager.Instance.boosts;
 
-        float tempHeight = this.boostObjectPrefab.GetComponent<UINineSlice>().height - 0.3f;
-        tempHeight *= UIManager.Instance.GetScaling(boostScroller.transform.lossyScale, UILayoutAndScaling.ScalingType.WIDTH).y;
+        float panelSpacing = this.boostObjectPrefab.GetComponent<UINineSlice>().height - 0.3f;
+        panelSpacing *= UIManager.Instance.GetScaling(boostScroller.transform.lossyScale, UILayoutAndScaling.ScalingType.WIDTH).y;
         this.boostScroller.BeginAddElements();
 
         for (int i = 0, l = boosts.Length; i < l; ++i)
         {
-            var tempBoost = GameObject.Instantiate(this.boostObjectPrefab) as GameObject;
-            var uiBoost = tempBoost.GetComponent<UIBoostObject>();
+            var boostPanel = GameObject.Instantiate(this.boostObjectPrefab) as GameObject;
+            var uiBoost = boostPanel.GetComponent<UIBoostObject>();
             
             uiBoost.InitBoostUI(boosts[i], this.boostsUIObjects);
             
-            tempBoost.transform.position = this.boostScroller.transform.TransformPoint(new Vector3(0, (i) * -tempHeight*newHeight, 0));
-            this.boostScroller.AddElement(tempBoost.transform);
+            boostPanel.transform.position = this.boostScroller.transform.TransformPoint(new Vector3(0, (i) * -panelSpacing*newHeight, 0));
+            this.boostScroller.AddElement(boostPanel.transform);
             this.boostsUIObjects.Add(uiBoost);
         }
 
         this.boostScroller.EndAddElements();
         
-        Rect toteArr = this.boostScroller.TotalArea;
-        toteArr.yMin -= 0.2f;
-        toteArr.yMax += 0.2f;
-        this.boostScroller.TotalArea = toteArr;
+        Rect totalArea = this.boostScroller.TotalArea;
+        totalArea.yMin -= 0.2f;
+        totalArea.yMax += 0.2f;
+        this.boostScroller.TotalArea = totalArea;
         
         this.boostScroller.snapStartYInterval = 0;
         // One vertical snap per boost, 0 to count-1.
@@ -2080,20 +2080,20 @@ public class UIShopPage : MonoBehaviour
                 break;
             }
             
-            // v1 is the squared scroll speed and v2 is how far the tracked item sits from the
-            // scroller origin along x, in local units.
-            float v1 = this.elementsScroller.OffsetVelocity.sqrMagnitude;
-            float v2 = this.elementsScroller.transform.InverseTransformPoint(poi).x;
+            // scrollSpeedSqr is the squared scroll speed and poiOffsetX is how far the tracked item
+            // sits from the scroller origin along x, in local units.
+            float scrollSpeedSqr = this.elementsScroller.OffsetVelocity.sqrMagnitude;
+            float poiOffsetX = this.elementsScroller.transform.InverseTransformPoint(poi).x;
             float maxVel = 80.0f;
             float maxPercentage = this.elementsScroller.mSnapSpace.x * 0.55f;
             float minPercentage = this.elementsScroller.mSnapSpace.x * 0.45f;
             
-            if (!this.elementsScroller.IsDragging && v1 < maxVel)
+            if (!this.elementsScroller.IsDragging && scrollSpeedSqr < maxVel)
             {
                 // A change is committed when the tracked item has moved at least 55% of a snap
                 // step away (it has left its slot), or sits within 45% and the ease is over. With
                 // a snap step of 2, that is beyond 1.1 or within 0.9.
-                if (Mathf.Abs(v2) >= maxPercentage || (Mathf.Abs(v2) <= minPercentage && !this.elementsScroller.IsEasing))
+                if (Mathf.Abs(poiOffsetX) >= maxPercentage || (Mathf.Abs(poiOffsetX) <= minPercentage && !this.elementsScroller.IsEasing))
                 {
                     this.OnSnapXChanged();
                     waitForScrollerToStop = false;
