@@ -9,7 +9,7 @@ public class UILocaleLogo : MonoBehaviour
 	{
 		// Tries the full locale first, then the two-letter language, then English. For example
 		// "pt-BR" tries "_pt-br", then "_pt", then "_en".
-		string[] localeCode = new string[]
+		string[] suffixes = new string[]
 		{
 			"_" + StrawberryDataLoader.Instance.GetLocaleCode().ToLower(),
 			"_" + StrawberryDataLoader.Instance.GetLocaleCode().Substring(0, 2).ToLower(),
@@ -20,12 +20,12 @@ public class UILocaleLogo : MonoBehaviour
 		Sprite sprite = null;
 
 		int i = 0;
-		while ((null == sprite) && (i < localeCode.Length))
+		while ((null == sprite) && (i < suffixes.Length))
 		{
-			string code = localeCode[i++];
+			string suffix = suffixes[i++];
 			foreach (Sprite spr in sprites)
 			{
-				if (spr.name.EndsWith(code))
+				if (spr.name.EndsWith(suffix))
 				{
 					sprite = spr;
 					break;
