@@ -299,10 +299,8 @@ public class StrawberryCharacter : MonoBehaviour {
         rb.AddForce(localForces.x * trasversalDir + localForces.y * gravityDir, ForceMode.Acceleration);
 
         if (onButterfly) {
-            AnimatorStateInfo currStateInfo = animator.GetCurrentAnimatorStateInfo(0);
-            int currState = currStateInfo.nameHash;
-            AnimatorStateInfo nextStateInfo = animator.GetNextAnimatorStateInfo(0);
-            int nextState = nextStateInfo.nameHash;
+            int currState = animator.GetCurrentAnimatorStateInfo(0).nameHash;
+            int nextState = animator.GetNextAnimatorStateInfo(0).nameHash;
             // While the butterfly clips play, vertical velocity follows the animation root motion;
             // x and z are left to the lane and speed forces above.
             if (currState == butterflyStartState  || nextState == butterflyStartState ||
@@ -767,8 +765,8 @@ public class StrawberryCharacter : MonoBehaviour {
     public void ResolveCollision(Vector3 n, Vector3 relativeVelocity) {
         // Only side hits, whose normal is within about 37 degrees of the x axis, push back and
         // reverse a lane change.
-        float deg = Mathf.Abs(Vector3.Dot(n, Vector3.right));
-        if (deg >= 0.8f) {
+        float lateralComponent = Mathf.Abs(Vector3.Dot(n, Vector3.right));
+        if (lateralComponent >= 0.8f) {
             float vel = Vector3.Dot(n, relativeVelocity);
             // Only the part of relative velocity along the normal is applied, and only when
             // positive.
@@ -776,7 +774,7 @@ public class StrawberryCharacter : MonoBehaviour {
                 rb.AddForce(n * vel * 1.0f, ForceMode.Impulse);
             }
             if (state == State.EvadingLeft || state == State.EvadingRight) {
-                int evadeState = animator.GetCurrentAnimatorStateInfo(0).nameHash;
+                int curState = animator.GetCurrentAnimatorStateInfo(0).nameHash;
                 int nextState = animator.GetNextAnimatorStateInfo(0).nameHash;
                 // Hitting something while changing lanes sends the character back the way it came;
                 // the animation is replaced only when not airborne.
@@ -784,7 +782,7 @@ public class StrawberryCharacter : MonoBehaviour {
                     prevTargetLain = targetLain;
                     targetLain++;
                     state = State.EvadingRight;
-                    if (evadeState != airborneState && nextState != airborneState) {
+                    if (curState != airborneState && nextState != airborneState) {
                         waitForStateChange = false;
                         waitForCrossFade = false;
                         animator.Play(evadeRightState);
@@ -793,7 +791,7 @@ public class StrawberryCharacter : MonoBehaviour {
                     prevTargetLain = targetLain;
                     targetLain--;
                     state = State.EvadingLeft;
-                    if (evadeState != airborneState && nextState != airborneState) {
+                    if (curState != airborneState && nextState != airborneState) {
                         waitForStateChange = false;
                         waitForCrossFade = false;
                         animator.Play(evadeLeftState);
@@ -1152,14 +1150,13 @@ public class StrawberryCharacter : MonoBehaviour {
             Vector3 rainbowBridgeTangent = GetRainbowBridgeTangent();
             // Divides by the tangent's z so bridgeSpace advances with forward track speed on
             // slanted parts too.
-            float speed = player.GetSpeed() * Time.fixedDeltaTime / rainbowBridgeTangent.z;
-            bridgeSpace += speed;
+            bridgeSpace += player.GetSpeed() * Time.fixedDeltaTime / rainbowBridgeTangent.z;
             
-            Vector3 tb = rainbowBridge.GetPositionAtSpace(bridgeSpace);
+            Vector3 bridgePos = rainbowBridge.GetPositionAtSpace(bridgeSpace);
             // Keeps the body 0.03 above the ground found by the raycast so it never sinks under
             // the track.
-            tb.y = Mathf.Max(tb.y, groundPosition.y + 0.03f);
-            rb.MovePosition(tb);
+            bridgePos.y = Mathf.Max(bridgePos.y, groundPosition.y + 0.03f);
+            rb.MovePosition(bridgePos);
 
             // While on the bridge the state switch is skipped; on the step it ends, normal
             // handling runs at once.
@@ -1233,11 +1230,11 @@ public class StrawberryCharacter : MonoBehaviour {
                     float trasversalTarget = Mathf.Lerp(lainTrasversals[prevTargetLain], lainTrasversals[targetLain], prevLatMovement);
                     ApplyForces(trasversalTarget, false);
                 } else if (curState.nameHash == airborneState || nextState.nameHash == airborneState || onButterfly) {
-                    float lastEvadeTime = lastEvadePhysTime[state == State.EvadingLeft ? 
-                                                           (int)Evade.Left : (int)Evade.Right];
+                    float evadeStartTime = lastEvadePhysTime[state == State.EvadingLeft ? 
+                                                             (int)Evade.Left : (int)Evade.Right];
                     // Airborne or on the butterfly there is no evade clip, so progress is timed: 8
                     // per second at speed factor 1, a lane change in 0.125 seconds.
-                    float transition = (Time.fixedTime - lastEvadeTime) * 8.0f * player.GetSpeedFactor();
+                    float transition = (Time.fixedTime - evadeStartTime) * 8.0f * player.GetSpeedFactor();
                     float trasversalTarget = Mathf.Lerp(lainTrasversals[prevTargetLain],
                                                         lainTrasversals[targetLain],
                                                         Mathf.Clamp01(transition));
