@@ -231,7 +231,7 @@ public class StrawberryAchievements : Manager<StrawberryAchievements> {
 	/// Adds this group's counter and total to the achievement sums. Returns whether the tracked
 	/// event has a condition here that had not reached its target before this increment.
 	/// </summary>
-	private bool ProcessConditionGroup(Event evnt, int param, int prevEnvCounter, int evntCounter, ConditionGroup group, ref int achievCounter, ref int achievTotal) {
+	private bool ProcessConditionGroup(Event evnt, int param, int prevEvntCounter, int evntCounter, ConditionGroup group, ref int achievCounter, ref int achievTotal) {
 		Condition[] conditions = group.conditions;
 		int refCounter = -1;
 		int refTotal = group.totalThreshold;
@@ -277,7 +277,7 @@ public class StrawberryAchievements : Manager<StrawberryAchievements> {
 						} else {
 							// Counts only if this event leads the conditions checked so far and
 							// was below the total before the increment.
-							if ((i == evntIndex) && (counter > refCounter) && (prevEnvCounter < refTotal)) {
+							if ((i == evntIndex) && (counter > refCounter) && (prevEvntCounter < refTotal)) {
 								increasedTotalBySpecificEvent = true;
 							}
 							refCounter = Mathf.Min(refTotal, Mathf.Max(refCounter, counter));
@@ -290,14 +290,14 @@ public class StrawberryAchievements : Manager<StrawberryAchievements> {
 		}
 
 		// Detecting case for "And/Or Sum": adding "4 games played and 1 photo take" => "4 games played with 1 photo taken"
-		increasedTotalBySpecificEvent |= ((group.type == ConditionGroupType.AndOrSum) && (refCounter + (prevEnvCounter - evntCounter) < refTotal));
+		increasedTotalBySpecificEvent |= ((group.type == ConditionGroupType.AndOrSum) && (refCounter + (prevEvntCounter - evntCounter) < refTotal));
 
 		achievCounter += refCounter;
 		achievTotal += refTotal;
 		// Without a group total, the test is this condition's own threshold: with threshold 4, the
 		// fifth bake (prev 4) no longer reports. With a total, the flag above decides. If several
 		// conditions match, the last one is used.
-		return (evntIndex > -1) && ((group.totalThreshold == 0 && prevEnvCounter < group.conditions[evntIndex].threshold) || (group.totalThreshold > 0 && increasedTotalBySpecificEvent));
+		return (evntIndex > -1) && ((group.totalThreshold == 0 && prevEvntCounter < group.conditions[evntIndex].threshold) || (group.totalThreshold > 0 && increasedTotalBySpecificEvent));
 	}
 
 	/// <summary>
@@ -306,9 +306,9 @@ public class StrawberryAchievements : Manager<StrawberryAchievements> {
 	/// </summary>
 	public void TrackEvent(Event evnt, int param, int increment) {
 		string key = GetEventKey(evnt, param);
-		int prevEnvCounter = EncryptedPlayerPrefs.GetInt(key, 0);
-		int envCounter = prevEnvCounter + increment;
-		EncryptedPlayerPrefs.SetInt(key, envCounter);
+		int prevEvntCounter = EncryptedPlayerPrefs.GetInt(key, 0);
+		int evntCounter = prevEvntCounter + increment;
+		EncryptedPlayerPrefs.SetInt(key, evntCounter);
 		EncryptedPlayerPrefs.Save();
 
 		List<string> ids;
@@ -321,7 +321,7 @@ public class StrawberryAchievements : Manager<StrawberryAchievements> {
 					bool increasedBySpecificEvent = false;
 					ConditionGroup[] conditionGroups = achievements[achievIndex].conditionGroups;
 					for (int i = 0, count = conditionGroups.Length; i < count; i++) {
-						increasedBySpecificEvent |= ProcessConditionGroup(evnt, param, prevEnvCounter, envCounter, conditionGroups[i], ref counter, ref total);
+						increasedBySpecificEvent |= ProcessConditionGroup(evnt, param, prevEvntCounter, evntCounter, conditionGroups[i], ref counter, ref total);
 					}
 					if (increasedBySpecificEvent) {
 						// Summed over groups, 3/5 and 7/10 give 10/15, about 0.67.
