@@ -78,7 +78,7 @@ public class StrawberryPuppySkin : MonoBehaviour
 	
 	public void DetachFromPuppy()
 	{
-		(puppy.fxBark.transform as Transform).parent = null;
+		puppy.fxBark.transform.parent = null;
 		
 		puppy.animator = null;
 		
