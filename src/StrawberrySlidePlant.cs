@@ -16,13 +16,13 @@ public class StrawberrySlidePlant : MonoBehaviour {
 
     private void Start() {
         // Calculate the relative jump position
-        RaycastHit jumpPosition;
+        RaycastHit jumpHit;
         // Casts down 3 units from 3 units above the jump depth, against this object's layer only,
         // to find the ground where the jump begins; it is stored locally so it follows the plant
         // when moved.
-        Physics.Raycast(transform.TransformPoint(0.0f, 3.0f, depthBeforeJump), Vector3.down, out jumpPosition, 3.0f,
+        Physics.Raycast(transform.TransformPoint(0.0f, 3.0f, depthBeforeJump), Vector3.down, out jumpHit, 3.0f,
             1 << gameObject.layer);
-        localJumpPosition = transform.InverseTransformPoint(jumpPosition.point);
+        localJumpPosition = transform.InverseTransformPoint(jumpHit.point);
     }
 
 	private void OnDisable() {

@@ -466,17 +466,17 @@ public class UIInAppPage : MonoBehaviour
 		UpdateInappButtons();
 
 		// set toggle, start from what we started
-		UIButton btTemp = base.transform.FindChild("InAppToggle/InAppButton1").GetComponent<UIButton>();
+		UIButton activeButton = base.transform.FindChild("InAppToggle/InAppButton1").GetComponent<UIButton>();
 		if (currentCategory == InAppCategories.Characters)
 		{
 			CheckFirstTimeScroll();
 		}
 		else
 		{
-			btTemp = base.transform.FindChild("InAppToggle/InAppButton2").GetComponent<UIButton>();
+			activeButton = base.transform.FindChild("InAppToggle/InAppButton2").GetComponent<UIButton>();
 		}
 		
-		base.transform.FindChild("InAppToggle").GetComponent<UIToggleButton>().SetActiveButton(btTemp);
+		base.transform.FindChild("InAppToggle").GetComponent<UIToggleButton>().SetActiveButton(activeButton);
 	}
 
 	/// <summary>
