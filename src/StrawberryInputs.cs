@@ -49,8 +49,8 @@ public class StrawberryInputs : MonoBehaviour
 	
 	private void StartGame(StrawberryGame.StartGameFlags flags)
 	{
-		// Bit 1 of the flags asks for the start scene; running then waits for OnEndStartScene.
-		showStartScene = ((int)flags & 1) == 1;
+		// The WithStartScene flag asks for the start scene; running then waits for OnEndStartScene.
+		showStartScene = ((flags & StrawberryGame.StartGameFlags.WithStartScene) == StrawberryGame.StartGameFlags.WithStartScene);
 	}
 	
 	private void StartRunning()
@@ -92,18 +92,18 @@ public class StrawberryInputs : MonoBehaviour
 	
 	private void Update()
 	{
-		bool isHiCombo = false;
+		bool countdownShown = false;
 		if ( tutorialActive )
 		{
 			UIIngamePage ingamePage = UIManager.Instance.ActivePage.gameObject.GetComponent<UIIngamePage>();
 			if ( ingamePage != null )
 			{
-				isHiCombo = ingamePage.GetCountdown().gameObject.activeInHierarchy;
+				countdownShown = ingamePage.GetCountdown().gameObject.activeInHierarchy;
 			}
 		}
 		// Input is dropped while paused, while the countdown shows during the tutorial, or at
 		// near-zero time scale outside the tutorial, where time may be frozen.
-		if ( TimeManager.Instance.MasterSource.IsPaused || ( TimeManager.Instance.MasterSource.TimeMultiplier < 0.0001f && !tutorialActive ) || !isRunning || isHiCombo )
+		if ( TimeManager.Instance.MasterSource.IsPaused || ( TimeManager.Instance.MasterSource.TimeMultiplier < 0.0001f && !tutorialActive ) || !isRunning || countdownShown )
 			return;
 			
 		// The tutorial uses the UI clock, which can keep running when the game clock is slowed.
@@ -175,7 +175,7 @@ public class StrawberryInputs : MonoBehaviour
 		}
 		
 		float mag = Mathf.Sqrt( deltaX * deltaX + deltaY * deltaY );
-		Direction d2 = Direction.None;
+		Direction newDir = Direction.None;
 
 		if ( mag > beginInputZone )
 		{
@@ -193,38 +193,38 @@ public class StrawberryInputs : MonoBehaviour
 					if ( ang > 52.0f * Mathf.Deg2Rad )
 					{
 						if ( deltaY >= 0.0d )
-							d2 = Direction.Up;
+							newDir = Direction.Up;
 						else
-							d2 = Direction.Down;
+							newDir = Direction.Down;
 					}
 					else
 					{
 						if ( deltaX >= 0.0d )
-							d2 = Direction.Right;
+							newDir = Direction.Right;
 						else
-							d2 = Direction.Left;
+							newDir = Direction.Left;
 					}
 				}
 				else if ( deltaY >= 0.0d )
-					d2 = Direction.Up;
+					newDir = Direction.Up;
 				else 
-					d2 = Direction.Down;
+					newDir = Direction.Down;
 			}
 			else
 			{
 				if ( absDeltaX >= absDeltaY )
 				{
 					if ( deltaX >= 0.0d )
-						d2 = Direction.Right;
+						newDir = Direction.Right;
 					else
-						d2 = Direction.Left;
+						newDir = Direction.Left;
 				}
 				else
 				{
 					if ( deltaY >= 0.0d )
-						d2 = Direction.Up;
+						newDir = Direction.Up;
 					else 
-						d2 = Direction.Down;
+						newDir = Direction.Down;
 				}
 			}
 		}
@@ -234,7 +234,7 @@ public class StrawberryInputs : MonoBehaviour
 		// keeps one long swipe from firing twice.
 		if ( deltaMag < endInputZone && mag >= endInputZone )
 		{
-			switch ( d2 )
+			switch ( newDir )
 			{
 			case Direction.None: break;
 			case Direction.Up: gameObject.SendMessage("OnInputUp"); break;
@@ -243,17 +243,17 @@ public class StrawberryInputs : MonoBehaviour
 			case Direction.Left: gameObject.SendMessage("OnInputLeft"); break;	 
 			};
 			
-			d2 = Direction.None;
+			newDir = Direction.None;
 			mag = 0.0f;
 			deltaX = deltaY = 0.0f;
 			waitClear = true;
 		}
-		else if ( d2 != dir && dir == Direction.None )
+		else if ( newDir != dir && dir == Direction.None )
 		{
 			beginInputSent = true;
 		}
 		
 		deltaMag = mag;
-		dir = d2;
+		dir = newDir;
 	}
 }
