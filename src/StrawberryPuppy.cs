@@ -219,7 +219,7 @@ public class StrawberryPuppy : MonoBehaviour
 	
 	private void	GroundCheck()
 	{
-		bool oldOG = onGround;
+		bool wasOnGround = onGround;
 		onGround = false;
 		
 		groundPosition = trackData.TokenPosition;
@@ -245,7 +245,7 @@ public class StrawberryPuppy : MonoBehaviour
 		
 		// Only on the step that lands: vertical speed is zeroed so gravity does not carry into the
 		// ground.
-		if (oldOG != onGround && onGround)
+		if (wasOnGround != onGround && onGround)
 		{
 			velocity.y = 0.0f;
 			if (isRunning)
@@ -379,13 +379,13 @@ public class StrawberryPuppy : MonoBehaviour
 		
 		// True while the jump animation is playing or being blended into; the root motion drives
 		// movement then.
-		bool onGroundState = ((animator.GetCurrentAnimatorStateInfo(0).nameHash == jumpState 
+		bool inJumpState = ((animator.GetCurrentAnimatorStateInfo(0).nameHash == jumpState 
 			&& animator.GetCurrentAnimatorStateInfo(0).normalizedTime < 1.0f)
 			|| animator.GetNextAnimatorStateInfo(0).nameHash == jumpState);
 		
 		Vector3 animLinVel = Vector3.zero;
 		Vector3 animAngVel = Vector3.zero;
-		if (onGroundState)
+		if (inJumpState)
 		{
 			ExtractVelocitiesFromAnimation(1.0f / Time.fixedDeltaTime, out animLinVel, out animAngVel);
 		}
@@ -405,7 +405,7 @@ public class StrawberryPuppy : MonoBehaviour
 			float dt = Time.fixedDeltaTime;
 			
 			// Removes the animation velocity added last step, so root motion is not added twice.
-			if (!wasJumping || onGroundState)
+			if (!wasJumping || inJumpState)
 			{
 				velocity -= prevAnimVel;
 			}
@@ -463,7 +463,7 @@ public class StrawberryPuppy : MonoBehaviour
 			prevAnimVel = animLinVel;
 			
 			// No gravity on the bridge or while the jump animation drives movement.
-			if (!onGround && !onGroundState && !playerChar.IsOnRainbowBridge())
+			if (!onGround && !inJumpState && !playerChar.IsOnRainbowBridge())
 			{
 				velocity += Physics.gravity * dt;
 				velocity += Vector3.up * playerChar.extraGravity * dt;
@@ -472,7 +472,7 @@ public class StrawberryPuppy : MonoBehaviour
 			charCtrl.Move(velocity * dt);
 		}
 		
-		wasJumping = onGroundState;
+		wasJumping = inJumpState;
 		
 		GroundCheck();
 	}
@@ -575,7 +575,7 @@ public class StrawberryPuppy : MonoBehaviour
 		// its "PuppySkin" tag, so only one object may carry that tag.
 		if (StrawberryShopItemsManager.Instance.TryGetShopItem(skin, out shopItem))
 		{
-			shopItem = (StrawberryShopItem)shopItem.Clone();
+			shopItem = shopItem.Clone();
 			shopItem.gameObject.tag = "PuppySkin";
 			shopItem.gameObject.SetActive(true);
 		}
