@@ -53,13 +53,13 @@ public class UIIngamePage : MonoBehaviour
 			pauseButton.gameObject.SetActive(true);
 		}
 		// get the fruits and coins
-		int fruitsTmp = StrawberryGame.Instance.player.GetFruits(); 
-		int coinsTmp = StrawberryGame.Instance.player.GetCoins();		
+		int playerFruits = StrawberryGame.Instance.player.GetFruits(); 
+		int playerCoins = StrawberryGame.Instance.player.GetCoins();		
 		
 		//fruits
-		if(fruitsTmp != fruits)
+		if(playerFruits != fruits)
 		{
-			fruits = fruitsTmp;
+			fruits = playerFruits;
 			tfScore.text = fruits.ToString(CultureInfo.InvariantCulture);
 			
 			// A reset to zero updates the text without playing the increment animation.
@@ -76,9 +76,9 @@ public class UIIngamePage : MonoBehaviour
 		}
 		
 		//coins
-		if(coinsTmp != coins)
+		if(playerCoins != coins)
 		{
-			coins = coinsTmp;
+			coins = playerCoins;
 			tfCoins.text = coins.ToString(CultureInfo.InvariantCulture);
 			
 			if (coins > 0)
