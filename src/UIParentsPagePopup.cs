@@ -15,7 +15,7 @@ public class UIParentsPagePopup : MonoBehaviour {
     }
 
     void Signal_OnBackRelease(UIButton button) {
-        (Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>() as StrawberryInterfaceSounds).PlayClick();
+        Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().PlayClick();
         UIManager.Instance.PopPopup();
     }
 
