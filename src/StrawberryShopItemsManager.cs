@@ -191,20 +191,20 @@ public class StrawberryShopItemsManager : Manager<StrawberryShopItemsManager>
         yield return Application.LoadLevelAdditiveAsync("strawberry_fruit_boxes");
         //here we can sort them,we have all of them registered 
         GameObject[] newBoxes = GameObject.FindGameObjectsWithTag("FruitBox");
-        List<FruitBox> fbs = new List<FruitBox>();
-        StrawberryDataLoader.Instance.FillBoxesList(ref fbs);
+        List<FruitBox> boxesData = new List<FruitBox>();
+        StrawberryDataLoader.Instance.FillBoxesList(ref boxesData);
 
         // Matches each loaded box to its data by fruit type. A data entry matching two scene boxes
         // adds both, so fruitBoxes may be longer than the data list.
-        for (int s = 0; s < fbs.Count; s++)
+        for (int s = 0; s < boxesData.Count; s++)
         {
             for (int i = 0; i < newBoxes.Length; i++)
             {
                 StrawberryFruitBox box = newBoxes[i].GetComponent<StrawberryFruitBox>();
-                if (box.fruitType == fbs[s].fruitType)
+                if (box.fruitType == boxesData[s].fruitType)
                 {
                     box.transform.localScale = 0.4f*Vector3.one;
-                    box.boxData = fbs[s];
+                    box.boxData = boxesData[s];
                     fruitBoxes.Add(box);
                 }
             }
@@ -310,9 +310,9 @@ public class StrawberryShopItemsManager : Manager<StrawberryShopItemsManager>
 
     public ShopDataPerItemType GetShopDataByItemType(ItemType itemType)
     {
-        foreach (ShopDataPerItemType sptype in shopDatas)
+        foreach (ShopDataPerItemType shopData in shopDatas)
         {
-            if (sptype.itemType == itemType) { return sptype; }
+            if (shopData.itemType == itemType) { return shopData; }
         }
 
         // An unknown item type yields a default struct, so every vector and scale factor is zero
@@ -515,14 +515,14 @@ public class StrawberryShopItemsManager : Manager<StrawberryShopItemsManager>
 
     #region selection_logic
     /// It defines which Dress is currently visible in the UI
-    public void CharacterChanged(int nextDiff)
+    public void CharacterChanged(int characterIndex)
     {
         // store the dress selection before switching the fruit type
         // and erase all unsaved selections
         FruitType prevFruitType = selectedCharacterFruit;
         // The new fruit is set before the check below, which still reads the old dress index
         // against the old fruit's dress list.
-        selectedCharacterFruit = ShopUtils.GetFruitTypeByIndex(nextDiff);
+        selectedCharacterFruit = ShopUtils.GetFruitTypeByIndex(characterIndex);
         // Only an owned dress is remembered as the choice for the previous fruit, so browsing
         // unowned dresses does not overwrite it.
         if (dresses[selectedDressIndex].owned)
@@ -587,17 +587,17 @@ public class StrawberryShopItemsManager : Manager<StrawberryShopItemsManager>
     }
 
     /// It defines which PuppySkin is currently visible in the UI
-    public void PuppyChanged(int nextDiff)
+    public void PuppyChanged(int puppyIndex)
     {
         // Clamped to the loaded puppies. With an empty list the upper bound is -1, so the result
         // is -1.
-        selectedPuppyIndex = Mathf.Clamp(nextDiff, 0, puppiesList.Count - 1);
+        selectedPuppyIndex = Mathf.Clamp(puppyIndex, 0, puppiesList.Count - 1);
     }
 
     /// It defines which FruitBox is currently visible in the UI
-    public void BoxChanged(int nextDiff)
+    public void BoxChanged(int boxIndex)
     {
-        selectedBoxFruit = ShopUtils.GetFruitTypeByIndex(nextDiff);
+        selectedBoxFruit = ShopUtils.GetFruitTypeByIndex(boxIndex);
     }
 
     // It updates indices for puppy and box to current selected character
