@@ -79,11 +79,11 @@ namespace TorroVex.Shop
 
 			EncryptedPlayerPrefs.SetInt("fju", (int)fruitType);
 			// also add it to our persistent data
-			int newFruits = EncryptedPlayerPrefs.GetInt("ndf", 0);
+			int newFruits = EncryptedPlayerPrefs.GetInt(UIShopPage.kNewDressesFlags, 0);
 			// Each fruit type sets one bit in a 32-bit mask; the & 0x1f wraps type values of 32
 			// and above back onto the low bits, so two types can share a bit.
 			newFruits |= (1 << ((int)fruitType & 0x1f));
-			EncryptedPlayerPrefs.SetInt("ndf", newFruits);
+			EncryptedPlayerPrefs.SetInt(UIShopPage.kNewDressesFlags, newFruits);
 		}
 
 		public void CheckDressOwnership()
