@@ -499,7 +499,7 @@ public class StrawberryShopItemsManager : Manager<StrawberryShopItemsManager>
     {
         return selectedCharacterFruit;
     }
-    public FruitType GetSelectedBoxIndex()
+    public FruitType GetSelectedBoxFruit()
     {
         return selectedBoxFruit;
     }
