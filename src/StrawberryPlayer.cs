@@ -661,15 +661,15 @@ public class StrawberryPlayer : NeverendingPlayer<StrawberryWorld, StrawberryEnv
 		hit.increment = 1;
 		gameObject.SendMessage("OnBonusHit", hit);
 
-		GameObject coins0 = StrawberryTrack.Instance.Instantiate(StrawberryObjects.BonusCoin).gameObject;
-		coins0.transform.position = rb.position + Vector3.up * 0.3f;
+		GameObject coin = StrawberryTrack.Instance.Instantiate(StrawberryObjects.BonusCoin).gameObject;
+		coin.transform.position = rb.position + Vector3.up * 0.3f;
 		// hit is a struct copy, so it stays false here whatever the receiver does.
 		if(hit.doubled) {
-			coins0.transform.localScale *= 1.5f;
+			coin.transform.localScale *= 1.5f;
 		}
-		coins0.SendMessage("PoolObject_AfterPlacing");
-		coins0.SendMessage("StrawberryBonus_AfterSetupBlockNode");
-		coins0.SendMessage("StartGoingUp", StrawberryBonus.Type.Coin);
+		coin.SendMessage("PoolObject_AfterPlacing");
+		coin.SendMessage("StrawberryBonus_AfterSetupBlockNode");
+		coin.SendMessage("StartGoingUp", StrawberryBonus.Type.Coin);
 	}
 
 	private void OnWateringCanStart() {
@@ -884,13 +884,13 @@ public class StrawberryPlayer : NeverendingPlayer<StrawberryWorld, StrawberryEnv
 			// Mostly horizontal normals are treated as walls: up to 0.59 for obstacle layers, and
 			// only between -0.01 and 0.20 for ground layers that are also in obstaclesMask.
 			if((normalUp <= 0.59f && isObstacle) || (normalUp <= 0.20f && normalUp >= -0.01f)) {
-				float normalRight = Vector3.Dot(normalMax, transform.forward);
+				float normalForward = Vector3.Dot(normalMax, transform.forward);
 				// A normal facing against the run direction means a frontal contact. Only a
 				// strongly head-on one, at -0.8 or below, opens the evade window, and only one
 				// window is open at a time.
-				if((normalRight <= 0.0f && isObstacle) || normalRight <= -0.4f) {
+				if((normalForward <= 0.0f && isObstacle) || normalForward <= -0.4f) {
 					resolve = false;
-					if(normalRight <= -0.8f && !obstacleHit && obstacleHitColl == null) {
+					if(normalForward <= -0.8f && !obstacleHit && obstacleHitColl == null) {
 						// For a ground-layer collider, a frontal contact while jumping from the
 						// watering can does not open the window.
 						if(isObstacle || !character.IsJumpingFromWateringCan()) {
