@@ -700,7 +700,7 @@ public class StrawberryPlayer : NeverendingPlayer<StrawberryWorld, StrawberryEnv
 	void Awake() {
 		base.Awake();
 		cachedGO = gameObject;
-		character = gameObject.GetComponent<StrawberryCharacter>() as StrawberryCharacter;
+		character = gameObject.GetComponent<StrawberryCharacter>();
 		startPos = this.transform.position;
 		startRot = this.transform.rotation;
 		// Not necessary as the first StartGame message will take case of this
@@ -1044,7 +1044,7 @@ public class StrawberryPlayer : NeverendingPlayer<StrawberryWorld, StrawberryEnv
 			// A dress loaded from a scene is found by its "PlayerDress" tag, so only one object
 			// may carry that tag after the load.
 			GameObject newSkin = GameObject.FindGameObjectWithTag("PlayerDress");
-			shopItem = newSkin.GetComponent<StrawberryShopItem>() as StrawberryShopItem;
+			shopItem = newSkin.GetComponent<StrawberryShopItem>();
 			shopItem.id = dress;
 		}
 		shopItem.gameObject.GetComponent<StrawberryDress>().AttachToPlayer();
