@@ -723,14 +723,14 @@ public class UICookLabPage : MonoBehaviour {
 			// has reached the prize.
 			if (addingCoins) {
 				
-				bool tmpStarsEqual = true;
+				bool allCoinsLanded = true;
 				foreach (var anim in animatedCoins) {
 					if (anim.obj.activeInHierarchy) {
-						tmpStarsEqual = false;
+						allCoinsLanded = false;
 					}
 				}
 				
-				if (tmpStarsEqual && localCoinsDelta == localCurrentCoins) {
+				if (allCoinsLanded && localCoinsDelta == localCurrentCoins) {
 					CompleteSell();
 				}
 			}
