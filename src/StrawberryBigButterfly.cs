@@ -79,16 +79,16 @@ public class StrawberryBigButterfly : MonoBehaviour
             {
                 // Seconds since the evade started, not a 0..1 fraction: tilts to 12 degrees over
                 // 0.2 s, back over the next 0.2 s, then resets at 0.4 s.
-                float percent = TimeManager.Instance.MasterSource.TotalTime - startEvadeTime;
-                if (percent >= 0.4f) {
+                float elapsed = TimeManager.Instance.MasterSource.TotalTime - startEvadeTime;
+                if (elapsed >= 0.4f) {
                     evadeLeftOrRight = 0;
                     transform.rotation = Quaternion.identity;
                 }
                 else {
                     float angle = -12*evadeLeftOrRight;
-                    float newAngle = (percent <= 0.2f)?
-                        DALTETECEasing.EaseInQuad(percent, 0, angle, 0.2f) :
-                        DALTETECEasing.EaseOutQuad(percent-0.2f, angle, -angle, 0.2f);
+                    float newAngle = (elapsed <= 0.2f)?
+                        DALTETECEasing.EaseInQuad(elapsed, 0, angle, 0.2f) :
+                        DALTETECEasing.EaseOutQuad(elapsed-0.2f, angle, -angle, 0.2f);
                     transform.rotation = Quaternion.AngleAxis(newAngle, Vector3.forward);
                 }
                 break;
@@ -114,15 +114,15 @@ public class StrawberryBigButterfly : MonoBehaviour
         }
         if (fadeOutTime > 0)
         {
-            float newTime = ts.TotalTime - fadeOutTime;
-            if (newTime > 1.0f) {
+            float fadeElapsed = ts.TotalTime - fadeOutTime;
+            if (fadeElapsed > 1.0f) {
                 SoundsManager.Instance.StopSource(audioSource);
                 fadeOutTime = -1;
             }
             else {
                 // Linear fade from the stored volume to 0 over one second; ShowGraphicsEvent
                 // restores prevVolume for the next use.
-                audioSource.volume = DALTETECEasing.EaseNone(newTime, prevVolume, -prevVolume, 1.0f);
+                audioSource.volume = DALTETECEasing.EaseNone(fadeElapsed, prevVolume, -prevVolume, 1.0f);
             }
         }
     }
