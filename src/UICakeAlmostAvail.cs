@@ -18,11 +18,11 @@ public class UICakeAlmostAvail : MonoBehaviour
 		StrawberryDataLoader.RecipeIngredient[] ingredients = recipe.GetIngredients();
 		foreach (StrawberryDataLoader.RecipeIngredient ingredient in ingredients)
 		{
-			int res = StrawberryPersistentData.Instance.GetFruitQuantity(ingredient.type);
+			int quantity = StrawberryPersistentData.Instance.GetFruitQuantity(ingredient.type);
 			// Only the first ingredient still short is shown; if none is short nothing changes.
-			if (res < ingredient.count)
+			if (quantity < ingredient.count)
 			{
-				counter.text = (ingredient.count - res).ToString(System.Globalization.CultureInfo.InvariantCulture);
+				counter.text = (ingredient.count - quantity).ToString(System.Globalization.CultureInfo.InvariantCulture);
 				fruitIcon.sprite = Manager<UIDatas>.Get().GetFruitSprite(ingredient.type);
 				break;
 			}
