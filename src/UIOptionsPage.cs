@@ -10,11 +10,11 @@ public class UIOptionsPage : MonoBehaviour {
 		var tutText = transform.FindChild("PopupElements/TutorialText").gameObject.GetComponent<UITextField>();        
 		tutText.text = StrawberryDataLoader.Instance.GetLocaleString("optionscreen_tutorialoptiontext");
 
-        var restoreBtn = transform.FindChild("PopupElements/RestoreButton/buttonText").gameObject.GetComponent<UITextField>();
-        restoreBtn.text = StrawberryDataLoader.Instance.GetLocaleString("optionscreen_restorepurchasetext");
+        var restoreText = transform.FindChild("PopupElements/RestoreButton/buttonText").gameObject.GetComponent<UITextField>();
+        restoreText.text = StrawberryDataLoader.Instance.GetLocaleString("optionscreen_restorepurchasetext");
 
-        var parentBtn = transform.FindChild("PopupElements/ForParentButton/buttonText").gameObject.GetComponent<UITextField>();
-        parentBtn.text = StrawberryDataLoader.Instance.GetLocaleString("optionscreen_forparentspagetext");        
+        var parentText = transform.FindChild("PopupElements/ForParentButton/buttonText").gameObject.GetComponent<UITextField>();
+        parentText.text = StrawberryDataLoader.Instance.GetLocaleString("optionscreen_forparentspagetext");        
     }
 
     void Signal_OnBackButtonRelease(UIButton button) {
