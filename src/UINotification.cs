@@ -124,8 +124,8 @@ public class UINotification : MonoBehaviour {
 				}
 			}
 			
-			var pl = anim[clip].length;
-            var ot = time;
+			var clipLength = anim[clip].length;
+            var prevTime = time;
             if (closed) {
                 if (!isSaveMe) {
                     StrawberryTrack.Instance.OnNotificationClosed();
@@ -136,21 +136,21 @@ public class UINotification : MonoBehaviour {
             } else {
                 time += TimeManager.Instance.MasterSource.DeltaTime * speed;
             }
-			anim[clip].time = Mathf.Min(pl, time);
+			anim[clip].time = Mathf.Min(clipLength, time);
 
             // Both checks fire on the frame time crosses a threshold, so each sound plays once per
             // showing.
-            if (ot <= kEnterTime && time > kEnterTime) {
+            if (prevTime <= kEnterTime && time > kEnterTime) {
                 // popup noise
                 UIRoot.Instance.gameObject.GetComponent<StrawberryInterfaceSounds>().PlayNotificationPopup();
             }
 
-            if (ot <= kExitTime && time > kExitTime) {
+            if (prevTime <= kExitTime && time > kExitTime) {
                 // popdown noise
                 UIRoot.Instance.gameObject.GetComponent<StrawberryInterfaceSounds>().PlayNotificationPopup();
             }
 
-			if (time >= pl) {
+			if (time >= clipLength) {
 				time = 0;
 				UIManager.Instance.PopPopup();
 			}
