@@ -268,7 +268,7 @@ public class UIRoot : Manager<UIRoot>
 				bool manageEvent = true;
 				using(AndroidJavaClass jc = new AndroidJavaClass("com.norronor.berryrush.BerryRushActivity"))
 				{
-					manageEvent = (bool)(jc.CallStatic<bool>("unityBackPressed"));
+					manageEvent = jc.CallStatic<bool>("unityBackPressed");
 				}
 
 				Debug.Log("ANDROID BACK BUTTON PRESSED, manageEvent: " + manageEvent);
