@@ -140,13 +140,13 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 	private void StartGame(StrawberryGame.StartGameFlags flags)
 	{
 		bool playTweening = (StrawberryGame.StartGameFlags.PlayTweening == (flags & StrawberryGame.StartGameFlags.PlayTweening));
-		bool testGame = (StrawberryGame.StartGameFlags.FromSaveme == (flags & StrawberryGame.StartGameFlags.FromSaveme));
+		bool fromSaveMe = (StrawberryGame.StartGameFlags.FromSaveme == (flags & StrawberryGame.StartGameFlags.FromSaveme));
 		
 		beginningTrackLen = 0.0f;
 		fruitsDoublingTrackLen = 0.0f;
 		coinsDoublingTrackLen = 0.0f;
 		
-		if (testGame == false)
+		if (fromSaveMe == false)
 		{
 			if (Manager<StrawberryTutorialManager>.Get().ingameTutorialActive)
 			{
@@ -167,7 +167,7 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 		rainbowRelaxBlocksCounter = 0;
 		
 		int invalidFlags = 0;
-		if (testGame == false)
+		if (fromSaveMe == false)
 		{
 			startGameTime = TimeManager.Instance.MasterSource.TotalTime;
 			prevEnvChangeTime = startGameTime;
@@ -187,8 +187,8 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 		}
 		else
 		{
-			// After an obstacle hit, a test game shifts every timer by the time passed since the
-			// hit, so the schedules resume where they stopped.
+			// After an obstacle hit, a run resumed from save-me shifts every timer by the time
+			// passed since the hit, so the schedules resume where they stopped.
 			float deltaTime = ((StrawberryPlayer)player).GetTimePassedSinceObstacleHit();
 			startGameTime += deltaTime;
 			prevEnvChangeTime += deltaTime;
@@ -204,7 +204,7 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 		
 		int currEnvId = lastEnvOnQuit;
 		int newEnvId = currEnvId;
-		if (testGame == false)
+		if (fromSaveMe == false)
 		{
 			// Random.Range with ints excludes its maximum, so the offset is 1..envCnt-2 and the
 			// result always differs from the current environment. Example: with envCnt 5 the
@@ -237,14 +237,14 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 				}
 				else
 				{
-					PushBlock(currentSet, openBranches[0], 1, invalidFlags);
+					PushBlock(currentSet, openBranches[0], (int)StrawberryBlockFlags.Relax, invalidFlags);
 				}
 			});
 		}
 		else
 		{
 			StartRunning((StrawberryEnv)newEnvId, delegate() {
-				NeverendingBlock<StrawberryWorld, StrawberryEnv, StrawberryBlockData> block = PushBlock(currentSet, openBranches[0], 1, invalidFlags);
+				NeverendingBlock<StrawberryWorld, StrawberryEnv, StrawberryBlockData> block = PushBlock(currentSet, openBranches[0], (int)StrawberryBlockFlags.Relax, invalidFlags);
 				// During the opening stretch, initial blocks have their bonuses hidden, and the
 				// block length is counted off beginningTrackLen.
 				if (beginningTrackLen > 0.0f)
@@ -264,8 +264,8 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 			});
 		}
 		
-		// wantedFlags is 1 while the opening stretch lasts.
-		openBranches[0].wantedFlags = (beginningTrackLen > 0.0f) ? 1 : 0;
+		// wantedFlags is Relax while the opening stretch lasts.
+		openBranches[0].wantedFlags = (beginningTrackLen > 0.0f) ? (int)StrawberryBlockFlags.Relax : 0;
 		openBranches[0].invalidFlags = invalidFlags;
 		((StrawberryBlock)openBranches[0].GetFirstBlock()).HideBonuses();
 	}
@@ -370,9 +370,9 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 				return;
 			}
 			
-			int g = UnityEngine.Random.Range(0, 1000) % StrawberryCharacter.lainTrasversals.Length;
+			int lane = UnityEngine.Random.Range(0, 1000) % StrawberryCharacter.lainTrasversals.Length;
 			Vector3 pos = Vector3.zero, forw = Vector3.zero;
-			track.GetRootBranch().EvaluateAt(trackPos, StrawberryCharacter.lainTrasversals[g], out pos, out forw); 
+			track.GetRootBranch().EvaluateAt(trackPos, StrawberryCharacter.lainTrasversals[lane], out pos, out forw); 
 
 			RaycastHit raycastHit;
 			// Casts from 10 above over 20 units down to land the swarm on ground, and tilts its
@@ -687,16 +687,16 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 					{
 						showAirBonusesSkipLen -= blockAlphaLen;
 					}
-					// Any block inside the air-bonus stretch sets wantedFlags to 1, and so does
+					// Any block inside the air-bonus stretch sets wantedFlags to Relax, and so does
 					// the block where it ends.
-					root.wantedFlags = 1;
+					root.wantedFlags = (int)StrawberryBlockFlags.Relax;
 				}
 				
 				// The stretch ends on the first new block built after isAirBonus turns false. End
 				// stripes go at the anchor before the last block.
 				if (wasShowingAirBonuses && !isAirBonus)
 				{
-					root.wantedFlags = 1;
+					root.wantedFlags = (int)StrawberryBlockFlags.Relax;
 					Vector3 pos = Vector3.zero;
 					Quaternion rot = Quaternion.identity;
 					root.GetLastBlock().prevBlockInBranch.GetAnchor(0, out pos, out rot);
@@ -709,7 +709,7 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 					float blockAlphaLen = newBlock.GetEndTrackPosition(0) - newBlock.GetBeginTrackPosition();
 					beginningTrackLen -= blockAlphaLen;
 					newBlock.HideBonuses();
-					root.wantedFlags = (beginningTrackLen > 0.0f) ? 1 : 0;
+					root.wantedFlags = (beginningTrackLen > 0.0f) ? (int)StrawberryBlockFlags.Relax : 0;
 				}
 				
 				if (playerPuppy != null && playerPuppy.gameObject.activeInHierarchy && null == nearestCoinToPlayer)
@@ -763,7 +763,7 @@ public class StrawberryTrack : NeverendingTrack<StrawberryWorld, StrawberryEnv, 
 					{
 						--rainbowRelaxBlocksCounter;
 					}
-					root.wantedFlags = 1;
+					root.wantedFlags = (int)StrawberryBlockFlags.Relax;
 				}
 
 				if (disableX2BonusBlocksCounter > 0)
