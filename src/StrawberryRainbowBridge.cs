@@ -86,7 +86,7 @@ public class StrawberryRainbowBridge : MonoBehaviour
 	
 	protected List<GameObject> bonuses = new List<GameObject>();
 	
-	protected List<float> bonusesSpaceIndexes = new List<float>();
+	protected List<float> bonusesSpaces = new List<float>();
 	
 	protected float nextBonusSpace;
 	
@@ -107,7 +107,7 @@ public class StrawberryRainbowBridge : MonoBehaviour
 		
 		if (s >= nextBonusSpace)
 		{
-			bonusesSpaceIndexes.Add(nextBonusSpace);
+			bonusesSpaces.Add(nextBonusSpace);
 			
 			nextBonusSpace += bonusesDistance + (nextBonusSpace - s);
 			
@@ -135,8 +135,8 @@ public class StrawberryRainbowBridge : MonoBehaviour
 		
 		// Fruits are awarded in spawn order as the character's bridge distance passes each one;
 		// each counts as a doubled fruit worth 2.
-		while (nextBonusToCheck < bonusesSpaceIndexes.Count &&
-				bonusesSpaceIndexes[nextBonusToCheck] <= charRef.GetBridgeSpace()
+		while (nextBonusToCheck < bonusesSpaces.Count &&
+				bonusesSpaces[nextBonusToCheck] <= charRef.GetBridgeSpace()
 			)
 		{
 			
@@ -179,7 +179,7 @@ public class StrawberryRainbowBridge : MonoBehaviour
 		
 		bonuses.Clear();
 		
-		bonusesSpaceIndexes.Clear();
+		bonusesSpaces.Clear();
 	}
 	
 	
