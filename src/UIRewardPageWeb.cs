@@ -81,7 +81,7 @@ public class UIRewardPageWeb : MonoBehaviour
 	protected const int animatedFruitsCount = 10;
 	protected AnimatedObject[] animatedFruits = new AnimatedObject[animatedFruitsCount];
 	protected const int animatedCoinsCount = 10;
-	protected AnimatedObject[] animatedCoins = new AnimatedObject[animatedFruitsCount];
+	protected AnimatedObject[] animatedCoins = new AnimatedObject[animatedCoinsCount];
 
 	protected Vector3 startFruitPosition;
 	protected Vector3 endFruitPosition;
@@ -102,7 +102,7 @@ public class UIRewardPageWeb : MonoBehaviour
 	
 	#region shift panels variables
 	protected Vector3 firstRowsPanelPosition;
-	protected Vector3 firstCakePanelPosition;
+	protected Vector3 firstStorePanelPosition;
 	protected Vector3 firstShopPanelPosition;
 	
 	protected Vector3 startRowsPanelPosition;
@@ -110,7 +110,7 @@ public class UIRewardPageWeb : MonoBehaviour
 	protected Vector3 finalPanelPosition;
 	
 	// expressed as offset from base X position
-	protected float cakeShiftOffsetX = 0f;
+	protected float storeShiftOffsetX = 0f;
 	protected float shopShiftOffsetX = 0f;
 	
 	protected bool shiftingPanels;
@@ -263,19 +263,19 @@ public class UIRewardPageWeb : MonoBehaviour
 	public static int UpdateAnimatedObject(AnimatedObject[] objSet, Vector3 startPosition, Vector3 endPosition, float t)
 	{
 		int count = 0;
-		int nFruits = objSet.Length;
-		for(int i = 0; i < nFruits; i++)
+		int nObjects = objSet.Length;
+		for(int i = 0; i < nObjects; i++)
 		{
 			if(objSet[i].obj.activeInHierarchy && objSet[i].startAnimTime > 0f)
 			{
 				count++;
-				float t1 = Mathf.Clamp(TimeManager.Instance.MasterSource.TotalTime - objSet[i].startAnimTime, 0f, t);
-				float y = DALTETECEasing.EaseOutCubic(t1, startPosition.y, endPosition.y - startPosition.y, t);
-				float x = DALTETECEasing.EaseOutCubic(t1, startPosition.x, endPosition.x - startPosition.x, t);
-				float a = DALTETECEasing.EaseInOutCubic(t1, 1f, -1f, t);
+				float animTime = Mathf.Clamp(TimeManager.Instance.MasterSource.TotalTime - objSet[i].startAnimTime, 0f, t);
+				float y = DALTETECEasing.EaseOutCubic(animTime, startPosition.y, endPosition.y - startPosition.y, t);
+				float x = DALTETECEasing.EaseOutCubic(animTime, startPosition.x, endPosition.x - startPosition.x, t);
+				float a = DALTETECEasing.EaseInOutCubic(animTime, 1f, -1f, t);
 				objSet[i].obj.transform.position = new Vector3(x, y);
 				objSet[i].rndr.color = new Color(1f, 1f, 1f, a);
-				if(t1 >= t) 
+				if(animTime >= t) 
 				{
 					objSet[i].obj.SetActive(false);
 					// Setting -1 marks the slot as idle so it is no longer animated.
@@ -312,18 +312,18 @@ public class UIRewardPageWeb : MonoBehaviour
 	private void InitShift()
 	{
 		startRowsPanelPosition = firstRowsPanelPosition = rowsPanel.localPosition;
-		firstCakePanelPosition = storePanel.localPosition;
+		firstStorePanelPosition = storePanel.localPosition;
 		firstShopPanelPosition = shopPanel.localPosition;
 		
 		// The offsets are the x distances that bring each panel to the rows panel's original spot.
-		cakeShiftOffsetX = startRowsPanelPosition.x - storePanel.localPosition.x;
+		storeShiftOffsetX = startRowsPanelPosition.x - storePanel.localPosition.x;
 		shopShiftOffsetX = startRowsPanelPosition.x - shopPanel.localPosition.x;
 	}
 	
 	private void ResetShift()
 	{
 		rowsPanel.localPosition = firstRowsPanelPosition;
-		storePanel.localPosition = firstCakePanelPosition;
+		storePanel.localPosition = firstStorePanelPosition;
 		shopPanel.localPosition = firstShopPanelPosition;
 		shiftingPanels = false;
 	}
@@ -339,10 +339,10 @@ public class UIRewardPageWeb : MonoBehaviour
 		totalScoreRow.parent = this.transform;
 		storePanel.gameObject.SetActive(true);
 		
-		finalPanelPosition = storePanel.localPosition + cakeShiftOffsetX * Vector3.right;
+		finalPanelPosition = storePanel.localPosition + storeShiftOffsetX * Vector3.right;
 		startRowsPanelPosition = rowsPanel.localPosition;
 		startPanelPosition = storePanel.localPosition;
-		shiftXChange = cakeShiftOffsetX;
+		shiftXChange = storeShiftOffsetX;
 		shiftingPanels = true;
 		// The slide starts 1 s from now. Mathf.Max below holds the panels at their start position
 		// during that delay.
