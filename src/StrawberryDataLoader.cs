@@ -315,11 +315,11 @@ public class StrawberryDataLoader : Manager<StrawberryDataLoader> {
 
         Array.Sort(ingredients, (RecipeIngredient i0, RecipeIngredient i1) => i0.type.CompareTo(i1.type));
 
-        StrawberryRecipesManager.CookbookTypes strRecipeType = ParseRecipeType(node.GetAttributeAsString("type"));
+        StrawberryRecipesManager.CookbookTypes recipeType = ParseRecipeType(node.GetAttributeAsString("type"));
 
         sortedRecipes[nextRecipeIndex++] = new Recipe {
             id = id,
-            type = strRecipeType,
+            type = recipeType,
             ingredients = ingredients,
             prize = prize,
             hashCode = CreateRecipeHashCode(ingredients)
@@ -379,15 +379,15 @@ public class StrawberryDataLoader : Manager<StrawberryDataLoader> {
         dataParsing = true;
 
         XMLReader xmlreader = new XMLReader();
-        XMLNode aux0 = xmlreader.read(dataText);
-        XMLNode xmlConfig = aux0.children[0] as XMLNode;
+        XMLNode configDocument = xmlreader.read(dataText);
+        XMLNode xmlConfig = configDocument.children[0] as XMLNode;
 
         if (checkVersion) {
             // CHECK VERSION OF NEW STANDALONE!
             Int32 zipVersion = xmlConfig.GetAttributeAsInt("version", 0);
 
-            XMLNode aux1 = xmlreader.read(configuration.text);
-            XMLNode preConfig = aux1.children[0] as XMLNode;
+            XMLNode preConfigDocument = xmlreader.read(configuration.text);
+            XMLNode preConfig = preConfigDocument.children[0] as XMLNode;
             Int32 preVersion = preConfig.GetAttributeAsInt("version", 0);
 
             if (preVersion >= zipVersion) {
@@ -504,15 +504,15 @@ public class StrawberryDataLoader : Manager<StrawberryDataLoader> {
 
     protected void ParseLocalizationXML(String localeText, Boolean checkVersion) {
         XMLReader xmlreader = new XMLReader();
-        XMLNode aux0 = xmlreader.read(localeText);
-        XMLNode xmlLanguage = aux0.children[0] as XMLNode;
+        XMLNode languageDocument = xmlreader.read(localeText);
+        XMLNode xmlLanguage = languageDocument.children[0] as XMLNode;
 
         if (checkVersion) {
             // CHECK VERSION OF NEW
             Int32 zipVersion = xmlLanguage.GetAttributeAsInt("version", 0);
 
-            XMLNode aux1 = xmlreader.read(localization.text);
-            XMLNode preLanguage = aux1.children[0] as XMLNode;
+            XMLNode preLanguageDocument = xmlreader.read(localization.text);
+            XMLNode preLanguage = preLanguageDocument.children[0] as XMLNode;
             Int32 preVersion = preLanguage.GetAttributeAsInt("version", 0);
 
             if (preVersion >= zipVersion) {
