@@ -527,7 +527,7 @@ public class UIRewardPage : MonoBehaviour
         {
             StrawberryOmniataManager.Instance.TrackUiMenu("reward");
 
-            int lastRunRingCount = BonusesManager.Instance.GetSpawnCount(StrawberryBonus.Type.Coin);
+            int lastRunCoinCount = BonusesManager.Instance.GetSpawnCount(StrawberryBonus.Type.Coin);
             int lastRunFruitCount = BonusesManager.Instance.GetSpawnCount(StrawberryBonus.Type.Fruit);
             string lastKillerName = StrawberryGame.Instance.player.GetLastKillingObstacle();
             // The skin id is reported only when the selected skin is owned. Otherwise an empty
@@ -540,18 +540,18 @@ public class UIRewardPage : MonoBehaviour
                 puppySkin = puppySkinItem.id;
             }
 
-            int meters = Mathf.RoundToInt(StrawberryGame.Instance.player.GetLastRunTime());
+            int runSeconds = Mathf.RoundToInt(StrawberryGame.Instance.player.GetLastRunTime());
 
             StrawberryOmniataManager.Instance.TrackRun(
                 StrawberryShopItemsManager.Instance.GetSelectedDress().id,
                 localCurrentCoins,
-                lastRunRingCount,
+                lastRunCoinCount,
                 localCurrentMeters,
                 localCurrentFruits,
                 lastRunFruitCount,
                 lastKillerName,
                 puppySkin,
-                meters
+                runSeconds
                 );
         }
     }
