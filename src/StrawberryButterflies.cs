@@ -79,12 +79,12 @@ public class StrawberryButterflies : MonoBehaviour {
             float time = TimeManager.Instance.MasterSource.TotalTime - triggerTime;
             // The wings mirror each other, swinging between -65 and 65 degrees about 3.2 times
             // per second (20 rad/s), from the placed pose (left -65, right 65).
-            float wingAngleY = Mathf.Cos(time * 20.0f) * -65;
-            float wingAngleZ = -wingAngleY;
+            float leftWingAngle = Mathf.Cos(time * 20.0f) * -65;
+            float rightWingAngle = -leftWingAngle;
 
             foreach (var p in wingsList) {
-                p.First.localRotation = Quaternion.Euler(0, 0, wingAngleY);
-                p.Second.localRotation = Quaternion.Euler(0, 0, wingAngleZ);
+                p.First.localRotation = Quaternion.Euler(0, 0, leftWingAngle);
+                p.Second.localRotation = Quaternion.Euler(0, 0, rightWingAngle);
             }
 
             // Once the clip has ended the group goes back to the pool.
