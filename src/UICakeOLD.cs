@@ -45,14 +45,14 @@ public class UICakeOLD : MonoBehaviour
 		// Fruit
 		cakeParts[0] = new CakePart();
 		cakeParts[0].type = CakePartTypes.Fruit;
-		cakeParts[0].partCollider = (Collider2D)transform.FindChild("CupFruit").GetComponent<Collider2D>();
+		cakeParts[0].partCollider = transform.FindChild("CupFruit").GetComponent<Collider2D>();
 		cakeParts[0].colliderHit = false;
 		cakeParts[0].startPartColor = Color.white;
 		
 		// Frosting
 		cakeParts[1] = new CakePart();
 		cakeParts[1].type = CakePartTypes.Frosting;
-		cakeParts[1].partCollider = (Collider2D)transform.FindChild("CupIcing").GetComponent<Collider2D>();
+		cakeParts[1].partCollider = transform.FindChild("CupIcing").GetComponent<Collider2D>();
 		cakeParts[1].colliderHit = false;
 		// Read from the material, so cakeMaterial must be set before this call, as Awake does.
 		cakeParts[1].startPartColor = cakeMaterial.GetColor("_Color0");
@@ -60,7 +60,7 @@ public class UICakeOLD : MonoBehaviour
 		// Paper
 		cakeParts[2] = new CakePart();
 		cakeParts[2].type = CakePartTypes.Paper;
-		cakeParts[2].partCollider = (Collider2D)transform.FindChild("CupPaper").GetComponent<Collider2D>();
+		cakeParts[2].partCollider = transform.FindChild("CupPaper").GetComponent<Collider2D>();
 		cakeParts[2].colliderHit = false;
 		cakeParts[2].startPartColor = cakeMaterial.GetColor("_Color1");
 	}
