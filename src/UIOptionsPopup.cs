@@ -33,12 +33,12 @@ public class UIOptionsPopup : MonoBehaviour {
         // The restore button is optional in this popup, unlike the for-parents button below.
         var restoreTrans = transform.FindChild("PopupElements/RestoreButton/buttonText");
         if (restoreTrans != null) {
-            var restoreBtn = restoreTrans.gameObject.GetComponent<UITextField>();
-            restoreBtn.text = StrawberryDataLoader.Instance.GetLocaleString("optionscreen_restorepurchasetext");
+            var restoreText = restoreTrans.gameObject.GetComponent<UITextField>();
+            restoreText.text = StrawberryDataLoader.Instance.GetLocaleString("optionscreen_restorepurchasetext");
         }
 
-		var parentBtn = transform.FindChild("PopupElements/ForParentButton/buttonText").gameObject.GetComponent<UITextField>();
-        parentBtn.text = StrawberryDataLoader.Instance.GetLocaleString("optionscreen_forparentspagetext");        
+		var parentText = transform.FindChild("PopupElements/ForParentButton/buttonText").gameObject.GetComponent<UITextField>();
+        parentText.text = StrawberryDataLoader.Instance.GetLocaleString("optionscreen_forparentspagetext");        
 
         musicOnIco.SetActive(SoundsManager.Instance.MusicActive);
         musicOffIco.SetActive(!SoundsManager.Instance.MusicActive);
@@ -55,36 +55,36 @@ public class UIOptionsPopup : MonoBehaviour {
     }
 
     void Signal_OnCloseButtonRelease(UIButton button) {
-		(Manager<UIRoot>.Get ().GetComponent<StrawberryInterfaceSounds> () as StrawberryInterfaceSounds).PlayClick();
+		Manager<UIRoot>.Get ().GetComponent<StrawberryInterfaceSounds> ().PlayClick();
 		Manager<UIManager>.Get().PopPopup();
 	}
 	
 	void Signal_OnBlockButtonRelease(UIButton button) {
-		(Manager<UIRoot>.Get ().GetComponent<StrawberryInterfaceSounds> () as StrawberryInterfaceSounds).PlayClick();
+		Manager<UIRoot>.Get ().GetComponent<StrawberryInterfaceSounds> ().PlayClick();
 		Manager<UIManager>.Get().PopPopup();
 	}
 	
 	void Signal_OnSoundsButtonRelease(UIButton button) {
-		(Manager<UIRoot>.Get ().GetComponent<StrawberryInterfaceSounds> () as StrawberryInterfaceSounds).PlayClick();
+		Manager<UIRoot>.Get ().GetComponent<StrawberryInterfaceSounds> ().PlayClick();
         SoundsManager.Instance.SoundsActive = !SoundsManager.Instance.SoundsActive;
         soundsOnIco.SetActive(SoundsManager.Instance.SoundsActive);
 		soundsOffIco.SetActive(!SoundsManager.Instance.SoundsActive);
 	}
 	
 	void Signal_OnMusicsButtonRelease(UIButton button) {
-		(Manager<UIRoot>.Get ().GetComponent<StrawberryInterfaceSounds> () as StrawberryInterfaceSounds).PlayClick();
+		Manager<UIRoot>.Get ().GetComponent<StrawberryInterfaceSounds> ().PlayClick();
         SoundsManager.Instance.MusicActive = !SoundsManager.Instance.MusicActive;
         musicOnIco.SetActive(SoundsManager.Instance.MusicActive);
         musicOffIco.SetActive(!SoundsManager.Instance.MusicActive);
 	}
 	
 	void Signal_OnInfoButtonRelease(UIButton button) {
-		(Manager<UIRoot>.Get ().GetComponent<StrawberryInterfaceSounds> () as StrawberryInterfaceSounds).PlayClick();
+		Manager<UIRoot>.Get ().GetComponent<StrawberryInterfaceSounds> ().PlayClick();
 		MCUtilsBindings.ShowCorporateInfo();
 	}
 	
 	void Signal_OnTutorialButtonRelease(UIButton button) {
-		(Manager<UIRoot>.Get ().GetComponent<StrawberryInterfaceSounds> () as StrawberryInterfaceSounds).PlayClick();
+		Manager<UIRoot>.Get ().GetComponent<StrawberryInterfaceSounds> ().PlayClick();
 		tutorialActive = !tutorialActive;
 		tutorialNoIco.SetActive(!tutorialActive);
 		tutorialYesIco.SetActive(tutorialActive);
@@ -94,17 +94,17 @@ public class UIOptionsPopup : MonoBehaviour {
 	}
 	
 	void Signal_OnRestorePurchasesRelease(UIButton button) {
-        (Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>() as StrawberryInterfaceSounds).PlayClick();
+        Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().PlayClick();
         InAppPurchase.RestorePurchases();
     }
     
     void Signal_OnForParentsRelease(UIButton button) {
-		(Manager<UIRoot>.Get ().GetComponent<StrawberryInterfaceSounds> () as StrawberryInterfaceSounds).PlayClick();
+		Manager<UIRoot>.Get ().GetComponent<StrawberryInterfaceSounds> ().PlayClick();
 		UIManager.Instance.PushPopup("CreditsPopup");
 	}
 
     void Signal_OnAchievementsButtonRelease(UIButton button) {
-        (Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>() as StrawberryInterfaceSounds).PlayClick();
+        Manager<UIRoot>.Get().GetComponent<StrawberryInterfaceSounds>().PlayClick();
         Manager<StrawberryAchievements>.Get().ShowAchievements();
     }
 
