@@ -120,21 +120,21 @@ public class StrawberryBonusGfx : IntrusiveListNode<StrawberryBonusGfx>
             break;
             case State.DoublingUpOrPopping:
             {
-                float delay = TimeManager.Instance.MasterSource.TotalTime - startDoublingTime;
+                float elapsed = TimeManager.Instance.MasterSource.TotalTime - startDoublingTime;
             
                 Vector3 offset = Vector3.up * Mathf.Cos(phase + time * data.frequency) * data.amplitude;
                 Quaternion rotOffset = Quaternion.AngleAxis(data.angularVelocity * time, Vector3.up);
                 // Doubling lifts by up to 0.3 with a bounce over 0.65s. Popping stays at base
                 // height.
-                offsetY = bonusPopping ? 0.0f : delay.EaseOutBounce(0.0f, 0.3f, 0.65f);
+                offsetY = bonusPopping ? 0.0f : elapsed.EaseOutBounce(0.0f, 0.3f, 0.65f);
                 // Scale bounces 1 to 1.65 when doubling, or 0 to 1.5 when popping, over 0.65s.
-                float bounceScale = delay.EaseOutBounce(bonusPopping ? 0.0f : 1.0f, bonusPopping ? 1.5f : 0.65f, 0.65f);
+                float bounceScale = elapsed.EaseOutBounce(bonusPopping ? 0.0f : 1.0f, bonusPopping ? 1.5f : 0.65f, 0.65f);
                 transform.position = startPosition + offset + Vector3.up * offsetY;
                 transform.rotation = rotOffset * startRotation;
                 transform.localScale = startLocalScale * bounceScale;
                 // Snaps to the final values so no easing overshoot remains, then goes back to
                 // floating.
-                if (delay >= 0.65f)
+                if (elapsed >= 0.65f)
                 {
                     offsetY = bonusPopping ? 0.0f : 0.3f;
                     bounceScale = bonusPopping ? 1.5f : 1.65f;

@@ -144,9 +144,9 @@ public class StrawberryCamera : MonoBehaviour
 
 		// calculate the angular velocity to rotate from the prev forward vector to the new forward vector
 		Matrix4x4 nextFrame = player.GetCameraFrame(ref currTrasv, ref trasvVel, dt);
-		Vector3 prevPivot = player.GetCameraPivot(currTrasv);
-		Matrix4x4 prevFrameInvRot = nextFrame.GetFastInverse();
-		Vector3 localPivot = prevFrameInvRot.MultiplyPoint3x4(prevPivot);
+		Vector3 pivot = player.GetCameraPivot(currTrasv);
+		Matrix4x4 frameInvRot = nextFrame.GetFastInverse();
+		Vector3 localPivot = frameInvRot.MultiplyPoint3x4(pivot);
         float speedFactor = 1.0f;
         if (character.IsOnRainbowBridge())
             speedFactor = 6.0f;

@@ -686,7 +686,7 @@ public class StrawberryDataLoader : Manager<StrawberryDataLoader> {
         return ret;
     }
 
-    public IShopItem GetRandomBuyableItem(ItemType itemType, Int32 coinsExtra) {
+    public IShopItem GetPriciestBuyableItem(ItemType itemType, Int32 coinsExtra) {
         Int32 curCoins = StrawberryPersistentData.Instance.GetTotalCoins();
         StrawberryShopItemsManager shopInstance = StrawberryShopItemsManager.Instance;
         IShopItem outItem = null;
@@ -701,8 +701,8 @@ public class StrawberryDataLoader : Manager<StrawberryDataLoader> {
         return outItem;
     }
 
-    public IShopItem GetRandomBuyableItem(ItemType itemType) {
-        return GetRandomBuyableItem(itemType, 0);
+    public IShopItem GetPriciestBuyableItem(ItemType itemType) {
+        return GetPriciestBuyableItem(itemType, 0);
     }
 
     public void FillDressesList(FruitType fruitType, ref List<Dress> list) {

@@ -166,8 +166,7 @@ public class StrawberryShopItemsManager : Manager<StrawberryShopItemsManager>
         {
             if (null != puppiesList[i])
             {
-                // Reactivated before destruction; the reason is not visible here, but the order is
-                // kept as is.
+                // Reactivated before destruction.
                 puppiesList[i].gameObject.SetActive(true);
                 DestroyImmediate(puppiesList[i].gameObject, true);
             }
@@ -765,7 +764,7 @@ public class StrawberryShopItemsManager : Manager<StrawberryShopItemsManager>
     {
         return puppySkins[selectedPuppyIndex];
     }
-    public PuppySkin GetPuppySkinById(int idx)
+    public PuppySkin GetPuppySkinByIndex(int idx)
     {
         return puppySkins[idx];
     }   
@@ -1010,7 +1009,7 @@ public class StrawberryShopItemsManager : Manager<StrawberryShopItemsManager>
         bool shown = false;
         if (sessionsWithoutShop > dataLoader.shopEnforcing.sessionsForInactivity)
         {
-            var item = dataLoader.GetRandomBuyableItem(ItemType.Dress);
+            var item = dataLoader.GetPriciestBuyableItem(ItemType.Dress);
             if (null != item)
             {
                 itemToShowAfterReward.Reset(item, StrawberryDataLoader.Instance.GetLocaleString("popup_dressenforcing_inactivity"));
@@ -1022,7 +1021,7 @@ public class StrawberryShopItemsManager : Manager<StrawberryShopItemsManager>
         // enough-money message.
         if(!shown)
         {
-            var item = dataLoader.GetRandomBuyableItem(ItemType.Dress, dataLoader.shopEnforcing.meetingQuotaDelta);
+            var item = dataLoader.GetPriciestBuyableItem(ItemType.Dress, dataLoader.shopEnforcing.meetingQuotaDelta);
             if(null != item)
             {
                 itemToShowAfterReward.Reset(item, StrawberryDataLoader.Instance.GetLocaleString("popup_dressenforcing_enoughmoneyforpurchase"));

@@ -1979,7 +1979,7 @@ public class UIShopPage : MonoBehaviour
                     selectedPoint = UIManager.Instance.UICamera.WorldToViewportPoint(this.puppies[i].transform.position);
                     selectedOffset = new Vector3(-0.3f, 0f, 0f);
                     if (this.tagsOnScroller[i].tagType == TagTypes.tagNew
-                        && shopManager.GetPuppySkinById(i).isNew == false)
+                        && shopManager.GetPuppySkinByIndex(i).isNew == false)
                     {
                         shouldDestroyTag = true;
                     }

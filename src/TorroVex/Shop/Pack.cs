@@ -62,7 +62,7 @@ namespace TorroVex.Shop
 			this.comingSoon = xmlNode.GetAttributeAsBool ("comingSoon", false);
 			this.abtestActive = false;
 
-			StrawberryDataLoader global = StrawberryDataLoader.Instance;
+			StrawberryDataLoader dataLoader = StrawberryDataLoader.Instance;
 			
 			foreach (XMLNode n in xmlNode.children)
 			{
@@ -70,7 +70,7 @@ namespace TorroVex.Shop
 				{
 					// Item ids that are unknown to the loader are skipped, so items have to be
 					// loaded before packs.
-					IShopItem item = global.GetItemFromId (n.GetAttributeAsString ("id"));
+					IShopItem item = dataLoader.GetItemFromId (n.GetAttributeAsString ("id"));
 					
 					if (null != item)
 						tmpItems.Add (item);
