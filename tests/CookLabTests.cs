@@ -62,7 +62,7 @@ public class CookLabTests
 
 	// ---- input through the UI camera ----
 
-	static Vector2 OnScreen(Vector3 world)
+	internal static Vector2 OnScreen(Vector3 world)
 	{
 		return UIManager.Instance.UICamera.WorldToScreenPoint(world);
 	}
@@ -496,7 +496,7 @@ public class OldCupcakeTests
 
 	static Touch At(int finger, float x, float y, TouchPhase phase)
 	{
-		return new Touch(finger, UIManager.Instance.UICamera.WorldToScreenPoint(new Vector3(x, y, 0f)), Vector2.zero, phase);
+		return new Touch(finger, CookLabTests.OnScreen(new Vector3(x, y, 0f)), Vector2.zero, phase);
 	}
 
 	static void Frame(params Touch[] touches)
